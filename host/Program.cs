@@ -1,0 +1,23 @@
+using System;
+
+namespace VietnamHost
+{
+    /// <summary>
+    /// Starts the game: registers the scenes, loads the splash, then reads one command a line from
+    /// standard input and runs frames after each until the game is idle.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Driver.Start();
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (!Driver.Execute(line))
+                    break;
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Linq;
+using UnityEngine;
+using VietnamHost;
+using Xunit;
+
+namespace Vietnam.Tests
+{
+    public class SplashTests : GameTest
+    {
+        [Fact]
+        public void SpritesRunInOrderThenLoadingAsksForMainMenu()
+        {
+            Load(Scenes.Splash);
+            GameObject first = Engine.AllGameObjects.First(g => g.name == "SplashLogo1");
+            GameObject second = Engine.AllGameObjects.First(g => g.name == "SplashLogo2");
+            Assert.True(first.activeSelf);
+            Assert.False(second.activeSelf);
+
+            Run("key Escape");
+            Assert.False(first.activeSelf);
+            Assert.True(second.activeSelf);
+
+            Run("wait 4.1");
+            Assert.Equal("MainMenu", Vietnam.Helpers.LoadingManager.SceneToLoad);
+            Assert.Contains(Engine.LogLines, l => l.Contains("MainMenu"));
+        }
+    }
+}
