@@ -39,6 +39,8 @@ namespace VietnamHost
                     case "press": Press(rest); break;
                     case "tap": Pointer(words, 0); break;
                     case "rclick": Pointer(words, 1); break;
+                    case "move": Pointer(words, -1); break;
+                    case "scroll": Scroll(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
                     case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
                     case "type": TypeText(words[1], rest.Substring(words[1].Length).Trim()); break;
                     case "wait": Wait(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
@@ -126,7 +128,7 @@ namespace VietnamHost
                 ?? controls.FirstOrDefault(c => string.Equals(Label(c), name, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>tap X Y, tap NAME (button 0), rclick X Y, rclick NAME (button 1).</summary>
+        /// <summary>tap X Y, tap NAME (button 0), rclick X Y, rclick NAME (button 1), move X Y, move NAME (no button).</summary>
         private static void Pointer(string[] words, int button)
         {
             Vector3 point;
@@ -136,7 +138,19 @@ namespace VietnamHost
                 point = ScreenPointOf(string.Join(" ", words.Skip(1)));
             else
                 point = Input.mousePosition;
-            Click(point, button);
+            if (button < 0)
+                MoveTo(point);
+            else
+                Click(point, button);
+        }
+
+        /// <summary>scroll AMOUNT: the mouse wheel turns by AMOUNT for a frame.</summary>
+        public static void Scroll(float amount)
+        {
+            Engine.SetScroll(amount);
+            Engine.Step();
+            Engine.SetScroll(0f);
+            RunUntilIdle();
         }
 
         public static Vector3 ScreenPointOf(string name)
@@ -182,10 +196,21 @@ namespace VietnamHost
             RunUntilIdle();
         }
 
-        /// <summary>type NAME TEXT: fill a text field and commit it.</summary>
+        /// <summary>type NAME TEXT: fill a text field and commit it (or set a slider to a value).</summary>
         public static void TypeText(string name, string text)
         {
             UITextField field = ActiveComponents<UITextField>().FirstOrDefault(f => f.gameObject.name == name);
+            UISlider slider = ActiveComponents<UISlider>().FirstOrDefault(s => s.gameObject.name == name);
+            if (field == null && slider != null)
+            {
+                // A slider takes a value from 0 to 1: it is dragged there and let go (a tap).
+                if (!slider.controlIsEnabled)
+                    throw new HostException(name + " is disabled");
+                slider.Value = float.Parse(text, CultureInfo.InvariantCulture);
+                slider.Tap();
+                RunUntilIdle();
+                return;
+            }
             if (field == null)
                 throw new HostException("No active text field " + name);
             field.Text = text;

@@ -22,6 +22,10 @@ namespace VietnamHost
         {
             Register(Splash, BuildSplash);
             Register("Loading", BuildLoading);
+            Register("MainMenu", BuildMainMenu);
+            Register("Uniform", BuildUniform);
+            Register("GameScene", BuildGameScene);
+            Register("TestHexGrid", BuildTestHexGrid);
         }
 
         private static void Register(string name, Action build)

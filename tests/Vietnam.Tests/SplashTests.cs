@@ -8,7 +8,7 @@ namespace Vietnam.Tests
     public class SplashTests : GameTest
     {
         [Fact]
-        public void SpritesRunInOrderThenLoadingAsksForMainMenu()
+        public void SpritesRunInOrderThenLoadingOpensTheMainMenu()
         {
             Load(Scenes.Splash);
             GameObject first = Engine.AllGameObjects.First(g => g.name == "SplashLogo1");
@@ -22,7 +22,9 @@ namespace Vietnam.Tests
 
             Run("wait 4.1");
             Assert.Equal("MainMenu", Vietnam.Helpers.LoadingManager.SceneToLoad);
-            Assert.Contains(Engine.LogLines, l => l.Contains("MainMenu"));
+            Assert.Equal("MainMenu", Application.loadedLevelName);
+            Assert.True(Engine.AllGameObjects.First(g => g.name == "PCMain").activeInHierarchy);
+            Assert.Single(Driver.ActiveComponents<Vietnam.GameSystems.OptionsManager>());
         }
     }
 }

@@ -419,7 +419,7 @@ namespace Vietnam.AI
       bool PlayerUnitExists = false;
       foreach (Unit Unit in Target.ContainingTile.ContainedUnits)
       {
-        if (Unit.Faction == Faction.Free && Unit.State != UnitState.Idle)
+        if (Unit.Faction == Faction.Ally && Unit.State != UnitState.Idle)
         {
           PlayerUnitExists = true;
           break;

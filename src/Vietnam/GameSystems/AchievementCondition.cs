@@ -1,5 +1,4 @@
 using System.Linq;
-using Vietnam.Input;
 using Vietnam.Units;
 
 namespace Vietnam.GameSystems

@@ -160,6 +160,11 @@ namespace Vietnam.GameSystems
     {
     }
 
+    public System.Collections.Generic.IEnumerable<Vietnam.Units.TileObject> GetInteractionUnits(MapTile Tile, PopupOptions Action)
+    {
+      yield break;
+    }
+
     /// <summary>
     /// Every unit on the tile is engaged, whatever its faction. The delayed ground effect plays
     /// only when the tile holds no units, because the units' own combat handles the hit visuals

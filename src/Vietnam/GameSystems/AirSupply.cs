@@ -2,7 +2,6 @@ using UnityEngine;
 using Vietnam.UI;
 using Vietnam.Terrain;
 using Vietnam.Units;
-using Vietnam.Tutorial;
 
 namespace Vietnam.GameSystems
 {
@@ -50,7 +49,7 @@ namespace Vietnam.GameSystems
     }
     
     /// <summary>
-    /// A drop is allowed only when some USA unit on the tile accepts Engineers or All resupply.
+    /// A drop is allowed only when some USA unit on the tile accepts Engineers or Infantry resupply.
     /// Other units and modes never enable it.
     /// </summary>
     public InteractionType CanInteract (MapTile Tile, PopupOptions Action)
@@ -62,7 +61,7 @@ namespace Vietnam.GameSystems
           USAUnit u = Tile.ContainedUnits[i] as USAUnit;
           if(u != null)
           {
-            if(u.ResupplyBehaviour == UnitResupplyMode.Engineers || u.ResupplyBehaviour == UnitResupplyMode.All)
+            if(u.ResupplyBehaviour == UnitResupplyMode.Engineers || u.ResupplyBehaviour == UnitResupplyMode.Infantry)
             {
               return InteractionType.CanInteractWithTile;
             }
@@ -74,6 +73,11 @@ namespace Vietnam.GameSystems
 
     public void Interact (Vietnam.Units.TileObject Tile, PopupOptions Action)
     {
+    }
+
+    public System.Collections.Generic.IEnumerable<Vietnam.Units.TileObject> GetInteractionUnits(MapTile Tile, PopupOptions Action)
+    {
+      yield break;
     }
     
     /// <summary>
@@ -91,7 +95,7 @@ namespace Vietnam.GameSystems
           USAUnit u = Tile.ContainedUnits[i] as USAUnit;
           if(u != null)
           {
-            if(u.ResupplyBehaviour == UnitResupplyMode.Engineers || u.ResupplyBehaviour == UnitResupplyMode.All)
+            if(u.ResupplyBehaviour == UnitResupplyMode.Engineers || u.ResupplyBehaviour == UnitResupplyMode.Infantry)
             {
               u.Resupply(true, true);
             }

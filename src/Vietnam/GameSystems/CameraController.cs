@@ -498,7 +498,7 @@ namespace Vietnam.GameSystems
         if(TrackingUnit != null)
         {
           PanTo(TrackingUnit.transform.position);
-          if(!TrackingUnit.Visible || TrackingUnit.State == UnitState.Dead)
+          if(!TrackingUnit.Visible || TrackingUnit.State == UnitState.Dying)
           {
             StopTracking();
           }

@@ -998,7 +998,7 @@ namespace Vietnam.GameSystems
 			    GameData.Settings = new GameSettings();
 			    GameData.Settings.AI = GameData.EasyMode ? GameSettings.AISetting.Easy : GameSettings.AISetting.Hard;
 			    GameData.Settings.StartupConfig = GameSettings.StartingUnits.Fixed;
-			    GameData.Settings.Mode = GameData.EasyMode ? GameSettings.GameMode.Easy : GameSettings.GameMode.Custom;
+			    GameData.Settings.Mode = GameData.EasyMode ? GameSettings.GameMode.Normal : GameSettings.GameMode.Custom;
 			    GameData.Settings.VictoryMode = GameSettings.VictorySetting.Default;
 			    GameData.Settings.Weather = GameSettings.WeatherSettings.Clear;
 			    GameData.Settings.Jungle = GameData.EasyMode ? GameSettings.JungleSettings.Normal : GameSettings.JungleSettings.Dense;
@@ -1691,7 +1691,7 @@ namespace Vietnam.GameSystems
 				this.SpendMoney(UnitToBuy.FinalCost);
 				Unit NewUnit = this.SpawnUnit(UnitToBuy.UnitType, this.USABase.ContainingTile.Position);
 				// Select new unit always
-				if (NewUnit.State == UnitState.Inactive)
+				if (NewUnit.State == UnitState.Idle)
 				{
 					this.SelectObject(NewUnit);
 				}
@@ -1957,7 +1957,7 @@ namespace Vietnam.GameSystems
 						{
 							if (Unit.ObjectClass == TileObjectClass.Unit || Unit.ObjectClass == TileObjectClass.Mine)
 	                        {
-	                            if (Unit.SubFaction == SubFaction.VC)
+	                            if (Unit.SubFaction == SubFaction.Vietcong)
 	                            {
 	                                Targets.Add(Unit);
 	                            }
@@ -2301,7 +2301,7 @@ namespace Vietnam.GameSystems
 			// This shouldn't ever fail
 			if (Unit.ContainingTile != null)
 			{
-				if (Unit.Faction == Faction.USA)
+				if (Unit.Faction == Faction.Ally)
 				{
 					foreach (Unit enemyUnit in EnemyUnits)
 					{
@@ -2608,8 +2608,8 @@ namespace Vietnam.GameSystems
                     if (Achievements.InstanceExists && Tutorial)
                     {
                         Achievements Achieve = Achievements.Instance;
-						int DisobeyCommands = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.UnitDisobeyCommands].MaxValue;
-						int UnitCrash = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.UnitsCrashed].MaxValue;
+						int DisobeyCommands = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.LowHMTurns].MaxValue;
+						int UnitCrash = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.HighHMTurns].MaxValue;
                         // Check medal of honour
 						if (DisobeyCommands >= 1 && EndGameState.Decisive && AIDifficulty == GameSettings.AISetting.Hard)
                         {
@@ -2735,7 +2735,7 @@ namespace Vietnam.GameSystems
 
 				SetState(GameState.WaitingForPlayer);
 
-				if (LastUnit != null && LastUnit.CanActThisTurn() && LastUnit.Active && LastUnit.State == UnitState.Inactive)
+				if (LastUnit != null && LastUnit.CanActThisTurn() && LastUnit.Active && LastUnit.State == UnitState.Idle)
 				{
 					SelectObject(LastUnit);
 				}
@@ -2743,7 +2743,7 @@ namespace Vietnam.GameSystems
 			}
 
 			// If we had a unit, but it didn't complete its mission OR got new orders, let the player select it
-			if (LastUnit != null && LastUnit.CanActThisTurn() && LastUnit.Active && LastUnit.CurrentMission == null && LastUnit.State == UnitState.Inactive)
+			if (LastUnit != null && LastUnit.CanActThisTurn() && LastUnit.Active && LastUnit.CurrentMission == null && LastUnit.State == UnitState.Idle)
 			{
 				SetState(GameState.WaitingForPlayer);
 				SelectObject(LastUnit);
@@ -2845,7 +2845,7 @@ namespace Vietnam.GameSystems
 			IDetectable Detectable = Target as IDetectable;
 			if (Detectable != null)
 			{
-				if (Attacker.Faction == Faction.USA)
+				if (Attacker.Faction == Faction.Ally)
 				{
 					if (Target.ContainingTile != null)
 					{
@@ -2898,7 +2898,7 @@ namespace Vietnam.GameSystems
 					// A US unit inside a building gets the garrison bonus instead of any terrain
 					// multiplier. Otherwise only the first terrain that matches, in the order
 					// road, river, rice, rocks, jungle, clear, is applied.
-					if (Unit.Faction == Faction.USA && Tile.ContainedBuilding != null)
+					if (Unit.Faction == Faction.Ally && Tile.ContainedBuilding != null)
 					{
 						LinearBonus += Tile.ContainedBuilding.GarrisonBonus;
 					}
@@ -3072,7 +3072,7 @@ namespace Vietnam.GameSystems
 					for (int i = WaitingUnits.Count - 1; i >= 0; i--)
 					{
 						Unit Unit = WaitingUnits[i];
-						if (Unit == null || Unit.State == UnitState.Inactive || Unit.State == UnitState.Dying)
+						if (Unit == null || Unit.State == UnitState.Idle || Unit.State == UnitState.Dying)
 						{
 							WaitingUnits.RemoveAt(i);
 						}
@@ -3100,7 +3100,7 @@ namespace Vietnam.GameSystems
 					for (int i = WaitingUnits.Count - 1; i >= 0; i--)
 					{
 						Unit Unit = WaitingUnits[i];
-						if (Unit == null || Unit.State == UnitState.Inactive || Unit.State == UnitState.Dying)
+						if (Unit == null || Unit.State == UnitState.Idle || Unit.State == UnitState.Dying)
 						{
 							WaitingUnits.RemoveAt(i);
 						}
@@ -3988,9 +3988,10 @@ namespace Vietnam.GameSystems
                 int Count = 0;
                 int RockCount = Random.Range(15, 22);
             
-                // Count is never increased, so the loop ends only when RockCount rocks are placed.
+                // The loop ends when RockCount rocks are placed or after 100 tries.
                 while (Count < 100 && Placed < RockCount)
                 {
+                    Count++;
                     PointyHexPoint Rand = Manager.GetRandomPointOnMap();
                     
                     if (Manager.IsPointOnMap(Rand))

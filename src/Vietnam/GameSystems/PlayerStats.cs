@@ -132,7 +132,7 @@ namespace Vietnam.GameSystems
         public void SetGlobalValue(GlobalStatType Stat, int Value, bool Veteran)
         {
             //Never collect these stats in the tutorial, we don't want the player to be able to game their stats
-            if (GameController.InstanceExists && GameController.Instance.TutorialState != GameController.Tutorial.None) return;
+            if (GameController.InstanceExists && GameController.Instance.TutorialState != TutorialState.None) return;
 
             int Index = (int)Stat;
             // An enum value beyond the array is logged and ignored.
@@ -176,7 +176,7 @@ namespace Vietnam.GameSystems
             if (GameController.InstanceExists)
             {
                //Don't collect stats while playing the tutorial or a custom game.
-               if (GameController.Instance.TutorialState != GameController.Tutorial.None || GameController.Instance.GameMode == GameSettings.GameMode.Custom)
+               if (GameController.Instance.TutorialState != TutorialState.None || GameController.Instance.GameMode == GameSettings.GameMode.Custom)
                   return;
             }
 
@@ -225,7 +225,7 @@ namespace Vietnam.GameSystems
         public void SetLocalValue(LocalStatType Stat, int Value)
         {
             //Never collect these stats in the tutorial, we don't want the player to be able to game their stats
-            if (GameController.InstanceExists && GameController.Instance.TutorialState != GameController.Tutorial.None) return;
+            if (GameController.InstanceExists && GameController.Instance.TutorialState != TutorialState.None) return;
 
             int Index = (int)Stat;
             if (LocalStats.Stat.Length > Index)
@@ -249,7 +249,7 @@ namespace Vietnam.GameSystems
         public void ModifyLocalValue(LocalStatType Stat, int Change)
         {
             //Never collect these stats in the tutorial, we don't want the player to be able to game their stats
-            if (GameController.InstanceExists && GameController.Instance.TutorialState != GameController.Tutorial.None) return;
+            if (GameController.InstanceExists && GameController.Instance.TutorialState != TutorialState.None) return;
 
 
             if (Change == 0) return;

@@ -564,7 +564,7 @@ namespace Vietnam.Terrain
             if (GameController.InstanceExists)
             {
                 GameController gameController = GameController.Instance;
-                if (gameController.TutorialState != TutorialState.Finished && gameController.TutorialState != TutorialState.SpyTavel 
+                if (gameController.TutorialState != TutorialState.Finished && gameController.TutorialState != TutorialState.None 
                     && gameController.AvailablePositions.Count > 0)
                 {
                     foreach (PointyHexPoint p in gameController.AvailablePositions)
@@ -602,7 +602,7 @@ namespace Vietnam.Terrain
                 {
                     if (IsPointOnMap(p))
                     {
-                        if (Selected.CanInteract(Grid[p], ActionType) != InteractionResult.Impossible)
+                        if (Selected.CanInteract(Grid[p], ActionType) != InteractionType.CannotInteract)
                         {
                             Grid[p].Overlays[(int)Overlay].OverlayActive = true;
                         }
@@ -729,9 +729,9 @@ namespace Vietnam.Terrain
                 }
             }
 
-            // On tiles that allow stacking, US units ignore the helicopter and vehicle occupancy
+            // On tiles that allow stacking, US units ignore the helicopter and ground-unit occupancy
             // rules below. They still do not skip the artillery rule above.
-            if (Target.CanUnitsStack && Unit.Faction == Faction.USA)
+            if (Target.CanUnitsStack && Unit.Faction == Faction.Ally)
             {
                 return true;
             }
@@ -739,9 +739,9 @@ namespace Vietnam.Terrain
             {
                 return false;
             }
-            // A vehicle may enter an occupied tile only as an attack. That needs combat to be
+            // A ground unit may enter an occupied tile only as an attack. That needs combat to be
             // allowed and no friendly unit on the tile.
-            if (Unit.ObjectClass == TileObjectClass.Vehicle && Target.ContainedUnits.Count > 0)
+            if (Unit.ObjectClass == TileObjectClass.Unit && Target.ContainedUnits.Count > 0)
             {
                 if (AllowCombat == false)
                 {
@@ -1908,7 +1908,7 @@ namespace Vietnam.Terrain
             }
             if(GridPrefab != null) 
             {
-                GridPools[(int)GridTileType.Standard] = new AutoPrefabPool<GameObject>(GridPrefab, OnPutAction, OnGetAction, 100);
+                GridPools[(int)GridTileType.Base] = new AutoPrefabPool<GameObject>(GridPrefab, OnPutAction, OnGetAction, 100);
             }
             if(GridJunglePrefab != null) 
             {

@@ -232,7 +232,7 @@ namespace Vietnam.Terrain
                     newType = GridTileType.Rock;
                 else if (this.Overlays[(int)OverlayType.Jungle].OverlayActive)
                     newType = GridTileType.Jungle;
-                else if (this.Overlays[(int)OverlayType.Water].OverlayActive)
+                else if (this.Overlays[(int)OverlayType.River].OverlayActive)
                     newType = GridTileType.Water;
                 else
                     newType = GridTileType.Base;
@@ -265,10 +265,10 @@ namespace Vietnam.Terrain
             this.ContainedUnits = new List<Unit>();
             this.ContainedHelicopters = new List<Unit>();
             this.ContainedArtillery = new List<Unit>();
-            // Overlays and contact counters are indexed by enum value, so the Num* sentinel must
+            // Overlays and contact counters are indexed by enum value, so the Count sentinel must
             // stay last in each enum or the arrays come out short.
-            this.Overlays = new OverlayInfo[(int)OverlayType.NumOverlays];
-            this.ContactEvents = new int[(int)IntelligenceEventType.NumEventTypes];
+            this.Overlays = new OverlayInfo[(int)OverlayType.Count];
+            this.ContactEvents = new int[(int)IntelligenceEventType.Count];
 
             // Roughly 30% of tiles get a noise value of 4 to 9 and the rest 15 to 19, since
             // Random.Range with ints excludes the upper bound; nothing falls from 10 to 14.

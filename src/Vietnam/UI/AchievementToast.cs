@@ -5,12 +5,6 @@ using Vietnam.GameSystems;
 
 namespace Vietnam.UI
 {
-    struct QueuedAchievement
-    {
-        public Achievement Achievement;
-        public AchievementLevel Level;
-    }
-
     public class AchievementToast : MonoBehaviour
     {
 

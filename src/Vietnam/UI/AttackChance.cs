@@ -32,7 +32,7 @@ namespace Vietnam.UI
             {
                 // Icons whose modifier is missing are hidden; the rest are gathered here and shown
                 // after positioning.
-                if ((Modifiers & GameSystems.CombatModifiers.TargetTerrain) > 0)
+                if ((Modifiers & GameSystems.CombatModifiers.TerrainPlus) > 0)
                     ProcessList.Add(TerrainUp);
                 else
                     TerrainUp.SetActive(false);
@@ -41,7 +41,7 @@ namespace Vietnam.UI
             //Terrain Down
             if (TerrainDown != null)
             {
-                if ((Modifiers & GameSystems.CombatModifiers.UnitTerrain) > 0)
+                if ((Modifiers & GameSystems.CombatModifiers.TerrainMinus) > 0)
                     ProcessList.Add(TerrainDown);
                 else
                     TerrainDown.SetActive(false);

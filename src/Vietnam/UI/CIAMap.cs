@@ -144,7 +144,7 @@ namespace Vietnam.UI
 					{
 						NVAUnitCount++;
 					}
-					else if (ThisUnit.SubFaction == SubFaction.NLF)
+					else if (ThisUnit.SubFaction == SubFaction.Vietcong)
 					{
 						VCUnitCount++;
 					}

@@ -532,10 +532,10 @@ namespace Vietnam.UI
 					{
 						GameController controller = GameController.Instance;
 						// During the tutorial, when AvailablePositions is not empty, only those
-						// tiles may be targeted. While the tutorial is at Initial or Finished, any
+						// tiles may be targeted. While the tutorial is at None or Finished, any
 						// tile is allowed.
 						if (controller.TutorialState != TutorialState.Finished &&
-							controller.TutorialState != TutorialState.Initial &&
+							controller.TutorialState != TutorialState.None &&
 							controller.AvailablePositions.Count > 0 &&
 							!controller.AvailablePositions.Contains(Tile.Position))
 						{
@@ -570,7 +570,7 @@ namespace Vietnam.UI
 					{
 						GameController controller = GameController.Instance;
 						if (controller.TutorialState != TutorialState.Finished &&
-							controller.TutorialState != TutorialState.Initial &&
+							controller.TutorialState != TutorialState.None &&
 							controller.AvailablePositions.Count > 0 &&
 							!controller.AvailablePositions.Contains(Tile.Position))
 						{
@@ -613,7 +613,7 @@ namespace Vietnam.UI
 				if (Tile == null)
 				{
 					ClearOverlayPath();
-					if (u != null && u.CurrentMission != null && controller.State == GameState.PlayerTurn)
+					if (u != null && u.CurrentMission != null && controller.State == GameState.WaitingForPlayer)
 					{
 						u.CurrentMission.ShowPath();
 					}
@@ -696,7 +696,7 @@ namespace Vietnam.UI
 					}
 
 					// Bring up path overlay while placing mission
-					if (activeSelectable != null && controller.State == GameState.PlayerTurn)
+					if (activeSelectable != null && controller.State == GameState.WaitingForPlayer)
 					{
 						switch (CanActOnTile(Tile))
 						{
@@ -713,7 +713,7 @@ namespace Vietnam.UI
 							// In tutorial steps, tiles outside the allowed set get no path
 							// preview, matching the tap rule in DoTileTap.
 							if (controller.TutorialState != TutorialState.Finished &&
-								controller.TutorialState != TutorialState.Initial &&
+								controller.TutorialState != TutorialState.None &&
 								controller.AvailablePositions.Count > 0 &&
 								!controller.AvailablePositions.Contains(Tile.Position))
 							{
@@ -746,7 +746,7 @@ namespace Vietnam.UI
 
 				if (HoverInfo != null)
 				{
-					if (selected != null && otherVisibleObjects == 1 && !CIAMapMode && controller.State == GameState.PlayerTurn)
+					if (selected != null && otherVisibleObjects == 1 && !CIAMapMode && controller.State == GameState.WaitingForPlayer)
 					{
 						USAUnit ally = selected as USAUnit;
 						EnemyUnit enemy = selected as EnemyUnit;
@@ -1059,7 +1059,7 @@ namespace Vietnam.UI
 				GameController Controller = GameController.Instance;
 				// Toggle only allowed on/off player turn
 				// Or off EndGame
-				if (Controller.State == GameState.PlayerTurn ||
+				if (Controller.State == GameState.WaitingForPlayer ||
 					!Shown ||
 					(Controller.State == GameState.EndGame && Shown))
 				{
@@ -1405,7 +1405,7 @@ namespace Vietnam.UI
 				selected.Interact(InteractionTarget, State);
 				// A successful order is recognised by the unit leaving Idle. The camera follows
 				// the unit, except for attacks, where the unit does not move.
-				if (selectedUnit != null && selectedUnit.State != Unit.UnitState.Idle)
+				if (selectedUnit != null && selectedUnit.State != UnitState.Idle)
 				{
 					// If we successfullyorder a unit, track it with the camera always
 					if (CameraController.InstanceExists && State != PopupOptions.Attack)
@@ -1415,7 +1415,7 @@ namespace Vietnam.UI
 			else
 			{
 				selected.Interact(SelectedTile, State);
-				if (selectedUnit != null && selectedUnit.State != Unit.UnitState.Idle)
+				if (selectedUnit != null && selectedUnit.State != UnitState.Idle)
 				{
 					if (CameraController.InstanceExists)
 						CameraController.Instance.TrackUnit(selectedUnit);
@@ -1424,7 +1424,7 @@ namespace Vietnam.UI
 
 			// Only hide the popup and deselect the unit if the unit responded to the command (was not cancelled, eg. by an ambush)
 			// Only affects unit interactions
-			if (selectedUnit != null && selectedUnit.State != Unit.UnitState.Idle)
+			if (selectedUnit != null && selectedUnit.State != UnitState.Idle)
 			{
 				HidePopup();
 				OnStartActing();
@@ -1893,7 +1893,7 @@ namespace Vietnam.UI
 					if (EnemyTurnPanel != null && !EnemyTurnPanel.IsTransitioning && !EnemyTurnPanel.gameObject.activeSelf)
 						EnemyTurnPanel.BringIn();
 				}
-				else if (controller.State == GameState.PlayerTurn)
+				else if (controller.State == GameState.WaitingForPlayer)
 				{
 					if (BottomRightPanel != null && !BottomRightPanel.IsTransitioning && !BottomRightPanel.gameObject.activeSelf)
 						BottomRightPanel.BringIn();
@@ -2286,7 +2286,7 @@ namespace Vietnam.UI
 
 			// Lockout until we're ready to end
 			GameController controller = GameController.Instance;
-			if (controller.State != GameState.PlayerTurn)
+			if (controller.State != GameState.WaitingForPlayer)
 				return;
 
 			SoundBank.PlaySound("UIImportantClick", Vector3.zero);
@@ -2397,7 +2397,7 @@ namespace Vietnam.UI
 		{
 			if (!GameController.InstanceExists)
 				return;
-			if (GameController.Instance.State != GameState.PlayerTurn)
+			if (GameController.Instance.State != GameState.WaitingForPlayer)
 				return;
 
 			GameController controller = GameController.Instance;
@@ -2444,7 +2444,7 @@ namespace Vietnam.UI
 		{
 			if (!GameController.InstanceExists)
 				return;
-			if (GameController.Instance.State != GameState.PlayerTurn)
+			if (GameController.Instance.State != GameState.WaitingForPlayer)
 				return;
 
 			GameController controller = GameController.Instance;
@@ -2471,7 +2471,7 @@ namespace Vietnam.UI
 		{
 			if (!GameController.InstanceExists)
 				return;
-			if (GameController.Instance.State != GameState.PlayerTurn)
+			if (GameController.Instance.State != GameState.WaitingForPlayer)
 				return;
 
 			GameController controller = GameController.Instance;
@@ -2519,7 +2519,7 @@ namespace Vietnam.UI
 		{
 			if (!GameController.InstanceExists)
 				return;
-			if (GameController.Instance.State != GameState.PlayerTurn)
+			if (GameController.Instance.State != GameState.WaitingForPlayer)
 				return;
 
 			GameController controller = GameController.Instance;
@@ -2560,7 +2560,7 @@ namespace Vietnam.UI
 				SoundBank.PlaySound("UIClick", Vector3.zero);
 
 				// Also issue the move command
-				if (controller.State == GameState.PlayerTurn)
+				if (controller.State == GameState.WaitingForPlayer)
 				{
 					ISelectable selected = controller.SelectedObject;
 					Unit selectedUnit = selected as Unit;
@@ -2592,7 +2592,7 @@ namespace Vietnam.UI
 			GameController controller = GameController.Instance;
 
 			// Air Strike only available on player turn
-			if (controller.AirStrikeCountdown == 0 && controller.State == GameState.PlayerTurn)
+			if (controller.AirStrikeCountdown == 0 && controller.State == GameState.WaitingForPlayer)
 			{
 				if (controller.CanAfford(controller.AirstrikeCost))
 				{
@@ -2622,7 +2622,7 @@ namespace Vietnam.UI
 			GameController controller = GameController.Instance;
 
 			// Air supply only available during the player turn
-			if (controller.AirSupplyCountdown == 0 && controller.State == GameState.PlayerTurn)
+			if (controller.AirSupplyCountdown == 0 && controller.State == GameState.WaitingForPlayer)
 			{
 				if (controller.CanAfford(controller.AirResupplyCost))
 				{
@@ -2658,7 +2658,7 @@ namespace Vietnam.UI
 				SoundBank.PlaySound("UIClick", Vector3.zero);
 
 				// Also issue the move command
-				if (controller.State == GameState.PlayerTurn)
+				if (controller.State == GameState.WaitingForPlayer)
 				{
 					ISelectable selected = controller.SelectedObject;
 					Unit selectedUnit = selected as Unit;

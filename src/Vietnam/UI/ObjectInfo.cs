@@ -1,6 +1,5 @@
 using Vietnam.Terrain;
 using Vietnam.Units;
-using Vietnam.Utility;
 
 namespace Vietnam.UI
 {

@@ -8,7 +8,7 @@ using Debug = UnityEngine.Debug;
 namespace Vietnam.UI
 {
     /// <summary>
-    /// In-game pause menu. Flight-only buttons are enabled or disabled from the GameController
+    /// In-game pause menu. Player-turn-only buttons are enabled or disabled from the GameController
     /// state.
     /// </summary>
     public class PauseMenu : MonoBehaviour
@@ -40,9 +40,9 @@ namespace Vietnam.UI
         {
             // If we're in the right state
             bool controllable = false;
-            // Without a GameController, or outside the Flying state, every button in
+            // Without a GameController, or outside the WaitingForPlayer state, every button in
             // StateDisableButtons is disabled.
-            if (GameController.InstanceExists == true && GameController.Instance.State == GameController.AirMissionState.Flying)
+            if (GameController.InstanceExists == true && GameController.Instance.State == GameState.WaitingForPlayer)
             {
                 controllable = true;
             }

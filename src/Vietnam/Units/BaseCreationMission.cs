@@ -3,6 +3,7 @@ using JsonFx.Json;
 using Vietnam.AI;
 using Vietnam.Effects;
 using Vietnam.GameSystems;
+using Vietnam.Terrain;
 using Vietnam.UI;
 
 namespace Vietnam.Units

@@ -75,7 +75,7 @@ namespace Vietnam.Units
 
                     // Without stacking every unit stays shown, since only one should occupy the
                     // tile.
-                    if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Normal || AllowStacking == false)
+                    if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Idle || AllowStacking == false)
                     {
                         UsaUnit.ShowFromBuilding();
                     }
@@ -94,7 +94,7 @@ namespace Vietnam.Units
                     if (UsaUnit.CanActThisTurn())
                         ++FriendlyUnitsNotActive;
 
-                    if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Normal || AllowStacking == false)
+                    if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Idle || AllowStacking == false)
                     {
                         UsaUnit.ShowFromBuilding();
                     }
@@ -113,7 +113,7 @@ namespace Vietnam.Units
                     if (UsaUnit.CanActThisTurn())
                         ++FriendlyUnitsNotActive;
 
-                    if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Normal || AllowStacking == false)
+                    if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Idle || AllowStacking == false)
                     {
                         UsaUnit.ShowFromBuilding();
                     }

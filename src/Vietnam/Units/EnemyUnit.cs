@@ -315,7 +315,7 @@ namespace Vietnam.Units
                 return false;
             }
 
-            if (State != UnitState.Normal)
+            if (State != UnitState.Idle)
             {
                 return false;
             }
@@ -600,7 +600,7 @@ namespace Vietnam.Units
                     NewTargetTile = TargetTile + NewTargetTile;
 
                     if (MapManager.Instance.IsPointOnPlayableMap(NewTargetTile) &&
-                        MapManager.Instance.CanUnitEnterTile(this, MapManager.Instance.Grid[NewTargetTile]))
+                        MapManager.Instance.CanUnitEnterTile(this, MapManager.Instance.Grid[NewTargetTile], false))
                     {
                         TargetTile = NewTargetTile;
                     }
@@ -610,7 +610,7 @@ namespace Vietnam.Units
                 {
                     // Flight spends no movement points.
                     MovingForFree = true;
-                    CurrentMission = new FleeMission(this, TargetTile);
+                    CurrentMission = new FleeMission(this, TargetTile, false);
                     ResumeMission();
                 }
             }
@@ -684,7 +684,7 @@ namespace Vietnam.Units
 
         public void DoNVABaseMission(PointyHexPoint Target, Village Village)
         {
-            MoveMission MoveMission = new MoveMission(this, Target);
+            MoveMission MoveMission = new MoveMission(this, Target, false);
             BaseCreationMission BaseMission = new BaseCreationMission(this, Village);
             PrimeDirective = CurrentMission = new CombinedMission(this, new UnitMission[] { MoveMission, BaseMission });
         }

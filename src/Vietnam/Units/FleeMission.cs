@@ -1,7 +1,6 @@
 using Gamelogic.Grids;
 using Vietnam.AI;
 using Vietnam.GameSystems;
-using Vietnam.Visual;
 
 namespace Vietnam.Units
 {

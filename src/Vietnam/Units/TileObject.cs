@@ -94,7 +94,7 @@ namespace Vietnam.Units
         public bool Shrouded
         {
             // Objects with no containing tile are never treated as shrouded.
-            get { if (ContainingTile != null) return ContainingTile.Overlays[MapTileOverlay.Shroud].OverlayActive; return false;  }
+            get { if (ContainingTile != null) return ContainingTile.Overlays[(int)OverlayType.Fog].OverlayActive; return false;  }
         }
 
         //Initializes the object when the object is spawned - this involves basic setup work as well
@@ -111,7 +111,7 @@ namespace Vietnam.Units
                 OnAddedToTile();
 
                 transform.position = StartTile.transform.position;
-                UpdateForVisibility(!StartTile.Overlays[MapTileOverlay.Shroud].OverlayActive);
+                UpdateForVisibility(!StartTile.Overlays[(int)OverlayType.Fog].OverlayActive);
             }
         }
 

@@ -273,11 +273,11 @@ namespace Vietnam.Units {
 
         protected virtual bool CanSupply(USAUnit USUnit, bool Ammunition) {
             if (Ammunition) {
-                // Ammunition goes only to artillery, and supplies only to Normal or Engineers
+                // Ammunition goes only to artillery, and supplies only to Infantry or Engineers
                 // units. Either way the APC must not be carrying a unit.
                 return USUnit != null && USUnit.ResupplyBehaviour == UnitResupplyMode.Artillery && CarriedUnit == null;
             }
-            return USUnit != null && (USUnit.ResupplyBehaviour == UnitResupplyMode.Normal || USUnit.ResupplyBehaviour == UnitResupplyMode.Engineers) && CarriedUnit == null;
+            return USUnit != null && (USUnit.ResupplyBehaviour == UnitResupplyMode.Infantry || USUnit.ResupplyBehaviour == UnitResupplyMode.Engineers) && CarriedUnit == null;
         }
 
         public void CarrySupplies(bool Ammunition) {
@@ -329,7 +329,7 @@ namespace Vietnam.Units {
                     USAUnit USUnit = UnitToSupply.ContainingTile.ContainedUnits[i] as USAUnit;
 
                     if (USUnit != null) {
-                        if (USUnit.ResupplyBehaviour == UnitResupplyMode.Normal || USUnit.ResupplyBehaviour == UnitResupplyMode.Engineers) {
+                        if (USUnit.ResupplyBehaviour == UnitResupplyMode.Infantry || USUnit.ResupplyBehaviour == UnitResupplyMode.Engineers) {
                             USUnit.Resupply(true, false);
                         }
                     }

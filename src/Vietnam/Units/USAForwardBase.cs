@@ -87,7 +87,7 @@ namespace Vietnam.Units
 
                     // The new unit is auto-selected only when it can act and the game is not
                     // waiting for autoplay.
-                    if(unit!=null && unit.State == UnitState.Ready && controller.State != GameState.WaitingForAutoplay)
+                    if(unit!=null && unit.State == UnitState.Idle && controller.State != GameState.WaitingForAutoplay)
                         controller.SelectObject(unit);
 
                     // The unit is added even if SpawnUnit returned null, in which case the handler

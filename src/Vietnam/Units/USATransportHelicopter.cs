@@ -211,10 +211,10 @@ namespace Vietnam.Units
                 case PopupOptions.DropOff:
                     if (CarriedUnit != null && MapManager.Instance.CanUnitEnterTile(CarriedUnit, Tile, true))
                     {
-                        // The drop zone is rejected when a trench or tree line is present without
-                        // forest. Villages, rocks and rice paddies also block it.
-                        if (!((Tile.Overlays[(int)OverlayType.Trench].OverlayActive || Tile.Overlays[(int)OverlayType.TreeLine].OverlayActive) &&
-                            !Tile.Overlays[(int)OverlayType.Forest].OverlayActive))
+                        // The drop zone is rejected when a river or jungle is present without a
+                        // road. Villages, rocks and rice paddies also block it.
+                        if (!((Tile.Overlays[(int)OverlayType.River].OverlayActive || Tile.Overlays[(int)OverlayType.Jungle].OverlayActive) &&
+                            !Tile.Overlays[(int)OverlayType.Road].OverlayActive))
                         {
                             //No villages or rocks or rice paddies!
                             if (!(Tile.ContainedBuilding is Village || Tile.Rocks != null || Tile.Rice != null))
@@ -226,8 +226,8 @@ namespace Vietnam.Units
                 case PopupOptions.Pickup:
                     // Pickup uses the same landing-ground rules as DropOff, and also needs at
                     // least one unit here that CanCarry accepts.
-                    if (!((Tile.Overlays[(int)OverlayType.Trench].OverlayActive || Tile.Overlays[(int)OverlayType.TreeLine].OverlayActive) &&
-                            !Tile.Overlays[(int)OverlayType.Forest].OverlayActive) &&
+                    if (!((Tile.Overlays[(int)OverlayType.River].OverlayActive || Tile.Overlays[(int)OverlayType.Jungle].OverlayActive) &&
+                            !Tile.Overlays[(int)OverlayType.Road].OverlayActive) &&
                         !(Tile.ContainedBuilding is Village || Tile.Rocks != null || Tile.Rice != null))
                     {
                         if (GetInteractionUnits(Tile, Action).GetEnumerator().MoveNext())
@@ -316,7 +316,7 @@ namespace Vietnam.Units
                 return USUnit != null && USUnit.ResupplyBehaviour == UnitResupplyMode.Artillery && CarriedUnit == null;
 
             return USUnit != null &&
-                (USUnit.ResupplyBehaviour == UnitResupplyMode.Regular || USUnit.ResupplyBehaviour == UnitResupplyMode.Engineers) &&
+                (USUnit.ResupplyBehaviour == UnitResupplyMode.Infantry || USUnit.ResupplyBehaviour == UnitResupplyMode.Engineers) &&
                 CarriedUnit == null;
         }
 
@@ -394,7 +394,7 @@ namespace Vietnam.Units
                     var targetUnit = UnitToSupply.ContainingTile.ContainedUnits[i] as USAUnit;
                     if (targetUnit != null)
                     {
-                        if (targetUnit.ResupplyBehaviour == UnitResupplyMode.Regular ||
+                        if (targetUnit.ResupplyBehaviour == UnitResupplyMode.Infantry ||
                             targetUnit.ResupplyBehaviour == UnitResupplyMode.Engineers)
                         {
                             targetUnit.Resupply(true, false);

@@ -47,7 +47,7 @@ namespace Vietnam.Units
         [SerializeField]
         private UI.UICargoTypes CargoIcon = UI.UICargoTypes.Infantry;
         [SerializeField]
-        private UI.UICargoTypes WoundedCargoIcon = UI.UICargoTypes.InfantryWounded;
+        private UI.UICargoTypes WoundedCargoIcon = UI.UICargoTypes.WoundedInfantry;
 
         #endregion
 
@@ -289,13 +289,13 @@ namespace Vietnam.Units
                 {
                     // A FullWithArtillery building fully refills every unit type. A Full building
                     // refills everything except artillery, and a Partial building adds one supply,
-                    // but only to units whose mode is Supply.
+                    // but only to units whose mode is Infantry.
                     if ((currenttile.Resupply == BuildingResupplyMode.FullWithArtillery) ||
                        ((currenttile.Resupply == BuildingResupplyMode.Full) && (ResupplyBehaviour != UnitResupplyMode.Artillery)))
                     {
                         Resupply(true, false);
                     }
-                    if ((currenttile.Resupply == BuildingResupplyMode.Partial) && (ResupplyBehaviour == UnitResupplyMode.Supply))
+                    if ((currenttile.Resupply == BuildingResupplyMode.Partial) && (ResupplyBehaviour == UnitResupplyMode.Infantry))
                     {
                         Resupply(false, false);
                     }
@@ -393,7 +393,7 @@ namespace Vietnam.Units
                 {
                     if (!NoEffect && EffectsManager.InstanceExists)
                     {
-                        if ((ResupplyBehaviour == UnitResupplyMode.Engineers) || (ResupplyBehaviour == UnitResupplyMode.Supply))
+                        if ((ResupplyBehaviour == UnitResupplyMode.Engineers) || (ResupplyBehaviour == UnitResupplyMode.Infantry))
                         {
                             EffectsManager.Instance.Emit("Supply", transform.position);
                         }
@@ -644,7 +644,7 @@ namespace Vietnam.Units
                         }
                     }
                     // Update infantry stats vs. VC
-                    else if (Enemy != null && Enemy.SubFaction == SubFaction.VC)
+                    else if (Enemy != null && Enemy.SubFaction == SubFaction.Vietcong)
                     {
                         if (Info.Victorious)
                         {

@@ -1,6 +1,4 @@
 using Gamelogic.Grids;
-using Gamelogic.Extensions;
-using Vietnam.Building;
 using Vietnam.GameSystems;
 using Vietnam.Terrain;
 using Vietnam.UI;

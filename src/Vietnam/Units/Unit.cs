@@ -5,7 +5,6 @@ using System.Linq;
 using Gamelogic.Grids;
 using Vietnam.Audio;
 using Vietnam.Effects;
-using Vietnam.Combat;
 using Vietnam.Terrain;
 using Vietnam.GameSystems;
 using Vietnam.UI;
@@ -498,7 +497,7 @@ namespace Vietnam.Units
 			bool Victory = UnityEngine.Random.value < CombatChance;
 			// During an active tutorial the player's engagements always succeed, whatever the
 			// rolled chance.
-			if (GameController.InstanceExists && GameController.Instance.TutorialState != TutorialState.Finished && GameController.Instance.TutorialState != TutorialState.NotStarted)
+			if (GameController.InstanceExists && GameController.Instance.TutorialState != TutorialState.Finished && GameController.Instance.TutorialState != TutorialState.None)
 				Victory = true;
 
 			PointyHexPoint TileEdgeToStandOn;

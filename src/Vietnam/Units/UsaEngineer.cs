@@ -155,10 +155,10 @@ namespace Vietnam.Units
                         return InteractionType.CannotInteract;
                 case PopupOptions.ConstructForwardBase:
                 case PopupOptions.ConstructFireBase:
-                    // Both base types need an empty tile with no fortification, jungle, rocks or
+                    // Both base types need an empty tile with no river, jungle, rocks or
                     // rice.
                     if (Tile.ContainedBuilding != null ||
-                        Tile.Overlays[(int)OverlayType.Fortified].OverlayActive ||
+                        Tile.Overlays[(int)OverlayType.River].OverlayActive ||
                         Tile.Overlays[(int)OverlayType.Jungle].OverlayActive ||
                         Tile.Rocks != null ||
                         Tile.Rice != null)
@@ -198,9 +198,9 @@ namespace Vietnam.Units
                     {
                         var mapManager = Singleton<MapManager>.Instance;
                         var gridObject = mapManager.Grid;
-                        // If this tile is fortified, every connecting neighbour must be checked
-                        // for fortification, so the loop cannot stop at the first match.
-                        var otherTileFortified = Tile.Overlays[(int)OverlayType.Fortified].OverlayActive;
+                        // If this tile has a river, every connecting neighbour must be checked
+                        // for a river, so the loop cannot stop at the first match.
+                        var otherTileFortified = Tile.Overlays[(int)OverlayType.River].OverlayActive;
                         var foundPlayableNeighbour = false;
 
                         foreach (var neighbour in Tile.Position.GetNeighbors())
@@ -217,13 +217,13 @@ namespace Vietnam.Units
                             {
                                 foundPlayableNeighbour = true;
 
-                                // If this tile is not fortified, one road or building neighbour is
+                                // If this tile has no river, one road or building neighbour is
                                 // enough and the search can end early.
                                 if (!otherTileFortified)
                                     break;
-                                else if (neighbourTile.Overlays[(int)OverlayType.Fortified].OverlayActive)
+                                else if (neighbourTile.Overlays[(int)OverlayType.River].OverlayActive)
                                 {
-                                    // Both ourselves and our neighbour tiles are fortified.
+                                    // Both ourselves and our neighbour tiles have a river.
                                     // It's not possible to link this tile in without causing an overlap.
                                     return InteractionType.CannotInteract;
                                 }

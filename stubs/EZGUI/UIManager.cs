@@ -1,0 +1,58 @@
+// Replacement for the UI kit: the input manager; it reports whether the last pointer event hit a control and whether input is locked.
+using UnityEngine;
+
+public class UIManager : MonoBehaviour
+{
+    public static UIManager instance { get; private set; }
+
+    /// <summary>
+    /// True while input is locked (LockInput .. UnlockInput).
+    /// </summary>
+    public bool blockInput;
+
+    /// <summary>
+    /// The control that has the keyboard focus, if any.
+    /// </summary>
+    public IUIObject FocusObject { get; set; }
+
+    // The last pointer event was a tap on a control.
+    private bool pointerHitUI;
+
+    public bool DidAnyPointerHitUI()
+    {
+        // A mouse button going down or up through Input is a pointer event that hit no control.
+        return pointerHitUI && !MouseButtonChanged();
+    }
+
+    public void LockInput()
+    {
+        blockInput = true;
+    }
+
+    public void UnlockInput()
+    {
+        blockInput = false;
+    }
+
+    // Called by a control on a tap.
+    internal void RecordPointerHit()
+    {
+        pointerHitUI = true;
+    }
+
+    private static bool MouseButtonChanged()
+    {
+        return Input.GetMouseButtonDown(0) || Input.GetMouseButtonUp(0) ||
+            Input.GetMouseButtonDown(1) || Input.GetMouseButtonUp(1);
+    }
+
+    private void Awake()
+    {
+        instance = this;
+    }
+
+    private void Update()
+    {
+        if (MouseButtonChanged()) pointerHitUI = false;
+    }
+}
