@@ -22,7 +22,7 @@ namespace VietnamHost
         public static void FillAll(IEnumerable<GameObject> roots)
         {
             List<Component> scene = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToList();
-            foreach (Component c in scene)
+            foreach (Component c in scene.ToList())
                 Fill(c, 0, scene);
         }
 
