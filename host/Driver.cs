@@ -20,6 +20,8 @@ namespace VietnamHost
         public static void Start()
         {
             Scenes.RegisterAll();
+            // The pointer rests mid-screen (not in a corner, where the game's camera pans) until a command moves it.
+            Engine.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0));
             Application.LoadLevel(Scenes.Splash);
             RunUntilIdle();
         }

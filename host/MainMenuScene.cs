@@ -41,7 +41,6 @@ namespace VietnamHost
 
             menu.PCMain = MenuKit.Group(menu.gameObject, "PCMain");
             MenuKit.Button(menu.PCMain, "NewGame", "NEW GAME", menu, "NewGame");
-            MenuKit.Button(menu.PCMain, "Resume", "RESUME", menu, "Resume");
             MenuKit.Button(menu.PCMain, "LoadGame", "LOAD GAME", menu, "LoadGame");
             MenuKit.Button(menu.PCMain, "Tutorial", "TUTORIAL", menu, "TutorialPage");
             MenuKit.Button(menu.PCMain, "Help", "HOW TO PLAY", menu, "Help");
@@ -49,6 +48,10 @@ namespace VietnamHost
             MenuKit.Button(menu.PCMain, "Uniform", "UNIFORM", menu, "Uniform");
             MenuKit.Button(menu.PCMain, "Manual", "MANUAL", menu, "Manual");
             MenuKit.Button(menu.PCMain, "Quit", "QUIT", menu, "Quit");
+
+            // Resume (continue the last game) sits in the mobile group, which the menu hides on the PC.
+            menu.MobileContinueMain = MenuKit.Group(menu.gameObject, "MobileContinueMain");
+            MenuKit.Button(menu.MobileContinueMain, "Resume", "RESUME", menu, "Resume");
 
             menu.PCTutorialGroup = MenuKit.Group(menu.gameObject, "PCTutorialGroup");
             MenuKit.Button(menu.PCTutorialGroup, "Training", "TRAINING", menu, "Training");

@@ -249,6 +249,20 @@ namespace UnityEngine
             Console.WriteLine(line);
         }
 
+        // An exception thrown by a script, logged as the engine does, without the frames of the reflection call.
+        private static void LogException(Exception e)
+        {
+            List<string> lines = new List<string>();
+            foreach (string line in e.ToString().Split('\n'))
+            {
+                if (!line.Contains("System.Reflection.") && !line.Contains("InvokeStub_"))
+                {
+                    lines.Add(line.TrimEnd('\r'));
+                }
+            }
+            Debug.LogError(string.Join("\n", lines));
+        }
+
         internal static void LoadLevel(string name)
         {
             if (name == null || !scenes.ContainsKey(name))
@@ -281,7 +295,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogError(e);
+                LogException(e);
             }
         }
 
@@ -373,7 +387,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Debug.LogError(e.InnerException ?? e);
+                LogException(e.InnerException ?? e);
             }
         }
 
@@ -598,7 +612,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogError(e);
+                LogException(e);
                 more = false;
             }
             if (!more)
@@ -759,7 +773,7 @@ namespace UnityEngine
                     if (!all)
                     {
                         bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), true);
-                        if (!serialized || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || !IsSerializable(f.FieldType))
+                        if (!serialized || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || !IsSerializable(f.FieldType))
                         {
                             continue;
                         }
@@ -864,7 +878,7 @@ namespace UnityEngine
             {
                 return true;
             }
-            return (type.Attributes & TypeAttributes.Serializable) != 0;
+            return type.IsDefined(typeof(SerializableAttribute), false);
         }
 
         private sealed class ReferenceComparer : IEqualityComparer<Object>

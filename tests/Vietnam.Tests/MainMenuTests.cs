@@ -4,7 +4,6 @@ using System.Linq;
 using JsonFx.Json;
 using UnityEngine;
 using Vietnam.GameSystems;
-using Vietnam.Helpers;
 using Vietnam.UI;
 using VietnamHost;
 using Xunit;
@@ -90,14 +89,15 @@ namespace Vietnam.Tests
             Assert.Equal("ELITE", Text("Difficulty"));
             Assert.Equal("295", Text("DifficultyScore"));
 
-            GameSettings made = Active<GameModeSelect>().GetGameSettings();
             Run("click MainMenu.StartClick");
-            Assert.Equal("GameScene", LoadingManager.SceneToLoad);
-            Assert.Contains(Engine.LogLines, l => l.Contains("GameScene"));
-            Assert.Equal(GameSettings.GameMode.Custom, made.Mode);
-            Assert.Equal(GameSettings.AISetting.Elite, made.AI);
-            Assert.Equal(GameSettings.WeatherSettings.Torrential, made.Weather);
-            Assert.Equal(10000, made.StartingMoney);
+            Assert.Equal("GameScene", Application.loadedLevelName);
+            GameSettings started = GameController.Instance.GameSettings;
+            Assert.Equal(GameSettings.GameMode.Custom, started.Mode);
+            Assert.Equal(GameSettings.AISetting.Elite, started.AI);
+            Assert.Equal(GameSettings.WeatherSettings.Torrential, started.Weather);
+            Assert.Equal(GameSettings.JungleSettings.Dense, started.Jungle);
+            Assert.Equal(10000, started.StartingMoney);
+            Assert.Equal(45, started.GameLength);
         }
 
         [Fact]
@@ -115,9 +115,9 @@ namespace Vietnam.Tests
             Run("press GameDurationRight");
             Assert.Equal("45", Text("GameDuration"));
 
-            Run("press StartingPPLeft");
-            Assert.Equal("10000", Text("StartingPP"));
-            Assert.Equal(10000, Active<GameModeSelect>().GetGameSettings().StartingMoney);
+            Run("press DifficultyLeft");
+            Assert.Equal("ELITE", Text("Difficulty"));
+            Assert.Equal("220", Text("DifficultyScore"));
 
             Run("press GameModeBack");
             Assert.True(Find("PCMain").activeInHierarchy);
@@ -180,7 +180,7 @@ namespace Vietnam.Tests
             Run("key RightArrow");
             Run("key RightArrow");
             Assert.True(Find("ChapterSelectRoot").activeInHierarchy);
-            Assert.Empty(Driver.ActiveComponents<UIStateToggleBtn>().Where(d => d.name == "Dot(Clone)"));
+            Assert.DoesNotContain(Driver.ActiveComponents<UIStateToggleBtn>(), d => d.name == "Dot(Clone)");
 
             Run("press HelpClose");
             Assert.False(Find("HowToPlay").activeInHierarchy);
@@ -214,13 +214,19 @@ namespace Vietnam.Tests
             WriteSave("game1.sav", "Other", DateTime.Now);
             Load("MainMenu");
             Run("click MainMenu.Resume");
-            Assert.NotEqual("GameScene", LoadingManager.SceneToLoad);
-            Assert.Contains(Engine.LogLines, l => l.Contains("game.sav"));
+            Assert.Equal("MainMenu", Application.loadedLevelName);
+            Assert.Contains(Engine.LogLines, l => l.Contains("FileNotFoundException") && l.Contains("game.sav"));
 
+            // A game played and saved under the name the code resumes.
             Restart();
-            WriteSave("game.sav", "Resumed", DateTime.Now);
+            Run("click MainMenu.NewGame");
+            Run("press Veteran");
+            Run("press Start");
+            Restart();
+            File.Copy(Path.Combine(DataPath, "saves", "auto.sav"), Path.Combine(DataPath, "saves", "game.sav"));
             Run("click MainMenu.Resume");
-            Assert.Equal("GameScene", LoadingManager.SceneToLoad);
+            Assert.Equal("GameScene", Application.loadedLevelName);
+            Assert.Equal(GameSettings.GameMode.Veteran, GameController.Instance.GameMode);
         }
 
         [Fact]

@@ -1,0 +1,252 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Gamelogic.Grids;
+using UnityEngine;
+using Vietnam.AI;
+using Vietnam.GameSystems;
+using Vietnam.Terrain;
+using Vietnam.UI;
+using Vietnam.Units;
+using VietnamHost;
+using Xunit;
+
+namespace Vietnam.Tests
+{
+    public class GameSceneTests : GameTest
+    {
+        private static MapManager Map => MapManager.Instance;
+
+        private static IEnumerable<MapTile> PlayableTiles()
+        {
+            for (int x = 0; x < Map.PlayableMapWidth; x++)
+                for (int y = 0; y < Map.PlayableMapHeight; y++)
+                    yield return Map.Grid[Map.RectToHexSpace(x, y)];
+        }
+
+        private static bool Has(MapTile tile, OverlayType overlay) => tile.Overlays[(int)overlay].OverlayActive;
+
+        /// <summary>The map's terrain, villages and base, one character a tile.</summary>
+        private static string MapText(GameController game)
+        {
+            StringBuilder text = new StringBuilder();
+            foreach (MapTile tile in PlayableTiles())
+                text.Append(tile.ContainedBuilding is Village ? 'V' : tile.ContainedBuilding != null ? 'B' : Has(tile, OverlayType.River) ? '~'
+                    : Has(tile, OverlayType.Road) ? '=' : tile.Rice != null ? 'r' : tile.Rocks != null ? 'o' : Has(tile, OverlayType.Jungle) ? 'J' : '.');
+            return text.ToString();
+        }
+
+        private static void Tap(MapTile tile) => Driver.Click(Driver.ScreenPointOf(tile.transform.position), 0);
+
+        private static void Hover(MapTile tile) => Driver.MoveTo(Driver.ScreenPointOf(tile.transform.position));
+
+        /// <summary>Closes the CIA map and pans to the main base, where the units start.</summary>
+        private static GameController StartAtBase()
+        {
+            GameController game = NewGame.Start();
+            Run("key M");
+            Run("key Home");
+            return game;
+        }
+
+        [Fact]
+        public void NewGameBuildsTheMapSpawnsTheUnitsAndStartsTurnOne()
+        {
+            GameController game = NewGame.Start();
+
+            Assert.Equal("GameScene", Application.loadedLevelName);
+            Assert.Equal(1, game.TurnNumber);
+            Assert.Equal(GameState.WaitingForPlayer, game.State);
+            List<MapTile> tiles = PlayableTiles().ToList();
+            Assert.Equal(Scenes.GameGridWidth * Scenes.GameGridHeight, tiles.Count);
+            Assert.Contains(tiles, t => Has(t, OverlayType.River));
+            Assert.Contains(tiles, t => Has(t, OverlayType.Jungle));
+            Assert.Contains(tiles, t => Has(t, OverlayType.Road));
+            Assert.Contains(Map.Grid, p => Map.Grid[p].Rocks != null);
+            Assert.Equal(8, game.Villages.Count);
+            MapTile baseTile = game.USABase.ContainingTile;
+            Assert.False(Has(baseTile, OverlayType.Jungle));
+
+            // The fixed starting units, on the base; the money is untouched.
+            Assert.Equal(game.StartingUnits, game.PlayerUnits.Select(u => u.SaveData.ObjectType));
+            Assert.All(game.PlayerUnits, u => Assert.Same(baseTile, u.ContainingTile));
+            Assert.Equal(12500, game.Money);
+
+            // Fog beyond the units' sight, none on the base; tunnels placed.
+            Assert.False(Has(baseTile, OverlayType.Fog));
+            Assert.True(tiles.Where(t => t.Position.DistanceFrom(baseTile.Position) > 3).All(t => Has(t, OverlayType.Fog)));
+            Assert.Contains(tiles, t => AIController.Instance.TileHasTunnel(t));
+
+            Assert.Equal("12 500", GameUI.Instance.MoneyLabel.Text);
+            Assert.Equal("50", GameUI.Instance.HeartsAndMindsScoreLabel.Text);
+            Assert.True(File.Exists(Path.Combine(DataPath, "saves", "auto.sav")));
+            Assert.True(GameUI.Instance.CIAMapMode);
+        }
+
+        [Fact]
+        public void RandomStartingUnitsArePaidForOutOfTheFixedOnesMoney()
+        {
+            GameSettings settings = NewGame.Normal();
+            settings.StartupConfig = GameSettings.StartingUnits.Random;
+            GameController game = NewGame.Start(settings);
+
+            int refund = game.StartingUnits.Sum(t => game.GetUnitBaseCost(t));
+            int spent = game.PlayerUnits.Sum(u => game.GetUnitBaseCost(u.SaveData.ObjectType));
+            Assert.Equal(12500 + refund - spent, game.Money);
+            Assert.True(game.Money >= game.MinRemainingMoney);
+            Assert.Contains(game.PlayerUnits, u => u.SaveData.ObjectType == SavableObjectType.Infantry);
+        }
+
+        [Fact]
+        public void TheSameSeedGivesTheSameMap()
+        {
+            string first = MapText(NewGame.Start(seed: 7));
+            string again = MapText(NewGame.Start(seed: 7));
+            string other = MapText(NewGame.Start(seed: 8));
+
+            Assert.Equal(first, again);
+            Assert.NotEqual(first, other);
+        }
+
+        [Fact]
+        public void LookShowsTheCIAMapThenTheHudWithACountdown()
+        {
+            GameController game = NewGame.Start();
+
+            string map = Driver.Look();
+            Assert.Contains("TurnNumber: 1 (45)", map);
+            Assert.Contains("GameMode: Normal", map);
+            Assert.Contains("HMScore: 50", map);
+            Assert.Contains("VCUnits: 0", map);
+            Assert.Contains("USKills: 0", map);
+            Assert.DoesNotContain("MoneyLabel", map);
+            // The graph: the starting value and the current one, halfway up the 40..60 band.
+            Vector3[] graph = (Vector3[])typeof(LineRenderer).GetField("m_Positions", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(GameUI.Instance.CIAMap.HeartsAndMindsLine);
+            Assert.Equal(new[] { 0.5f, 0.5f }, graph.Select(p => p.y));
+
+            Run("key M");
+            Run("key Home");
+            Run("key Alpha2");
+            Run("tap USABase(Clone)");
+            Run("wait 2");
+            string hud = Driver.Look();
+            Assert.Contains("MoneyLabel: 12 000", hud);
+            Assert.Contains("HeartsAndMindsScoreLabel: 50", hud);
+            Assert.Contains("[AirSupplyButton] \"1\" (disabled)", hud);
+            Assert.DoesNotContain("TurnNumber", hud);
+        }
+
+        [Fact]
+        public void TappingTheBaseListsItsUnitsAndAChosenOneIsSelectedUntilARightClick()
+        {
+            GameController game = StartAtBase();
+
+            Run("tap USABase(Clone)");
+            Assert.True(GameUI.Instance.SelectionMenu.gameObject.activeSelf);
+            Assert.Equal(6, GameUI.Instance.SelectionMenu.ScrollList.GetComponentsInChildren<SelectionMenuItem>().Length);
+            Run("press 2nd Infantry");
+
+            USAUnit infantry = game.PlayerUnits.Single(u => u.CustomName == "2nd Infantry");
+            Assert.Same(infantry, game.SelectedObject);
+            Assert.Equal(PopupOptions.Move, GameUI.Instance.State);
+            Assert.Contains("[Attack]", Driver.Look());
+            List<MapTile> range = PlayableTiles().Where(t => Has(t, OverlayType.MoveRange)).ToList();
+            Assert.NotEmpty(range);
+            Assert.Equal(infantry.MovementRange, range.Max(t => t.Position.DistanceFrom(infantry.ContainingTile.Position)));
+
+            Run("key PageDown");
+            Assert.NotSame(infantry, game.SelectedObject);
+            Assert.IsAssignableFrom<USAUnit>(game.SelectedObject);
+
+            Run("rclick");
+            Assert.Null(game.SelectedObject);
+            Assert.DoesNotContain("[Attack]", Driver.Look());
+            Assert.DoesNotContain(PlayableTiles(), t => Has(t, OverlayType.MoveRange));
+
+            Run("tap USABase(Clone)");
+            Run("key Escape");
+            Assert.False(GameUI.Instance.SelectionMenu.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void HoveringShowsThePathWithTurnCountersAndTheHitChanceAndDetailsRenameTheUnit()
+        {
+            GameController game = StartAtBase();
+            Run("key PageDown");
+            USAUnit infantry = (USAUnit)game.SelectedObject;
+            MapTile baseTile = infantry.ContainingTile;
+
+            // A clear tile four steps away: the moves run out at the second step.
+            MapTile far = PlayableTiles().First(t => t.Position.DistanceFrom(baseTile.Position) == 4
+                && Map.GetPath(infantry, t.Position, false)?.Count == 5
+                && Map.GetPath(infantry, t.Position, false).Skip(1).All(p => Map.GetMovementCost(infantry, p, p) == 3));
+            Hover(far);
+            Assert.Equal(5, PlayableTiles().Count(t => Has(t, OverlayType.Path)));
+            Assert.Contains("TurnCounterLabel: 1", Driver.Look());
+
+            // An enemy on a clear tile next to the base: 4, and 1 for the rangers' spotting, against 3.
+            MapTile next = baseTile.Position.GetNeighbors().Select(p => Map.Grid[p]).First(t => !Has(t, OverlayType.Road)
+                && !Has(t, OverlayType.River) && !Has(t, OverlayType.Jungle) && t.Rice == null && t.Rocks == null && t.ContainedBuilding == null);
+            EnemyUnit enemy = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, next.Position);
+            enemy.OnDetect(false);
+            Driver.RunUntilIdle();
+            Hover(next);
+            UnitHoverInfo hover = GameUI.Instance.HoverInfo;
+            Assert.True(hover.gameObject.activeSelf);
+            Assert.Equal("62", hover.AttackChanceWidget.AttackChanceLabel.Text);
+            Assert.True(hover.AttackChanceWidget.Spotting.activeSelf);
+
+            Run("key I");
+            Assert.Contains("NameLabel: INFANTRY", Driver.Look());
+            Run("type CustomNameField Tigers");
+            Assert.Equal("Tigers", infantry.CustomName);
+        }
+
+        [Fact]
+        public void TheCameraPansWithKeysAndTheEdgeZoomsWithTheWheelAndFollowsAMovingUnit()
+        {
+            GameController game = StartAtBase();
+            CameraController camera = CameraController.Instance;
+
+            Vector3 before = camera.LookPosition;
+            Run("key RightArrow");
+            Assert.True(camera.LookPosition.x > before.x);
+            before = camera.LookPosition;
+            Run("move 0 360");
+            Run("move 640 360");
+            Assert.True(camera.LookPosition.x < before.x - 1f);
+            float zoom = camera.ZoomDist;
+            Run("scroll 0.5");
+            Assert.True(camera.ZoomDist < zoom);
+
+            Run("key Home");
+            Run("key PageDown");
+            USAUnit unit = (USAUnit)game.SelectedObject;
+            MapTile target = PlayableTiles().First(t => t.Position.DistanceFrom(unit.ContainingTile.Position) == 2
+                && Map.GetPath(unit, t.Position, false)?.Count == 3 && !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River));
+            Tap(target);
+            Assert.Same(target, unit.ContainingTile);
+            Assert.Equal(unit.transform.position.x, camera.LookPosition.x, 2);
+            Assert.Equal(unit.transform.position.z, camera.LookPosition.z, 2);
+        }
+
+        [Fact]
+        public void TestHexGridFillsARandomGridAndSpaceMakesANewOne()
+        {
+            Load("TestHexGrid");
+            MapTile[] first = Engine.AllGameObjects.Select(g => g.GetComponent<MapTile>()).Where(t => t != null).ToArray();
+            Assert.Equal((12 + 10) * (8 + 12), first.Length);
+            Assert.All(first, t => Assert.NotEmpty(t.VisualTiles));
+            string layout = string.Join(",", first.Select(t => t.VisualTiles.Count));
+
+            Run("key Space");
+            MapTile[] second = Engine.AllGameObjects.Select(g => g.GetComponent<MapTile>()).Where(t => t != null).ToArray();
+            Assert.Equal(first.Length, second.Length);
+            Assert.All(first, t => Assert.True(t == null));
+            Assert.NotEqual(layout, string.Join(",", second.Select(t => t.VisualTiles.Count)));
+        }
+    }
+}
