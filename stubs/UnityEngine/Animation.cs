@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animation, which holds its clips; clips last no time, so nothing is ever left playing.
+// Stand-in for the Unity engine: Animation, which holds its clips; a clip plays for its length (none, unless the host gave one).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,6 +10,8 @@ namespace UnityEngine
         [SerializeField]
         private AnimationCullingType m_CullingType = AnimationCullingType.AlwaysAnimate;
         private Dictionary<string, AnimationState> m_States;
+        private AnimationClip m_Playing;
+        private float m_PlayStart;
 
         public AnimationCullingType cullingType
         {
@@ -19,7 +21,7 @@ namespace UnityEngine
 
         public bool isPlaying
         {
-            get { return false; }
+            get { return m_Playing != null && Time.time - m_PlayStart < m_Playing.length; }
         }
 
         // The state of the clip of that name, or null.
@@ -55,7 +57,7 @@ namespace UnityEngine
             }
             if (clip.name != newName)
             {
-                clip = new AnimationClip { name = newName };
+                clip = new AnimationClip { name = newName, length = clip.length };
             }
             m_Clips.Add(clip);
         }
@@ -74,30 +76,39 @@ namespace UnityEngine
 
         public bool IsPlaying(string name)
         {
-            return false;
+            return isPlaying && m_Playing.name == name;
         }
 
-        // Plays the first clip; it ends at once. False when there is no clip.
+        // Plays the first clip for its length. False when there is no clip.
         public bool Play()
         {
             foreach (AnimationClip clip in m_Clips)
             {
                 if (clip != null)
                 {
-                    return true;
+                    return Start(clip);
                 }
             }
             return false;
         }
 
-        // Plays the named clip; it ends at once. False when there is no clip of that name.
+        // Plays the named clip for its length, in place of the one playing. False when there is no clip of that name.
         public bool Play(string animation)
         {
-            return GetClip(animation) != null;
+            AnimationClip clip = GetClip(animation);
+            return clip != null && Start(clip);
+        }
+
+        private bool Start(AnimationClip clip)
+        {
+            m_Playing = clip;
+            m_PlayStart = Time.time;
+            return true;
         }
 
         public void Stop()
         {
+            m_Playing = null;
         }
     }
 }

@@ -42,15 +42,6 @@ namespace Vietnam.Tests
 
         private static void Hover(MapTile tile) => Driver.MoveTo(Driver.ScreenPointOf(tile.transform.position));
 
-        /// <summary>Closes the CIA map and pans to the main base, where the units start.</summary>
-        private static GameController StartAtBase()
-        {
-            GameController game = NewGame.Start();
-            Run("key M");
-            Run("key Home");
-            return game;
-        }
-
         [Fact]
         public void NewGameBuildsTheMapSpawnsTheUnitsAndStartsTurnOne()
         {
@@ -111,6 +102,19 @@ namespace Vietnam.Tests
         }
 
         [Fact]
+        public void DenseJungleStartsTheRiverThreeRowsFurtherSouthOnTheSameSeed()
+        {
+            PointyHexPoint start = NewGame.Start(seed: 7).RiverPoints[0];
+            int normal = Map.HexToRectSpace(start).Y;
+            GameSettings dense = NewGame.Normal();
+            dense.Jungle = GameSettings.JungleSettings.Dense;
+            start = NewGame.Start(dense, seed: 7).RiverPoints[0];
+            int denser = Map.HexToRectSpace(start).Y;
+
+            Assert.Equal(normal - 3, denser);
+        }
+
+        [Fact]
         public void LookShowsTheCIAMapThenTheHudWithACountdown()
         {
             GameController game = NewGame.Start();
@@ -121,6 +125,7 @@ namespace Vietnam.Tests
             Assert.Contains("HMScore: 50", map);
             Assert.Contains("VCUnits: 0", map);
             Assert.Contains("USKills: 0", map);
+            Assert.Contains("SVFlag: SV", map);
             Assert.DoesNotContain("MoneyLabel", map);
             // The graph: the starting value and the current one, halfway up the 40..60 band.
             Vector3[] graph = (Vector3[])typeof(LineRenderer).GetField("m_Positions", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -135,6 +140,8 @@ namespace Vietnam.Tests
             string hud = Driver.Look();
             Assert.Contains("MoneyLabel: 12 000", hud);
             Assert.Contains("HeartsAndMindsScoreLabel: 50", hud);
+            Assert.Contains("SVFlag: SV", hud);
+            Assert.DoesNotContain("USFlag", hud);
             Assert.Contains("[AirSupplyButton] \"1\" (disabled)", hud);
             Assert.DoesNotContain("TurnNumber", hud);
         }
@@ -142,7 +149,7 @@ namespace Vietnam.Tests
         [Fact]
         public void TappingTheBaseListsItsUnitsAndAChosenOneIsSelectedUntilARightClick()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase();
 
             Run("tap USABase(Clone)");
             Assert.True(GameUI.Instance.SelectionMenu.gameObject.activeSelf);
@@ -174,15 +181,16 @@ namespace Vietnam.Tests
         [Fact]
         public void HoveringShowsThePathWithTurnCountersAndTheHitChanceAndDetailsRenameTheUnit()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase();
             Run("key PageDown");
             USAUnit infantry = (USAUnit)game.SelectedObject;
             MapTile baseTile = infantry.ContainingTile;
 
-            // A clear tile four steps away: the moves run out at the second step.
+            // A tile four steps away over open ground (3 a step): the 6 moves run out at the second step.
             MapTile far = PlayableTiles().First(t => t.Position.DistanceFrom(baseTile.Position) == 4
                 && Map.GetPath(infantry, t.Position, false)?.Count == 5
-                && Map.GetPath(infantry, t.Position, false).Skip(1).All(p => Map.GetMovementCost(infantry, p, p) == 3));
+                && Map.GetPath(infantry, t.Position, false).Skip(1).Select(p => Map.Grid[p])
+                    .All(step => !Has(step, OverlayType.Road) && !Has(step, OverlayType.Jungle) && !Has(step, OverlayType.River)));
             Hover(far);
             Assert.Equal(5, PlayableTiles().Count(t => Has(t, OverlayType.Path)));
             Assert.Contains("TurnCounterLabel: 1", Driver.Look());
@@ -208,7 +216,8 @@ namespace Vietnam.Tests
         [Fact]
         public void TheCameraPansWithKeysAndTheEdgeZoomsWithTheWheelAndFollowsAMovingUnit()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.Start();
+            Run("key M");
             CameraController camera = CameraController.Instance;
 
             Vector3 before = camera.LookPosition;
@@ -225,12 +234,16 @@ namespace Vietnam.Tests
             Run("key Home");
             Run("key PageDown");
             USAUnit unit = (USAUnit)game.SelectedObject;
-            MapTile target = PlayableTiles().First(t => t.Position.DistanceFrom(unit.ContainingTile.Position) == 2
-                && Map.GetPath(unit, t.Position, false)?.Count == 3 && !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River));
+            // Two rows north; the camera follows the unit as far as its bounds let it.
+            MapTile target = PlayableTiles().Where(t => t.Position.DistanceFrom(unit.ContainingTile.Position) == 2
+                && Map.GetPath(unit, t.Position, false)?.Count == 3 && !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River))
+                .OrderBy(t => -t.transform.position.z).First();
+            float startZ = camera.LookPosition.z;
             Tap(target);
             Assert.Same(target, unit.ContainingTile);
-            Assert.Equal(unit.transform.position.x, camera.LookPosition.x, 2);
+            Assert.True(unit.transform.position.z > startZ + 2f);
             Assert.Equal(unit.transform.position.z, camera.LookPosition.z, 2);
+            Assert.Equal(Mathf.Clamp(unit.transform.position.x, camera.LookBounds.xMin, camera.LookBounds.xMax), camera.LookPosition.x, 2);
         }
 
         [Fact]

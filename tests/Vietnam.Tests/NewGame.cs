@@ -43,5 +43,17 @@ namespace Vietnam.Tests
             Driver.RunUntilIdle();
             return GameController.Instance;
         }
+
+        /// <summary>
+        /// Starts a game as Start does, then closes the CIA map (M) and pans to the main base (Home),
+        /// where the units start, so that they are on screen for taps.
+        /// </summary>
+        public static GameController StartAtBase(GameSettings settings = null, int? seed = null)
+        {
+            GameController game = Start(settings, seed);
+            Driver.Execute("key M");
+            Driver.Execute("key Home");
+            return game;
+        }
     }
 }

@@ -1008,7 +1008,7 @@ namespace Vietnam.GameSystems
 			    GameData.Settings.AlternateDefeat = false;
 		    }
 		    
-			ObjectNameManager.Instance.InitializeFromSaveData(GameData.LevelSeed, GameData.NameData);
+			ObjectNameManager.Instance.Initialize(GameData.LevelSeed);
 
 			// The map is regenerated from the saved seed. This also spawns a fresh base and
 			// villages, which are destroyed below and replaced with the saved ones.
@@ -1024,6 +1024,7 @@ namespace Vietnam.GameSystems
             }
             
             Villages.Clear();
+			ObjectNameManager.Instance.InitializeFromSaveData(GameData.LevelSeed, GameData.NameData);
 			
 			// Rebuild object lists
 			SavablePrefabManager Prefabs = SavablePrefabManager.Instance;
@@ -3892,6 +3893,10 @@ namespace Vietnam.GameSystems
 						
                         NewVillage.SetStartingHM(GameData.Settings.StartingHM + Change);	
 						AverageDrift += Change;
+					}
+					else
+					{
+						NewVillage.SetStartingHM(GameData.Settings.StartingHM);
 					}
 
 					Villages.Add(NewVillage);

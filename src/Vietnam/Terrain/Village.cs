@@ -166,7 +166,7 @@ namespace Vietnam.Terrain
             if (IntelligenceCountdown <= 0)
             {
                 //Officially, our chance of getting intel is equal to our Hearts and Minds value.
-				if (Singleton<GameController>.InstanceExists && GameController.Instance.TutorialState == TutorialState.GatherIntel || UnityEngine.Random.value < HeartsAndMinds / 100f + ChanceModifier)
+				if (Singleton<GameController>.InstanceExists && GameController.Instance.TutorialState == TutorialState.GatherIntel || UnityEngine.Random.value < HeartsAndMinds / 100f * ChanceModifier)
 				{
                     GameController.Instance.GetIntelligence(ContainingTile.Position, IntelligenceType.Village);
 					UnityEngine.Debug.Log("Gathering intelligence from a village");

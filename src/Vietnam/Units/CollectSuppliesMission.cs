@@ -11,9 +11,9 @@ namespace Vietnam.Units
     public class CollectSuppliesMission : MoveThenActMission
     {
 		/// <summary>
-		/// Not marked JsonIgnore, so the choice of supply type is saved with the mission.
+		/// Public and not marked JsonIgnore, so the choice of supply type is saved with the mission.
 		/// </summary>
-		bool Ammunition;
+		public bool Ammunition;
 
 		public CollectSuppliesMission() { }
 

@@ -19,7 +19,7 @@ namespace Vietnam.Units
 		/// resets it.
 		/// </summary>
 		protected bool HasDoneMission;
-		protected bool NeedsFullMovementPoints;
+		public bool NeedsFullMovementPoints;
 
 		public MoveThenActMission()
 		{

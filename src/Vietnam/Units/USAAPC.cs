@@ -442,7 +442,7 @@ namespace Vietnam.Units {
             // When a move or fight ends on a friendly base or firebase, the passenger is unloaded
             // there automatically.
             if (OldState == UnitState.Moving || OldState == UnitState.Fighting) {
-                if (NewState == UnitState.OnMission) {
+                if (NewState == UnitState.Idle) {
                     Building BuildingOnTile = ContainingTile.ContainedBuilding;
                     if (CarriedUnit != null && BuildingOnTile != null) {
                         if (BuildingOnTile is USABase || BuildingOnTile is USAFirebase) {

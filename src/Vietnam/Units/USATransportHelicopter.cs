@@ -541,7 +541,7 @@ namespace Vietnam.Units
 
             // Finishing a move or a fight onto an active or inactive base or firebase with a
             // passenger aboard starts an unload there automatically.
-            if ((oldState == UnitState.Moving || oldState == UnitState.Fighting) && NewState == UnitState.OnMission)
+            if ((oldState == UnitState.Moving || oldState == UnitState.Fighting) && NewState == UnitState.Idle)
             {
                 var tile = this.ContainingTile;
                 var b = tile.ContainedBuilding;
