@@ -62,11 +62,13 @@ namespace VietnamHost
         public static void RunUntilIdle()
         {
             int quiet = 0;
+            double before = Motion();
             for (int frame = 0; frame < MaxFrames && !Engine.QuitRequested; ++frame)
             {
-                double before = Motion();
                 Engine.Step();
-                bool still = !Engine.SceneLoadPending && Engine.RunningCoroutines == 0 && Motion() == before;
+                double after = Motion();
+                bool still = !Engine.SceneLoadPending && Engine.RunningCoroutines == 0 && after == before;
+                before = after;
                 quiet = still ? quiet + 1 : 0;
                 if (quiet >= 10)
                     break;
@@ -263,20 +265,29 @@ namespace VietnamHost
             }
         }
 
-        /// <summary>A sum over the positions of active objects: changes when anything moves.</summary>
+        /// <summary>A sum over the positions of the active root objects and their children: changes when anything moves.</summary>
         private static double Motion()
         {
             double sum = 0;
             int i = 0;
-            foreach (GameObject go in Engine.AllGameObjects)
+            foreach (GameObject root in Engine.AllGameObjects)
             {
-                ++i;
-                if (!go.activeInHierarchy)
+                if (root.transform.parent != null || !root.activeInHierarchy)
                     continue;
-                Vector3 p = go.transform.position;
-                sum += (p.x * 3.1 + p.y * 7.3 + p.z * 11.7) * (1 + (i % 13));
+                sum += Weigh(root.transform.position, ++i);
+                for (int c = 0; c < root.transform.childCount; ++c)
+                {
+                    Transform child = root.transform.GetChild(c);
+                    if (child.gameObject.activeSelf)
+                        sum += Weigh(child.position, ++i);
+                }
             }
             return sum + i;
+        }
+
+        private static double Weigh(Vector3 p, int i)
+        {
+            return (p.x * 3.1 + p.y * 7.3 + p.z * 11.7) * (1 + (i % 13));
         }
     }
 

@@ -15,13 +15,14 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public IUIObject FocusObject { get; set; }
 
-    // The last pointer event was a tap on a control.
+    // The last pointer event was a tap on a control; a move of the pointer after it is one that hit none.
     private bool pointerHitUI;
+    private Vector3 hitPosition;
 
     public bool DidAnyPointerHitUI()
     {
         // A mouse button going down or up through Input is a pointer event that hit no control.
-        return pointerHitUI && !MouseButtonChanged();
+        return pointerHitUI && !MouseButtonChanged() && Input.mousePosition.Equals(hitPosition);
     }
 
     public void LockInput()
@@ -38,6 +39,7 @@ public class UIManager : MonoBehaviour
     internal void RecordPointerHit()
     {
         pointerHitUI = true;
+        hitPosition = Input.mousePosition;
     }
 
     private static bool MouseButtonChanged()
@@ -53,6 +55,6 @@ public class UIManager : MonoBehaviour
 
     private void Update()
     {
-        if (MouseButtonChanged()) pointerHitUI = false;
+        if (MouseButtonChanged() || !Input.mousePosition.Equals(hitPosition)) pointerHitUI = false;
     }
 }

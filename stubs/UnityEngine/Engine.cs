@@ -336,7 +336,7 @@ namespace UnityEngine
         {
             foreach (Component c in snapshot)
             {
-                if (c.started && c.IsLive)
+                if (c.started && FindMessage(c.GetType(), message) != null && c.IsLive)
                 {
                     Send(c, message);
                 }
