@@ -231,19 +231,21 @@ namespace Vietnam.Tests
             Run("scroll 0.5");
             Assert.True(camera.ZoomDist < zoom);
 
-            Run("key Home");
-            Run("key PageDown");
-            USAUnit unit = (USAUnit)game.SelectedObject;
-            // Two rows north; the camera follows the unit as far as its bounds let it.
-            MapTile target = PlayableTiles().Where(t => t.Position.DistanceFrom(unit.ContainingTile.Position) == 2
-                && Map.GetPath(unit, t.Position, false)?.Count == 3 && !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River))
-                .OrderBy(t => -t.transform.position.z).First();
-            float startZ = camera.LookPosition.z;
+            // A unit in the middle of the map, away from the camera's bounds, moves two rows south.
+            MapTile start = PlayableTiles().Where(t => !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River) && t.ContainedUnits.Count == 0 && t.ContainedBuilding == null)
+                .OrderBy(t => t.transform.position.magnitude).First();
+            USAUnit unit = (USAUnit)game.SpawnUnit(SavableObjectType.Infantry, start.Position);
+            Tap(start);
+            MapTile target = PlayableTiles().Where(t => t.Position.DistanceFrom(start.Position) == 2
+                && Map.GetPath(unit, t.Position, false) is var path && path?.Count == 3 && !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River)
+                && unit.GetMovementCost(path[0], path[1]) + unit.GetMovementCost(path[1], path[2]) <= unit.MovesLeft)
+                .OrderBy(t => t.transform.position.z).First();
+            Vector3 startLook = camera.LookPosition;
             Tap(target);
             Assert.Same(target, unit.ContainingTile);
-            Assert.True(unit.transform.position.z > startZ + 2f);
+            Assert.True(camera.LookPosition.z < startLook.z - 2f);
             Assert.Equal(unit.transform.position.z, camera.LookPosition.z, 2);
-            Assert.Equal(Mathf.Clamp(unit.transform.position.x, camera.LookBounds.xMin, camera.LookBounds.xMax), camera.LookPosition.x, 2);
+            Assert.Equal(unit.transform.position.x, camera.LookPosition.x, 2);
         }
 
         [Fact]

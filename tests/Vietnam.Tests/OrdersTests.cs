@@ -74,29 +74,45 @@ namespace Vietnam.Tests
             Driver.RunUntilIdle();
         }
 
-        /// <summary>Ends the turn (confirming past the warnings), lets the enemy play, and closes the CIA map of the new turn.</summary>
+        /// <summary>
+        /// Ends the turn as the button does: a first press runs the units' pending missions,
+        /// a warning asks for another; then the enemy plays, and the CIA map of the new turn is
+        /// closed.
+        /// </summary>
         public static void EndTurn()
         {
             GameController game = GameController.Instance;
             int turn = game.TurnNumber;
-            for (int press = 0; press < 3 && game.State == GameState.WaitingForPlayer && game.TurnNumber == turn; press++)
-                Driver.Execute("press EndTurnButton");
+            int presses = 0;
             for (int frame = 0; frame < 6000 && (game.TurnNumber == turn || game.State != GameState.WaitingForPlayer); frame++)
-                Engine.Step();
+            {
+                if (game.TurnNumber == turn && game.State == GameState.WaitingForPlayer && presses < 6)
+                {
+                    presses++;
+                    Driver.Execute("press EndTurnButton");
+                }
+                else
+                    Engine.Step();
+            }
             Settle();
             Driver.Execute("key M");
         }
 
         /// <summary>
-        /// Seeds the engine's generator so that the next roll of a fight (Random.value against its
-        /// chance) comes out as a win or a loss for the attacker.
+        /// Seeds the engine's generator so that a fight started by the next action comes out as
+        /// a win or a loss for the attacker: its roll (Random.value against the chance) may come
+        /// after a few other draws (a sound picks its clip by one), so the first dozen values
+        /// all fall on the same side of the chance.
         /// </summary>
         public static void NextRoll(bool win, float chance)
         {
             for (int seed = 1; ; seed++)
             {
                 Random.seed = seed;
-                if ((Random.value < chance) == win)
+                bool all = true;
+                for (int draw = 0; draw < 12 && all; draw++)
+                    all = (Random.value < chance) == win;
+                if (all)
                 {
                     Random.seed = seed;
                     return;

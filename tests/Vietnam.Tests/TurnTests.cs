@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Gamelogic.Grids;
 using UnityEngine;
+using Vietnam.AI;
 using Vietnam.GameSystems;
 using Vietnam.Terrain;
 using Vietnam.UI;
@@ -37,6 +38,10 @@ namespace Vietnam.Tests
         private static bool Open(MapTile tile) => !Has(tile, OverlayType.River) && tile.Rocks == null && tile.ContainedBuilding == null
             && tile.ContainedUnits.Count == 0 && tile.ContainedMine == null && Map.IsPointOnPlayableMap(tile.Position);
 
+        /// <summary>Whether a unit or base of the player's sees this tile.</summary>
+        private static bool Seen(GameController game, MapTile tile) => game.Detectors.Any(d => d.Active && d.HasDetection
+            && d.ContainingTile != null && d.ContainingTile.Position.DistanceFrom(tile.Position) <= d.GetDetectionRange(null));
+
         private static void Tap(MapTile tile) => Driver.Click(Driver.ScreenPointOf(tile.transform.position), 0);
 
         private static string Hint() => GameUI.Instance.HintPanel.gameObject.activeSelf ? GameUI.Instance.HintLabel.Text : "";
@@ -70,6 +75,17 @@ namespace Vietnam.Tests
                 && Map.GetPath(unit, t.Position, false).Skip(1).All(p => Clear(Map.Grid[p])));
         }
 
+        /// <summary>
+        /// Waits out a fight or the enemy's turn: the host counts the game idle once nothing has moved
+        /// for a few frames, which a fight's shooting also is.
+        /// </summary>
+        private static void Settle(GameController game)
+        {
+            for (int i = 0; i < 60 && (game.State != GameState.WaitingForPlayer && game.State != GameState.EndGame
+                || game.PlayerUnits.Concat<Unit>(game.EnemyUnits).Any(u => u.State != UnitState.Idle)); i++)
+                Run("wait 0.5");
+        }
+
         /// <summary>Ends the turn as the player does: Return, confirming the warning if one shows; the CIA map that opens is closed.</summary>
         private static void EndTurn(GameController game)
         {
@@ -77,6 +93,7 @@ namespace Vietnam.Tests
             Run("key Return");
             if (game.TurnNumber == turn && game.State == GameState.WaitingForPlayer)
                 Run("key Return");
+            Settle(game);
             if (GameUI.Instance.CIAMapMode)
                 Run("key M");
         }
@@ -104,6 +121,7 @@ namespace Vietnam.Tests
             // The unit with the unfinished move is played on first; the turn does not end.
             Assert.Contains(infantry, game.MissionUnits);
             Run("key Return");
+            Settle(game);
             Assert.Same(far, infantry.ContainingTile);
             Assert.Null(infantry.CurrentMission);
             Assert.Equal(2, game.TurnNumber);
@@ -154,6 +172,7 @@ namespace Vietnam.Tests
             Assert.Contains("Some units will run out of supply", Hint());
             Assert.Equal(1, game.TurnNumber);
             Run("key Return");
+            Settle(game);
 
             // The unit with no supply left dies; the one with a last supply lives on it.
             Assert.DoesNotContain(infantry, game.PlayerUnits);
@@ -192,6 +211,7 @@ namespace Vietnam.Tests
 
             Run("key Return");
             Run("key Return");
+            Settle(game);
 
             List<string> log = Engine.LogLines.Skip(logStart).ToList();
             Assert.Contains(log, l => l.EndsWith("mission launched"));
@@ -204,6 +224,68 @@ namespace Vietnam.Tests
             Assert.Equal(1, GameUI.Instance.CIAMap.EnemiesButton.StateNum);
             string save = System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "saves", "auto.sav"));
             Assert.Contains("- Turn 2", save);
+        }
+
+        /// <summary>Ends the turn a frame at a time, noting the tile each new enemy appears on.</summary>
+        private static List<(EnemyUnit Unit, MapTile Tile)> EndTurnNotingSpawns(GameController game)
+        {
+            HashSet<EnemyUnit> known = new HashSet<EnemyUnit>(game.EnemyUnits);
+            List<(EnemyUnit, MapTile)> spawns = new List<(EnemyUnit, MapTile)>();
+            Run("key Return");
+            Engine.SetKey(KeyCode.Return, true);
+            Engine.Step();
+            Engine.SetKey(KeyCode.Return, false);
+            for (int frame = 0; frame < Driver.MaxFrames && game.State != GameState.WaitingForPlayer; frame++)
+            {
+                foreach (EnemyUnit unit in game.EnemyUnits.Where(known.Add).ToList())
+                    spawns.Add((unit, unit.ContainingTile));
+                Engine.Step();
+            }
+            Driver.RunUntilIdle();
+            return spawns;
+        }
+
+        [Fact]
+        public void EnemiesSpawnAtTunnelsOrTheWestEdgeAsTheirChancesSayNVABasesCostUpkeepAndOldIntelExpires()
+        {
+            GameController game = StartAtBase();
+            MapTile[] hidden = PlayableTiles().Where(t => Open(t) && !Seen(game, t) && Map.HexToRectSpace(t.Position).X > 2).ToArray();
+            game.SpawnUnit(SavableObjectType.NVABase, hidden[0].Position);
+            // A village falling under 40 calls for an NVA guard.
+            game.Villages[0].ModifyHeartsAndMinds(-20);
+            Assert.True(game.Villages[0].HeartsAndMinds < 40);
+            // Two enemies seen this turn, then gone: one leaves intelligence for a turn, the other for two.
+            EnemyUnit brief = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, hidden[10].Position);
+            EnemyUnit lasting = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, hidden[20].Position);
+            brief.IntelDuration = 1;
+            lasting.IntelDuration = 2;
+            brief.OnDetect(true);
+            lasting.OnDetect(true);
+            brief.Kill();
+            lasting.Kill();
+            Driver.RunUntilIdle();
+            Assert.Equal(2, game.IntelEvents.Count);
+            int money = game.Money;
+
+            List<(EnemyUnit Unit, MapTile Tile)> spawns = EndTurnNotingSpawns(game);
+
+            Assert.Equal(money - game.NVABaseCost, game.Money);
+            Assert.Equal(new[] { 2 }, game.IntelEvents.Select(e => e.IntelDuration));
+            Assert.Same(spawns.First(s => s.Unit.SaveData.ObjectType == SavableObjectType.NVAInfantry).Unit, game.Villages[0].GuardingUnit);
+            Assert.DoesNotContain(spawns, s => s.Unit.SaveData.ObjectType == SavableObjectType.NVAArmour);
+
+            // Hearts and minds falling three turns running bring on the armour offensive.
+            for (int turn = 2; turn <= 3; turn++)
+            {
+                Run("key M");
+                game.Villages[1].ModifyHeartsAndMinds(-10);
+                spawns.AddRange(EndTurnNotingSpawns(game));
+            }
+            Assert.Single(spawns, s => s.Unit.SaveData.ObjectType == SavableObjectType.NVAArmour);
+            Assert.Contains(spawns, s => s.Unit.SaveData.ObjectType == SavableObjectType.VCUnit);
+            Assert.All(spawns.Where(s => s.Unit.SaveData.ObjectType == SavableObjectType.VCUnit), s => Assert.True(AIController.Instance.TileHasTunnel(s.Tile)));
+            Assert.All(spawns.Where(s => s.Unit.SaveData.ObjectType == SavableObjectType.NVAInfantry || s.Unit.SaveData.ObjectType == SavableObjectType.NVAArmour),
+                s => Assert.Equal(0, Map.HexToRectSpace(s.Tile.Position).X));
         }
 
         // ---- 4. Weather ----
@@ -234,8 +316,20 @@ namespace Vietnam.Tests
             Assert.Equal(1f, rain.RainSound.volume);
 
             USAUnit infantry = Next<USAUnit>(game, SavableObjectType.Infantry);
-            Tap(ClearTileAt(infantry, 1));
+            MapTile step = ClearTileAt(infantry, 1);
+            Tap(step);
             Assert.Equal(infantry.MovementRange * 3 - 4, infantry.MovesLeft);
+
+            // A unit whose fire suffers in the rain (none of the scene's do: the flag is set here) is marked weaker.
+            infantry.WeatherAttackPenalty = true;
+            MapTile next = step.Position.GetNeighbors().Select(p => Map.Grid[p]).First(t => Clear(t) && Map.IsPointOnPlayableMap(t.Position));
+            EnemyUnit enemy = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, next.Position);
+            enemy.OnDetect(false);
+            Driver.MoveTo(Driver.ScreenPointOf(next.transform.position));
+            Assert.True(GameUI.Instance.HoverInfo.AttackChanceWidget.Weather.activeSelf);
+            float weakened = infantry.GetCombatChance(enemy, false, false);
+            infantry.WeatherAttackPenalty = false;
+            Assert.True(weakened < infantry.GetCombatChance(enemy, false, false));
         }
 
         // ---- 7. The end of the game ----
@@ -254,6 +348,7 @@ namespace Vietnam.Tests
             Assert.Equal(2, game.TurnNumber);
             Run("key Return");
             Run("key Return");
+            Settle(game);
 
             Assert.Equal(GameState.EndGame, game.State);
             Assert.True(game.HeartsAndMinds >= 50f && game.HeartsAndMinds < 60f);
@@ -279,6 +374,44 @@ namespace Vietnam.Tests
             Assert.Equal("Uniform", Application.loadedLevelName);
         }
 
+        [Fact]
+        public void EachWeatherSettingGivesClearSpellsThenACloudyTurnThenRainOfItsLength()
+        {
+            NewGame.Start(null, 1);
+            RainController rain = RainController.Instance;
+            foreach (GameSettings.WeatherSettings setting in System.Enum.GetValues(typeof(GameSettings.WeatherSettings)))
+            {
+                WeatherSettingsConfiguration config = rain.Settings[(int)setting];
+                rain.PrepareWeather(45, setting);
+                List<WeatherType> turns = Enumerable.Range(1, 45).Select(rain.GetWeatherForTurn).ToList();
+                Assert.Equal(WeatherType.Clear, rain.GetWeatherForTurn(46));
+                // The spells, as (weather, length): the first clear one holds turn 1 too, the last may be cut short.
+                List<(WeatherType Weather, int Length)> spells = new List<(WeatherType, int)>();
+                foreach (WeatherType weather in turns)
+                {
+                    if (spells.Count > 0 && spells[spells.Count - 1].Weather == weather)
+                        spells[spells.Count - 1] = (weather, spells[spells.Count - 1].Length + 1);
+                    else
+                        spells.Add((weather, 1));
+                }
+                Assert.Equal(WeatherType.Clear, spells[0].Weather);
+                Assert.InRange(spells[0].Length, 1 + config.MinClearTime, 1 + config.MaxClearTime);
+                for (int i = 1; i < spells.Count - 1; i++)
+                {
+                    (WeatherType weather, int length) = spells[i];
+                    if (weather == WeatherType.Cloudy)
+                        Assert.Equal(1, length);
+                    else if (weather == WeatherType.Raining)
+                    {
+                        Assert.Equal(WeatherType.Cloudy, spells[i - 1].Weather);
+                        Assert.InRange(length, System.Math.Max(1, config.MinRainTime), config.MaxRainTime);
+                    }
+                    else
+                        Assert.InRange(length, config.MinClearTime, config.MaxClearTime);
+                }
+            }
+        }
+
         // ---- 5. Intelligence and hearts and minds ----
 
         [Fact]
@@ -299,6 +432,7 @@ namespace Vietnam.Tests
             {
                 EndTurn(game);
                 Run("key Return");
+                Settle(game);
             }
 
             Assert.True(enemy.Visible);
@@ -316,11 +450,64 @@ namespace Vietnam.Tests
             Assert.True(pins.ContactVC.activeSelf);
         }
 
-        // ---- 6. Fog of war and detection ----
+        [Fact]
+        public void VillageIntelligenceGoesWithTheVillagesSupportAndRechargesAndKillsCanRevealMore()
+        {
+            GameController game = StartAtBase();
+            USAUnit ranger = game.PlayerUnits.First(u => u.CanGatherIntelligence);
+            Village village = game.Villages.OrderBy(v => v.ContainingTile.Position.DistanceFrom(game.USABase.ContainingTile.Position)).First();
+            MapTile baseTile = game.USABase.ContainingTile;
+            MapTile hideout = PlayableTiles().First(t => Open(t) && !Seen(game, t) && t.Position.DistanceFrom(baseTile.Position) < game.VillageIntelligenceRadius
+                && t.Position.DistanceFrom(village.ContainingTile.Position) <= game.VillageIntelligenceRadius);
+            EnemyUnit enemy = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, hideout.Position);
 
-        /// <summary>Whether a unit or base of the player's sees this tile.</summary>
-        private static bool Seen(GameController game, MapTile tile) => game.Detectors.Any(d => d.Active && d.HasDetection
-            && d.ContainingTile != null && d.ContainingTile.Position.DistanceFrom(tile.Position) <= d.GetDetectionRange(null));
+            // A village that has lost all support tells nothing, but is won over a little by the visit.
+            village.ModifyHeartsAndMinds(-100);
+            village.GatherIntelligence(ranger.IntelligenceChanceModifier);
+            Assert.False(enemy.Visible);
+            Assert.Equal(village.IntelligenceRecharge, village.IntelligenceCountdown);
+            Assert.InRange(village.HeartsAndMinds, 1, 5);
+            Assert.Equal(village.HeartsAndMinds, village.LastKnownHeartsAndMinds);
+            Run("wait 1.1");
+            Assert.True(village.NVAFlag.activeSelf);
+            Assert.False(village.VietnamFlag.activeSelf);
+
+            // While it recharges, a visit only updates what the player knows of it.
+            village.ModifyHeartsAndMinds(100);
+            village.GatherIntelligence(ranger.IntelligenceChanceModifier);
+            Assert.Equal(100, village.HeartsAndMinds);
+            Assert.Equal(100, village.LastKnownHeartsAndMinds);
+            Assert.False(enemy.Visible);
+            Run("wait 1.1");
+            Assert.True(village.USAFlag.activeSelf);
+            Assert.False(village.NVAFlag.activeSelf);
+            Assert.Equal(Mathf.FloorToInt(game.HeartsAndMinds).ToString(), GameUI.Instance.HeartsAndMindsScoreLabel.Text);
+            EndTurn(game);
+            Assert.Equal(village.IntelligenceRecharge - 1, village.IntelligenceCountdown);
+
+            // Killing a VC unit in a fight may bring intelligence on another, as likely as its nearest village supports us.
+            // The base's units attack one after another until one wins its fight.
+            Run("key Home");
+            int logStart = Engine.LogLines.Count;
+            MapTile next = null;
+            foreach (SavableObjectType type in new[] { SavableObjectType.Infantry, SavableObjectType.Ranger, SavableObjectType.Engineer })
+            {
+                next = baseTile.Position.GetNeighbors().Select(p => Map.Grid[p]).First(Clear);
+                game.GetNearestVillage(next.Position).ModifyHeartsAndMinds(100);
+                EnemyUnit target = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, next.Position);
+                Next<USAUnit>(game, type);
+                Tap(next);
+                Settle(game);
+                Assert.True(target == null);
+                if (game.VietcongKills > 0)
+                    break;
+            }
+            Assert.Equal(1, game.VietcongKills);
+            Assert.Contains("Getting intelligence from VC unit kill", Engine.LogLines.Skip(logStart));
+            Assert.Contains(game.EnemyUnits, e => e.DetectedForTurn && e.ContainingTile.Position.DistanceFrom(next.Position) <= game.VillageIntelligenceRadius);
+        }
+
+        // ---- 6. Fog of war and detection ----
 
         [Fact]
         public void UnitsClearTheFogRevealEnemiesInRangeAndAreAmbushedUnlessCovert()
@@ -370,6 +557,8 @@ namespace Vietnam.Tests
             settings.AlternateDefeat = true;
             GameController game = StartAtBase(settings);
             game.SpendMoney(game.Money + 5000);
+            game.Villages[0].ModifyHeartsAndMinds(30);
+            game.Villages[1].ModifyHeartsAndMinds(30);
 
             EndTurn(game);
             EndTurn(game);
@@ -377,6 +566,7 @@ namespace Vietnam.Tests
             Assert.Equal(GameState.WaitingForPlayer, game.State);
             Run("key Return");
             Run("key Return");
+            Settle(game);
 
             Assert.Equal(GameState.EndGame, game.State);
             Assert.True(game.HeartsAndMinds >= 50f);
@@ -389,6 +579,42 @@ namespace Vietnam.Tests
             Run("tap 640 360");
             Assert.True(GameUI.Instance.VictoryScreen.Defeat.activeSelf);
             Assert.False(GameUI.Instance.VictoryScreen.Victory.activeSelf);
+        }
+
+        [Fact]
+        public void InTheHeartsAndMindsModeTheGameEndsOnceTheAverageReaches65OrFallsBelow35()
+        {
+            GameSettings settings = NewGame.Normal();
+            settings.VictoryMode = GameSettings.VictorySetting.HM;
+            settings.StartingHM = 60;
+            GameController game = StartAtBase(settings);
+            // Every village starts at the chosen value, and so does the history.
+            Assert.All(game.Villages, v => Assert.Equal(60, v.HeartsAndMinds));
+            Assert.Equal(new[] { 60f }, game.HistoricalHeartsAndMinds);
+
+            EndTurn(game);
+            Assert.Equal(GameState.WaitingForPlayer, game.State);
+            game.Villages[0].ModifyHeartsAndMinds(40);
+            game.Villages[1].ModifyHeartsAndMinds(40);
+            Run("key Return");
+            Run("key Return");
+            Settle(game);
+            Assert.Equal(GameState.EndGame, game.State);
+            Assert.True(game.EndGameState.Victory);
+            Assert.True(game.EndGameState.Decisive);
+            // Two villages won over completely at the end of a turn earn the civil action citation.
+            Assert.Equal(1, Achievements.Instance[Achievements.RVCAC].Level);
+
+            settings.StartingHM = 45;
+            game = StartAtBase(settings);
+            foreach (Village village in game.Villages)
+                village.ModifyHeartsAndMinds(-20);
+            Assert.True(game.HeartsAndMinds < 35f);
+            Run("key Return");
+            Run("key Return");
+            Settle(game);
+            Assert.Equal(GameState.EndGame, game.State);
+            Assert.False(game.EndGameState.Victory);
         }
     }
 }
