@@ -25,7 +25,7 @@ namespace VietnamHost
             "VOInsufficientPP", "VOInsufficientPPBuy", "VOInsufficientPPHeal", "VOMove", "VONeedAmmo", "VONeedAmmoCritical",
             "VONeedSupply", "VONeedSupplyCritical", "VONoIntel", "VONoVillageIntel", "VOResume", "VOSkip", "VOSweep",
             "VOTakeHit", "VOTrain", "VOTrainComplete", "VOTrainLimit", "VOUnitKilled", "VOUnitLost", "VOUnitsLeft",
-            "VOUnitsWillDie",
+            "VOUnitsWillDie", "AirStrike", "VODetectionGeneric",
         };
 
         /// <summary>

@@ -238,21 +238,10 @@ namespace Vietnam.Tests
 
         // ---- 7. Training ARVN ----
 
-        /// <summary>
-        /// The purchasable unit whose kind may train ARVN. The scene's prefab table names none
-        /// yet, so until it does the rangers are taken to be the trainers (their prefab marked
-        /// as the inspector would).
-        /// </summary>
+        /// <summary>The purchasable unit whose kind may train ARVN.</summary>
         private static SavableObjectType Trainer(GameController game)
         {
-            USAUnit Prefab(SavableObjectType type) => SavablePrefabManager.Instance.GetPrefab(type) as USAUnit;
-            foreach (UnitPurchaseInfo unit in game.Units)
-            {
-                if (Prefab(unit.UnitType) != null && Prefab(unit.UnitType).CanTrain)
-                    return unit.UnitType;
-            }
-            Prefab(SavableObjectType.Ranger).CanTrain = true;
-            return SavableObjectType.Ranger;
+            return game.Units.Select(unit => unit.UnitType).First(type => SavablePrefabManager.Instance.GetPrefab(type) is USAUnit prefab && prefab.CanTrain);
         }
 
         [Fact]

@@ -67,10 +67,11 @@ namespace Vietnam.Tests
             throw new Xunit.Sdk.XunitException("No " + type + " to select");
         }
 
-        /// <summary>A clear tile this far from the unit that it reaches by clear steps only.</summary>
-        private static MapTile ClearTileAt(Unit unit, int distance)
+        /// <summary>A clear tile this far from the unit that it reaches by clear steps only (and away from the tiles given).</summary>
+        private static MapTile ClearTileAt(Unit unit, int distance, params MapTile[] awayFrom)
         {
             return PlayableTiles().First(t => Clear(t) && t.Position.DistanceFrom(unit.ContainingTile.Position) == distance
+                && awayFrom.All(a => a.Position.DistanceFrom(t.Position) > 2)
                 && Map.GetPath(unit, t.Position, false)?.Count == distance + 1
                 && Map.GetPath(unit, t.Position, false).Skip(1).All(p => Clear(Map.Grid[p])));
         }
@@ -103,12 +104,15 @@ namespace Vietnam.Tests
         [Fact]
         public void EndTurnWarnsOnceThenEndsAndFirstPlaysOnUnfinishedMissions()
         {
-            GameController game = StartAtBase();
+            GameController game = StartAtBase(seed: 7);
             USAUnit infantry = Next<USAUnit>(game, SavableObjectType.Infantry);
             MapTile far = ClearTileAt(infantry, 4);
             Tap(far);
             Assert.Equal(2, infantry.ContainingTile.Position.DistanceFrom(far.Position));
             Assert.NotNull(infantry.CurrentMission);
+            USAUnit second = Next<USAUnit>(game, SavableObjectType.Infantry);
+            MapTile farther = ClearTileAt(second, 4, far, infantry.ContainingTile);
+            Tap(farther);
 
             Run("key Return");
             Assert.Equal(1, game.TurnNumber);
@@ -118,12 +122,14 @@ namespace Vietnam.Tests
             Assert.True(GameUI.Instance.CIAMapMode);
             Run("key M");
 
-            // The unit with the unfinished move is played on first; the turn does not end.
-            Assert.Contains(infantry, game.MissionUnits);
+            // The units with unfinished moves are played on first, one after the other; the turn does not end.
+            Assert.Equal(new[] { infantry, second }.OrderBy(u => u.GetHashCode()), game.MissionUnits.OrderBy(u => u.GetHashCode()));
             Run("key Return");
             Settle(game);
             Assert.Same(far, infantry.ContainingTile);
+            Assert.Same(farther, second.ContainingTile);
             Assert.Null(infantry.CurrentMission);
+            Assert.Null(second.CurrentMission);
             Assert.Equal(2, game.TurnNumber);
             Assert.Equal(GameState.WaitingForPlayer, game.State);
         }
