@@ -67,11 +67,10 @@ namespace Vietnam.Tests
             throw new Xunit.Sdk.XunitException("No " + type + " to select");
         }
 
-        /// <summary>A clear tile this far from the unit that it reaches by clear steps only (and away from the tiles given).</summary>
-        private static MapTile ClearTileAt(Unit unit, int distance, params MapTile[] awayFrom)
+        /// <summary>A clear tile this far from the unit that it reaches by clear steps only.</summary>
+        private static MapTile ClearTileAt(Unit unit, int distance)
         {
             return PlayableTiles().First(t => Clear(t) && t.Position.DistanceFrom(unit.ContainingTile.Position) == distance
-                && awayFrom.All(a => a.Position.DistanceFrom(t.Position) > 2)
                 && Map.GetPath(unit, t.Position, false)?.Count == distance + 1
                 && Map.GetPath(unit, t.Position, false).Skip(1).All(p => Clear(Map.Grid[p])));
         }
@@ -111,19 +110,23 @@ namespace Vietnam.Tests
             Assert.Equal(2, infantry.ContainingTile.Position.DistanceFrom(far.Position));
             Assert.NotNull(infantry.CurrentMission);
             USAUnit second = Next<USAUnit>(game, SavableObjectType.Infantry);
-            MapTile farther = ClearTileAt(second, 4, far, infantry.ContainingTile);
+            MapTile farther = PlayableTiles().First(t => Open(t) && t.Position.DistanceFrom(second.ContainingTile.Position) == 4
+                && t.Position.DistanceFrom(far.Position) > 2 && Map.GetPath(second, t.Position, true)?.Count == 5);
             Tap(farther);
 
             Run("key Return");
             Assert.Equal(1, game.TurnNumber);
             Assert.Contains("Some units have not acted", Hint());
             Run("click GameUI.EndTurn");
+            Settle(game);
             Assert.Equal(2, game.TurnNumber);
             Assert.True(GameUI.Instance.CIAMapMode);
             Run("key M");
 
             // The units with unfinished moves are played on first, one after the other; the turn does not end.
-            Assert.Equal(new[] { infantry, second }.OrderBy(u => u.GetHashCode()), game.MissionUnits.OrderBy(u => u.GetHashCode()));
+            Assert.Equal(2, game.MissionUnits.Count);
+            Assert.Contains(infantry, game.MissionUnits);
+            Assert.Contains(second, game.MissionUnits);
             Run("key Return");
             Settle(game);
             Assert.Same(far, infantry.ContainingTile);
@@ -277,6 +280,8 @@ namespace Vietnam.Tests
 
             Assert.Equal(money - game.NVABaseCost, game.Money);
             Assert.Equal(new[] { 2 }, game.IntelEvents.Select(e => e.IntelDuration));
+            // The map that opens marks where the enemy was seen while the intelligence lasts.
+            Assert.Contains(Driver.ActiveComponents<IntelPins>(), pin => pin.IntelVC.activeSelf);
             Assert.Same(spawns.First(s => s.Unit.SaveData.ObjectType == SavableObjectType.NVAInfantry).Unit, game.Villages[0].GuardingUnit);
             Assert.DoesNotContain(spawns, s => s.Unit.SaveData.ObjectType == SavableObjectType.NVAArmour);
 
@@ -336,48 +341,6 @@ namespace Vietnam.Tests
             float weakened = infantry.GetCombatChance(enemy, false, false);
             infantry.WeatherAttackPenalty = false;
             Assert.True(weakened < infantry.GetCombatChance(enemy, false, false));
-        }
-
-        // ---- 7. The end of the game ----
-
-        [Fact]
-        public void AfterItsLastTurnTheGameEndsAndATapShowsTheResultThenTheUniform()
-        {
-            GameSettings settings = NewGame.Normal();
-            settings.Mode = GameSettings.GameMode.Veteran;
-            settings.AI = GameSettings.AISetting.Hard;
-            settings.GameLength = 2;
-            GameController game = StartAtBase(settings);
-            PlayerStats stats = PlayerStats.Instance;
-
-            EndTurn(game);
-            Assert.Equal(2, game.TurnNumber);
-            Run("key Return");
-            Run("key Return");
-            Settle(game);
-
-            Assert.Equal(GameState.EndGame, game.State);
-            Assert.True(game.HeartsAndMinds >= 50f && game.HeartsAndMinds < 60f);
-            Assert.True(game.EndGameState.Victory);
-            Assert.False(game.EndGameState.Decisive);
-            Assert.Equal(1, stats.GlobalStats.Stat[(int)GlobalStatType.GamesCompleted].Value);
-            Assert.Equal(1, stats.GlobalStats.Stat[(int)GlobalStatType.GameVictories].VeteranValue);
-            int rank = game.NVAKills + game.VietcongKills - game.USCasualties + (int)(game.HeartsAndMinds * 0.1f) + 10;
-            Assert.Equal(rank, stats.GlobalStats.Stat[(int)GlobalStatType.Rank].Value);
-            // A first veteran victory earns the service medal, and the toast says so.
-            Assert.Equal(1, Achievements.Instance[Achievements.VSM].Level);
-            Assert.Contains("You have been awarded\nVietnam Service Medal", Driver.Look().Replace(" / ", "\n"));
-
-            Run("tap 640 360");
-            VictoryScreen screen = GameUI.Instance.VictoryScreen;
-            Assert.True(screen.gameObject.activeSelf);
-            Assert.True(screen.Victory.activeSelf);
-            Assert.False(screen.Defeat.activeSelf);
-            Run("tap 640 360");
-            Assert.Equal("GameScene", Application.loadedLevelName);
-            Run("wait 1");
-            Run("tap 640 360");
-            Assert.Equal("Uniform", Application.loadedLevelName);
         }
 
         [Fact]
@@ -554,6 +517,48 @@ namespace Vietnam.Tests
             Assert.True(ambush.HasAttacked);
             Assert.True(ambush.Visible);
             Assert.Equal(1, second.ContainingTile.Position.DistanceFrom(lair.Position));
+        }
+
+        // ---- 7. The end of the game ----
+
+        [Fact]
+        public void AfterItsLastTurnTheGameEndsAndATapShowsTheResultThenTheUniform()
+        {
+            GameSettings settings = NewGame.Normal();
+            settings.Mode = GameSettings.GameMode.Veteran;
+            settings.AI = GameSettings.AISetting.Hard;
+            settings.GameLength = 2;
+            GameController game = StartAtBase(settings);
+            PlayerStats stats = PlayerStats.Instance;
+
+            EndTurn(game);
+            Assert.Equal(2, game.TurnNumber);
+            Run("key Return");
+            Run("key Return");
+            Settle(game);
+
+            Assert.Equal(GameState.EndGame, game.State);
+            Assert.True(game.HeartsAndMinds >= 50f && game.HeartsAndMinds < 60f);
+            Assert.True(game.EndGameState.Victory);
+            Assert.False(game.EndGameState.Decisive);
+            Assert.Equal(1, stats.GlobalStats.Stat[(int)GlobalStatType.GamesCompleted].Value);
+            Assert.Equal(1, stats.GlobalStats.Stat[(int)GlobalStatType.GameVictories].VeteranValue);
+            int rank = game.NVAKills + game.VietcongKills - game.USCasualties + (int)(game.HeartsAndMinds * 0.1f) + 10;
+            Assert.Equal(rank, stats.GlobalStats.Stat[(int)GlobalStatType.Rank].Value);
+            // A first veteran victory earns the service medal, and the toast says so.
+            Assert.Equal(1, Achievements.Instance[Achievements.VSM].Level);
+            Assert.Contains("You have been awarded\nVietnam Service Medal", Driver.Look().Replace(" / ", "\n"));
+
+            Run("tap 640 360");
+            VictoryScreen screen = GameUI.Instance.VictoryScreen;
+            Assert.True(screen.gameObject.activeSelf);
+            Assert.True(screen.Victory.activeSelf);
+            Assert.False(screen.Defeat.activeSelf);
+            Run("tap 640 360");
+            Assert.Equal("GameScene", Application.loadedLevelName);
+            Run("wait 1");
+            Run("tap 640 360");
+            Assert.Equal("Uniform", Application.loadedLevelName);
         }
 
         [Fact]
