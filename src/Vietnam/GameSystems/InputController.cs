@@ -17,10 +17,6 @@ namespace Vietnam.GameSystems
         /// </summary>
         public float DragThreshold = 10f;
         /// <summary>
-        /// Seconds a press must stay down, without dragging, to count as a hold.
-        /// </summary>
-        public float HoldTime = 0.5f;
-        /// <summary>
         /// World units of zoom per unit of the scroll wheel axis.
         /// </summary>
         public float WheelZoomSpeed = 10f;
@@ -87,12 +83,8 @@ namespace Vietnam.GameSystems
                 Info.CurrentPosition = Position;
                 Info.PreviousPosition = Position;
                 Info.Delta = new Vector2();
-                Info.FlickVelocity = new Vector2();
                 Info.TotalMovement = 0f;
-                Info.StartTime = Time.time;
                 Info.IsDrag = false;
-                Info.IsHold = false;
-                Info.WasHold = false;
                 if (OnPress != null)
                 {
                     OnPress(Info);
@@ -104,25 +96,14 @@ namespace Vietnam.GameSystems
                 Info.CurrentPosition = Position;
                 Info.Delta = Position - Info.PreviousPosition;
                 Info.TotalMovement += Mathf.Sqrt(Info.Delta.x * Info.Delta.x + Info.Delta.y * Info.Delta.y);
-                if (Time.deltaTime > 0f)
-                {
-                    Info.FlickVelocity = Info.Delta / Time.deltaTime;
-                }
                 if (!Info.IsDrag && Info.TotalMovement > DragThreshold)
                 {
                     Info.IsDrag = true;
-                    Info.IsHold = false;
-                }
-                if (!Info.IsDrag && Time.time - Info.StartTime >= HoldTime)
-                {
-                    Info.IsHold = true;
                 }
 
                 if (!Input.GetMouseButton(Button))
                 {
                     Info.IsDown = false;
-                    Info.WasHold = Info.IsHold;
-                    Info.IsHold = false;
                     if (!Info.IsDrag && OnTap != null)
                     {
                         OnTap(Info);
