@@ -56,7 +56,7 @@ public class AutoSpriteControlBase : SpriteRoot, IUIObject
     /// </summary>
     public void Tap()
     {
-        if (UIManager.instance != null) UIManager.instance.RecordPointerHit();
+        UIManager.RecordPointerHit();
         if (!controlIsEnabled) return;
 
         ChangeValueOnTap();

@@ -33,7 +33,7 @@ public class UIListItemContainer : MonoBehaviour, IUIObject
     /// </summary>
     public void Tap()
     {
-        if (UIManager.instance != null) UIManager.instance.RecordPointerHit();
+        UIManager.RecordPointerHit();
         if (!controlIsEnabled) return;
 
         POINTER_INFO ptr = new POINTER_INFO();

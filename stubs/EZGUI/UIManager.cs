@@ -11,9 +11,9 @@ public class UIManager : MonoBehaviour
     public bool blockInput;
 
     /// <summary>
-    /// The control that has the keyboard focus, if any.
+    /// The control that has the keyboard focus; none in this stand-in.
     /// </summary>
-    public IUIObject FocusObject { get; set; }
+    public IUIObject FocusObject { get; }
 
     // The last pointer event was a tap on a control; a move of the pointer after it is one that hit none.
     private bool pointerHitUI;
@@ -36,10 +36,11 @@ public class UIManager : MonoBehaviour
     }
 
     // Called by a control on a tap.
-    internal void RecordPointerHit()
+    internal static void RecordPointerHit()
     {
-        pointerHitUI = true;
-        hitPosition = Input.mousePosition;
+        if (instance == null) return;
+        instance.pointerHitUI = true;
+        instance.hitPosition = Input.mousePosition;
     }
 
     private static bool MouseButtonChanged()

@@ -4,11 +4,6 @@ using UnityEngine;
 public class UIStateToggleBtn : AutoSpriteControlBase
 {
     /// <summary>
-    /// The state names; their count is the number of states a tap steps through.
-    /// </summary>
-    public string[] states = { "Off", "On" };
-
-    /// <summary>
     /// The state until one is set.
     /// </summary>
     public int defaultState;
@@ -34,9 +29,9 @@ public class UIStateToggleBtn : AutoSpriteControlBase
         SetToggleState(s);
     }
 
+    // A tap steps to the next of the two states (off and on).
     protected override void ChangeValueOnTap()
     {
-        int count = states != null && states.Length > 0 ? states.Length : 1;
-        SetToggleState((StateNum + 1) % count);
+        SetToggleState((StateNum + 1) % 2);
     }
 }

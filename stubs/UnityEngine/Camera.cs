@@ -5,6 +5,7 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
+        // The vertical field of view in degrees.
         [SerializeField]
         private float m_FieldOfView = 60f;
         [SerializeField]
@@ -43,17 +44,9 @@ namespace UnityEngine
             }
         }
 
-        // The vertical field of view in degrees.
-        public float fieldOfView
-        {
-            get { return m_FieldOfView; }
-            set { m_FieldOfView = value; }
-        }
-
         public float nearClipPlane
         {
             get { return m_NearClipPlane; }
-            set { m_NearClipPlane = value; }
         }
 
         public float farClipPlane

@@ -5,22 +5,13 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        [SerializeField]
-        private bool m_Enabled = true;
-
-        public bool enabled
-        {
-            get { return m_Enabled; }
-            set { m_Enabled = value; }
-        }
-
         // Casts the ray against this collider alone. A ray that starts inside the shape does not hit it.
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit();
             Vector3 min;
             Vector3 max;
-            if (!enabled || !gameObject.activeInHierarchy || !GetWorldBounds(out min, out max))
+            if (!gameObject.activeInHierarchy || !GetWorldBounds(out min, out max))
             {
                 return false;
             }

@@ -74,15 +74,13 @@ namespace UnityEngine
                 {
                     return;
                 }
-                if (value && !enableCalled)
+                if (value)
                 {
-                    enableCalled = true;
-                    Engine.Send(this, "OnEnable");
+                    Engine.Enable(this);
                 }
-                else if (!value && enableCalled)
+                else
                 {
-                    enableCalled = false;
-                    Engine.Send(this, "OnDisable");
+                    Engine.Disable(this);
                 }
             }
         }

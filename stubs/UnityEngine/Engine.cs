@@ -31,9 +31,6 @@ namespace UnityEngine
         private static GameObject prefabHolder;
 
         internal static double time;
-        internal static double realtime;
-        internal static int frameCount;
-        internal static float timeScale = 1f;
         internal static string loadedLevel = "";
 
         public static int ScreenWidth { get; set; } = 1280;
@@ -179,9 +176,7 @@ namespace UnityEngine
                 pendingLoad = null;
                 LoadNow(name);
             }
-            time += FrameTime * timeScale;
-            realtime += FrameTime;
-            frameCount++;
+            time += FrameTime;
         }
 
         public static void Reset()
@@ -189,14 +184,7 @@ namespace UnityEngine
             pendingLoad = null;
             for (int pass = 0; pass < 10; pass++)
             {
-                List<GameObject> roots = new List<GameObject>();
-                foreach (GameObject go in objects)
-                {
-                    if (!go.destroyed && ReferenceEquals(go.transform.parentTransform, null))
-                    {
-                        roots.Add(go);
-                    }
-                }
+                List<GameObject> roots = Roots(false);
                 if (roots.Count == 0)
                 {
                     break;
@@ -225,9 +213,6 @@ namespace UnityEngine
             buildDepth = 0;
             stepIndex = 0;
             time = 0;
-            realtime = 0;
-            frameCount = 0;
-            timeScale = 1f;
             loadedLevel = "";
             QuitRequested = false;
             ScreenWidth = 1280;
@@ -275,15 +260,7 @@ namespace UnityEngine
 
         private static void LoadNow(string name)
         {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in objects)
-            {
-                if (!go.destroyed && ReferenceEquals(go.transform.parentTransform, null) && !go.dontDestroyOnLoad)
-                {
-                    roots.Add(go);
-                }
-            }
-            foreach (GameObject go in roots)
+            foreach (GameObject go in Roots(true))
             {
                 DestroyNow(go);
             }
@@ -297,6 +274,20 @@ namespace UnityEngine
             {
                 LogException(e);
             }
+        }
+
+        // The live root objects; with sceneOnly, not those given to DontDestroyOnLoad.
+        private static List<GameObject> Roots(bool sceneOnly)
+        {
+            List<GameObject> roots = new List<GameObject>();
+            foreach (GameObject go in objects)
+            {
+                if (!go.destroyed && ReferenceEquals(go.transform.parentTransform, null) && !(sceneOnly && go.dontDestroyOnLoad))
+                {
+                    roots.Add(go);
+                }
+            }
+            return roots;
         }
 
         private static bool UnderPrefabHolder(GameObject go)
@@ -403,19 +394,20 @@ namespace UnityEngine
                 }
                 return;
             }
-            if (c.destroyed || !c.owner.activeInHierarchy)
-            {
-                return;
-            }
-            if (!c.awoken)
+            Awaken(c);
+            Enable(c);
+        }
+
+        private static void Awaken(Component c)
+        {
+            if (!c.destroyed && !c.awoken && c.owner.activeInHierarchy)
             {
                 c.awoken = true;
                 Send(c, "Awake");
             }
-            Enable(c);
         }
 
-        private static void Enable(Component c)
+        internal static void Enable(Component c)
         {
             if (c.awoken && !c.enableCalled && c.IsLive)
             {
@@ -435,11 +427,7 @@ namespace UnityEngine
             }
             foreach (Component c in list)
             {
-                if (!c.destroyed && !c.awoken && c.owner.activeInHierarchy)
-                {
-                    c.awoken = true;
-                    Send(c, "Awake");
-                }
+                Awaken(c);
             }
             foreach (Component c in list)
             {
@@ -475,17 +463,22 @@ namespace UnityEngine
             {
                 foreach (Component c in g.components.ToArray())
                 {
-                    if (c.enableCalled)
-                    {
-                        c.enableCalled = false;
-                        Send(c, "OnDisable");
-                    }
+                    Disable(c);
                 }
             }
         }
 
+        internal static void Disable(Component c)
+        {
+            if (c.enableCalled)
+            {
+                c.enableCalled = false;
+                Send(c, "OnDisable");
+            }
+        }
+
         // go and its descendants in order; with activeOnly, only through children whose activeSelf is true.
-        private static List<GameObject> Subtree(GameObject go, bool activeOnly)
+        internal static List<GameObject> Subtree(GameObject go, bool activeOnly)
         {
             List<GameObject> list = new List<GameObject>();
             AddSubtree(go, activeOnly, list);
@@ -525,11 +518,7 @@ namespace UnityEngine
                 {
                     foreach (Component c in g.components.ToArray())
                     {
-                        if (c.awoken && !c.destroyed)
-                        {
-                            c.awoken = false;
-                            Send(c, "OnDestroy");
-                        }
+                        SendDestroy(c);
                     }
                 }
                 foreach (GameObject g in tree)
@@ -554,16 +543,8 @@ namespace UnityEngine
                     Debug.LogError("Can't destroy Transform component of '" + component.name + "'.");
                     return;
                 }
-                if (component.enableCalled)
-                {
-                    component.enableCalled = false;
-                    Send(component, "OnDisable");
-                }
-                if (component.awoken)
-                {
-                    component.awoken = false;
-                    Send(component, "OnDestroy");
-                }
+                Disable(component);
+                SendDestroy(component);
                 component.destroyed = true;
                 if (!ReferenceEquals(component.owner, null))
                 {
@@ -574,6 +555,16 @@ namespace UnityEngine
             else
             {
                 obj.destroyed = true;
+            }
+        }
+
+        // OnDestroy on a component that had Awake.
+        private static void SendDestroy(Component c)
+        {
+            if (c.awoken && !c.destroyed)
+            {
+                c.awoken = false;
+                Send(c, "OnDestroy");
             }
         }
 
@@ -695,7 +686,8 @@ namespace UnityEngine
                 CopyFields(original, asset, asset.GetType(), true, new Dictionary<Object, Object>(), 0);
                 return asset;
             }
-            Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceComparer.Instance);
+            // Object's Equals and GetHashCode go by reference, so the map does too.
+            Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject root = CopyTree(go, null, map);
             foreach (KeyValuePair<Object, Object> pair in map)
             {
@@ -879,21 +871,6 @@ namespace UnityEngine
                 return true;
             }
             return type.IsDefined(typeof(SerializableAttribute), false);
-        }
-
-        private sealed class ReferenceComparer : IEqualityComparer<Object>
-        {
-            internal static readonly ReferenceComparer Instance = new ReferenceComparer();
-
-            public bool Equals(Object a, Object b)
-            {
-                return ReferenceEquals(a, b);
-            }
-
-            public int GetHashCode(Object obj)
-            {
-                return RuntimeHelpers.GetHashCode(obj);
-            }
         }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public enum HideFlags
     {
-        None = 0,
         DontSave = 52,
     }
 

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public enum SendMessageOptions
     {
-        RequireReceiver = 0,
         DontRequireReceiver = 1
     }
 
@@ -16,11 +15,6 @@ namespace UnityEngine
         internal bool active = true;
         internal bool dontDestroyOnLoad;
         private readonly Transform ownTransform;
-
-        public GameObject()
-            : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
@@ -132,49 +126,29 @@ namespace UnityEngine
             List<T> found = new List<T>();
             if (includeInactive || activeInHierarchy)
             {
-                Collect(this, includeInactive, found);
+                foreach (GameObject go in Engine.Subtree(this, !includeInactive))
+                {
+                    foreach (Component component in go.components)
+                    {
+                        if (!component.destroyed && component is T)
+                        {
+                            found.Add((T)(object)component);
+                        }
+                    }
+                }
             }
             return found.ToArray();
         }
 
-        private static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
-        {
-            foreach (Component component in go.components)
-            {
-                if (!component.destroyed && component is T)
-                {
-                    found.Add((T)(object)component);
-                }
-            }
-            foreach (Transform child in go.transform.children)
-            {
-                if (includeInactive || child.gameObject.active)
-                {
-                    Collect(child.gameObject, includeInactive, found);
-                }
-            }
-        }
-
+        // The message goes to every component of this object and of its active children that has the method.
         public void BroadcastMessage(string methodName, SendMessageOptions options)
         {
-            if (!activeInHierarchy)
+            foreach (Component component in GetComponentsInChildren<Component>(false))
             {
-                return;
-            }
-            List<Component> receivers = new List<Component>();
-            Collect(this, false, receivers);
-            bool received = false;
-            foreach (Component component in receivers)
-            {
-                if (!component.destroyed && Engine.FindMessage(component.GetType(), methodName) != null)
+                if (!component.destroyed)
                 {
-                    received = true;
                     Engine.Send(component, methodName);
                 }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
             }
         }
     }

@@ -76,11 +76,6 @@ namespace UnityEngine
             return keys.Contains(key) && !previousKeys.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return !keys.Contains(key) && previousKeys.Contains(key);
-        }
-
         // "Mouse ScrollWheel": what the host set with Engine.SetScroll for this frame; other axes read 0.
         public static float GetAxis(string axisName)
         {

@@ -33,7 +33,6 @@ namespace UnityEngine
                 }
                 return m_SharedMaterial;
             }
-            set { m_SharedMaterial = value; }
         }
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -73,25 +72,9 @@ namespace UnityEngine
     {
         private readonly byte[] data;
 
-        public TextAsset(string text)
-        {
-            data = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] bytes)
         {
             data = bytes;
-        }
-
-        public string text
-        {
-            get
-            {
-                using (StreamReader reader = new StreamReader(new MemoryStream(data), Encoding.UTF8, true))
-                {
-                    return reader.ReadToEnd();
-                }
-            }
         }
 
         public byte[] bytes

@@ -10,24 +10,13 @@ namespace UnityEngine
 
         public static float deltaTime
         {
-            get { return Engine.FrameTime * Engine.timeScale; }
+            get { return Engine.FrameTime; }
         }
 
-        public static float timeScale
-        {
-            get { return Engine.timeScale; }
-            set { Engine.timeScale = value < 0f ? 0f : value; }
-        }
-
-        // Unscaled: one FrameTime per frame run.
+        // Time is never scaled here, so this is the same clock as time.
         public static float realtimeSinceStartup
         {
-            get { return (float)Engine.realtime; }
-        }
-
-        public static int frameCount
-        {
-            get { return Engine.frameCount; }
+            get { return (float)Engine.time; }
         }
     }
 }

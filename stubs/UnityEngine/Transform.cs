@@ -98,7 +98,7 @@ namespace UnityEngine
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
-            set { rotation = Quaternion.LookRotation(value); }
+            set { rotation = Quaternion.LookRotation(value, Vector3.up); }
         }
 
         public int childCount
