@@ -1,6 +1,5 @@
 // Stand-in for the hex-grid library's missing part: AbstractSplicedGrid, the base of grids with several cells per lattice point.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,7 +12,7 @@ namespace Gamelogic.Grids
     /// underlying grid, index 0 first within each base point.
     /// </summary>
     [Serializable]
-    public abstract class AbstractSplicedGrid<TCell, TPoint, TBasePoint> : IGrid<TCell, TPoint>
+    public abstract class AbstractSplicedGrid<TCell, TPoint, TBasePoint> : AbstractGrid<TCell, TPoint>
         where TPoint : ISplicedVectorPoint<TPoint, TBasePoint>
         where TBasePoint : IVectorPoint<TBasePoint>
     {
@@ -22,7 +21,6 @@ namespace Gamelogic.Grids
 
         protected readonly int width;
         protected readonly int height;
-        protected Func<TPoint, bool> contains;
 
         /// <summary>
         /// One list of directions per splice index.
@@ -30,13 +28,11 @@ namespace Gamelogic.Grids
         protected IEnumerable<TPoint>[] neighborDirections;
 
         protected AbstractSplicedGrid(int width, int height, int spliceCount, Func<TPoint, bool> isInside, Func<TPoint, TPoint> gridPointTransform, Func<TPoint, TPoint> inverseGridPointTransform)
+            : base(isInside, gridPointTransform, inverseGridPointTransform)
         {
             this.width = width;
             this.height = height;
             this.spliceCount = spliceCount;
-            contains = isInside;
-            PointTransform = gridPointTransform;
-            InversePointTransform = inverseGridPointTransform;
 
             cells = MakeUnderlyingGrid(width, height);
 
@@ -48,17 +44,7 @@ namespace Gamelogic.Grids
             InitNeighbors();
         }
 
-        /// <summary>
-        /// Maps an untransformed point (as the underlying grid stores it) to the grid point.
-        /// </summary>
-        protected Func<TPoint, TPoint> PointTransform { get; private set; }
-
-        /// <summary>
-        /// Maps a grid point back to the untransformed point.
-        /// </summary>
-        protected Func<TPoint, TPoint> InversePointTransform { get; private set; }
-
-        public TCell this[TPoint point]
+        public override TCell this[TPoint point]
         {
             get
             {
@@ -74,12 +60,7 @@ namespace Gamelogic.Grids
             }
         }
 
-        public IEnumerable<TCell> Values
-        {
-            get { return this.Select(point => this[point]); }
-        }
-
-        public bool Contains(TPoint point)
+        public override bool Contains(TPoint point)
         {
             TPoint stored = InversePointTransform(point);
 
@@ -89,10 +70,9 @@ namespace Gamelogic.Grids
         }
 
         /// <summary>
-        /// The point moved by each direction of its splice index, whether or not the grid holds the
-        /// result.
+        /// Uses the directions of the point's splice index.
         /// </summary>
-        public IEnumerable<TPoint> GetAllNeighbors(TPoint point)
+        public override IEnumerable<TPoint> GetAllNeighbors(TPoint point)
         {
             return neighborDirections[point.I].Select(direction => point.MoveBy(direction));
         }
@@ -100,7 +80,7 @@ namespace Gamelogic.Grids
         /// <summary>
         /// Every splice index of the underlying grid's large set.
         /// </summary>
-        public IEnumerable<TPoint> GetLargeSet(int n)
+        public override IEnumerable<TPoint> GetLargeSet(int n)
         {
             foreach (TBasePoint basePoint in cells.GetLargeSet(n))
             {
@@ -110,39 +90,6 @@ namespace Gamelogic.Grids
                 }
             }
         }
-
-        public IEnumerable<TPoint> GetStoragePoints()
-        {
-            return GetLargeSet(0);
-        }
-
-        public IEnumerator<TPoint> GetEnumerator()
-        {
-            foreach (TBasePoint basePoint in cells)
-            {
-                for (int index = 0; index < spliceCount; index++)
-                {
-                    TPoint point = PointTransform(MakePoint(basePoint, index));
-
-                    if (contains(point))
-                    {
-                        yield return point;
-                    }
-                }
-            }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        public abstract IGrid<TNewCell, TPoint> CloneStructure<TNewCell>();
-
-        /// <summary>
-        /// Sets neighborDirections; called by the constructor.
-        /// </summary>
-        protected abstract void InitNeighbors();
 
         protected abstract TPoint MakePoint(TBasePoint basePoint, int index);
 

@@ -1,6 +1,5 @@
 // Stand-in for the hex-grid library's missing part: AbstractUniformGrid, the base of grids with one cell per lattice point, stored in a rectangular array.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -14,21 +13,18 @@ namespace Gamelogic.Grids
     /// low to high array X.
     /// </summary>
     [Serializable]
-    public abstract class AbstractUniformGrid<TCell, TPoint> : IGrid<TCell, TPoint>
+    public abstract class AbstractUniformGrid<TCell, TPoint> : AbstractGrid<TCell, TPoint>
         where TPoint : IVectorPoint<TPoint>
     {
         private readonly TCell[,] cells;
 
-        protected Func<TPoint, bool> contains;
         protected IEnumerable<TPoint> neighborDirections;
 
         protected AbstractUniformGrid(int width, int height, Func<TPoint, bool> isInside, Func<TPoint, TPoint> gridPointTransform, Func<TPoint, TPoint> inverseGridPointTransform)
+            : base(isInside, gridPointTransform, inverseGridPointTransform)
         {
             Width = width;
             Height = height;
-            contains = isInside;
-            PointTransform = gridPointTransform;
-            InversePointTransform = inverseGridPointTransform;
             cells = new TCell[width, height];
 
             InitNeighbors();
@@ -39,19 +35,9 @@ namespace Gamelogic.Grids
         protected int Height { get; private set; }
 
         /// <summary>
-        /// Maps an untransformed point (as the array layout gives it) to the grid point.
-        /// </summary>
-        protected Func<TPoint, TPoint> PointTransform { get; private set; }
-
-        /// <summary>
-        /// Maps a grid point back to the untransformed point that the array layout stores.
-        /// </summary>
-        protected Func<TPoint, TPoint> InversePointTransform { get; private set; }
-
-        /// <summary>
         /// A point outside the storage rectangle throws IndexOutOfRangeException.
         /// </summary>
-        public TCell this[TPoint point]
+        public override TCell this[TPoint point]
         {
             get
             {
@@ -67,12 +53,7 @@ namespace Gamelogic.Grids
             }
         }
 
-        public IEnumerable<TCell> Values
-        {
-            get { return this.Select(point => this[point]); }
-        }
-
-        public bool Contains(TPoint point)
+        public override bool Contains(TPoint point)
         {
             ArrayPoint arrayPoint = ArrayPointFromPoint(InversePointTransform(point));
 
@@ -81,10 +62,7 @@ namespace Gamelogic.Grids
                 && contains(point);
         }
 
-        /// <summary>
-        /// The point moved by each neighbour direction, whether or not the grid holds the result.
-        /// </summary>
-        public IEnumerable<TPoint> GetAllNeighbors(TPoint point)
+        public override IEnumerable<TPoint> GetAllNeighbors(TPoint point)
         {
             return neighborDirections.Select(direction => point.MoveBy(direction));
         }
@@ -101,7 +79,7 @@ namespace Gamelogic.Grids
         /// The points of the storage rectangle grown by n on every side (shrunk when n is negative),
         /// whether or not the contains test holds for them.
         /// </summary>
-        public IEnumerable<TPoint> GetLargeSet(int n)
+        public override IEnumerable<TPoint> GetLargeSet(int n)
         {
             for (int y = -n; y < Height + n; y++)
             {
@@ -111,42 +89,6 @@ namespace Gamelogic.Grids
                 }
             }
         }
-
-        /// <summary>
-        /// The points of the storage rectangle, whether or not the contains test holds for them.
-        /// </summary>
-        public IEnumerable<TPoint> GetStoragePoints()
-        {
-            return GetLargeSet(0);
-        }
-
-        public IEnumerator<TPoint> GetEnumerator()
-        {
-            for (int y = 0; y < Height; y++)
-            {
-                for (int x = 0; x < Width; x++)
-                {
-                    TPoint point = PointTransform(PointFromArrayPoint(x, y));
-
-                    if (contains(point))
-                    {
-                        yield return point;
-                    }
-                }
-            }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        public abstract IGrid<TNewCell, TPoint> CloneStructure<TNewCell>();
-
-        /// <summary>
-        /// Sets neighborDirections; called by the constructor.
-        /// </summary>
-        protected abstract void InitNeighbors();
 
         protected abstract TPoint PointFromArrayPoint(int x, int y);
 

@@ -34,16 +34,6 @@ namespace Gamelogic.Grids
             this.i = i;
         }
 
-        public int X
-        {
-            get { return x; }
-        }
-
-        public int Y
-        {
-            get { return y; }
-        }
-
         public int I
         {
             get { return i; }
