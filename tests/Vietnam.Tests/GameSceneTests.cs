@@ -17,17 +17,6 @@ namespace Vietnam.Tests
 {
     public class GameSceneTests : GameTest
     {
-        private static MapManager Map => MapManager.Instance;
-
-        private static IEnumerable<MapTile> PlayableTiles()
-        {
-            for (int x = 0; x < Map.PlayableMapWidth; x++)
-                for (int y = 0; y < Map.PlayableMapHeight; y++)
-                    yield return Map.Grid[Map.RectToHexSpace(x, y)];
-        }
-
-        private static bool Has(MapTile tile, OverlayType overlay) => tile.Overlays[(int)overlay].OverlayActive;
-
         /// <summary>The map's terrain, villages and base, one character a tile.</summary>
         private static string MapText(GameController game)
         {
@@ -37,8 +26,6 @@ namespace Vietnam.Tests
                     : Has(tile, OverlayType.Road) ? '=' : tile.Rice != null ? 'r' : tile.Rocks != null ? 'o' : Has(tile, OverlayType.Jungle) ? 'J' : '.');
             return text.ToString();
         }
-
-        private static void Tap(MapTile tile) => Driver.Click(Driver.ScreenPointOf(tile.transform.position), 0);
 
         private static void Hover(MapTile tile) => Driver.MoveTo(Driver.ScreenPointOf(tile.transform.position));
 

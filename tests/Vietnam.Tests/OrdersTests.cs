@@ -134,8 +134,6 @@ namespace Vietnam.Tests
 
     public class OrdersTests : GameTest
     {
-        private static MapManager Map => OrdersPlay.Map;
-
         // ---- 1. Move ----
 
         [Fact]

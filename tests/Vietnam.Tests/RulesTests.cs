@@ -16,8 +16,6 @@ namespace Vietnam.Tests
     /// </summary>
     public class RulesTests : GameTest
     {
-        private static MapManager Map => OrdersPlay.Map;
-
         /// <summary>A step onto a tile of this kind, from a neighbour off the road.</summary>
         private static (PointyHexPoint From, PointyHexPoint To) StepOnto(System.Func<MapTile, bool> kind)
         {

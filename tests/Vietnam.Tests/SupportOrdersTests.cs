@@ -16,8 +16,6 @@ namespace Vietnam.Tests
     /// </summary>
     public class SupportOrdersTests : GameTest
     {
-        private static MapManager Map => OrdersPlay.Map;
-
         /// <summary>Buys a unit at the main base through its build menu; the new unit is selected.</summary>
         private static T Buy<T>(GameController game, SavableObjectType type) where T : USAUnit
         {

@@ -19,17 +19,6 @@ namespace Vietnam.Tests
     /// </summary>
     public class TurnTests : GameTest
     {
-        private static MapManager Map => MapManager.Instance;
-
-        private static IEnumerable<MapTile> PlayableTiles()
-        {
-            for (int x = 0; x < Map.PlayableMapWidth; x++)
-                for (int y = 0; y < Map.PlayableMapHeight; y++)
-                    yield return Map.Grid[Map.RectToHexSpace(x, y)];
-        }
-
-        private static bool Has(MapTile tile, OverlayType overlay) => tile.Overlays[(int)overlay].OverlayActive;
-
         private static bool Clear(MapTile tile) => !Has(tile, OverlayType.Road) && !Has(tile, OverlayType.River)
             && !Has(tile, OverlayType.Jungle) && tile.Rice == null && tile.Rocks == null && tile.ContainedBuilding == null
             && tile.ContainedUnits.Count == 0 && tile.ContainedMine == null;
@@ -41,8 +30,6 @@ namespace Vietnam.Tests
         /// <summary>Whether a unit or base of the player's sees this tile.</summary>
         private static bool Seen(GameController game, MapTile tile) => game.Detectors.Any(d => d.Active && d.HasDetection
             && d.ContainingTile != null && d.ContainingTile.Position.DistanceFrom(tile.Position) <= d.GetDetectionRange(null));
-
-        private static void Tap(MapTile tile) => Driver.Click(Driver.ScreenPointOf(tile.transform.position), 0);
 
         private static string Hint() => GameUI.Instance.HintPanel.gameObject.activeSelf ? GameUI.Instance.HintLabel.Text : "";
 
