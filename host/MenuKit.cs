@@ -10,14 +10,12 @@ namespace VietnamHost
     {
         public static GameObject Group(GameObject parent, string name)
         {
-            GameObject group = new GameObject(name);
-            group.transform.parent = parent.transform;
-            return group;
+            return Scenes.Child(parent.transform, name);
         }
 
         public static T Add<T>(GameObject parent, string name) where T : Component
         {
-            return Group(parent, name).AddComponent<T>();
+            return Scenes.Child<T>(parent.transform, name);
         }
 
         public static SpriteText Label(GameObject parent, string name, string text)

@@ -35,19 +35,19 @@ namespace Vietnam.Tests
             Driver.Execute(command);
         }
 
-        protected static MapManager Map => MapManager.Instance;
+        public static MapManager Map => MapManager.Instance;
 
-        protected static IEnumerable<MapTile> PlayableTiles()
+        public static IEnumerable<MapTile> PlayableTiles()
         {
             for (int x = 0; x < Map.PlayableMapWidth; x++)
                 for (int y = 0; y < Map.PlayableMapHeight; y++)
                     yield return Map.Grid[Map.RectToHexSpace(x, y)];
         }
 
-        protected static bool Has(MapTile tile, OverlayType overlay) => tile.Overlays[(int)overlay].OverlayActive;
+        public static bool Has(MapTile tile, OverlayType overlay) => tile.Overlays[(int)overlay].OverlayActive;
 
         /// <summary>A left click on the tile, through Input, as a player taps it.</summary>
-        protected static void Tap(MapTile tile) => Driver.Click(Driver.ScreenPointOf(tile.transform.position), 0);
+        public static void Tap(MapTile tile) => Driver.Click(Driver.ScreenPointOf(tile.transform.position), 0);
 
         public void Dispose()
         {

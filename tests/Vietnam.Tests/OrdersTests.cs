@@ -17,36 +17,13 @@ namespace Vietnam.Tests
     /// </summary>
     public static class OrdersPlay
     {
-        public static MapManager Map => MapManager.Instance;
-
-        public static IEnumerable<MapTile> PlayableTiles()
-        {
-            for (int x = 0; x < Map.PlayableMapWidth; x++)
-                for (int y = 0; y < Map.PlayableMapHeight; y++)
-                    yield return Map.Grid[Map.RectToHexSpace(x, y)];
-        }
-
-        public static MapTile Tile(PointyHexPoint point) => Map.Grid[point];
-
-        public static bool Has(MapTile tile, OverlayType overlay) => tile.Overlays[(int)overlay].OverlayActive;
+        public static MapTile Tile(PointyHexPoint point) => GameTest.Map.Grid[point];
 
         /// <summary>Open ground: no road, river, jungle, rice, rocks, building or unit.</summary>
-        public static bool IsClear(MapTile tile) => !Has(tile, OverlayType.Road) && !Has(tile, OverlayType.River) && !Has(tile, OverlayType.Jungle)
+        public static bool IsClear(MapTile tile) => !GameTest.Has(tile, OverlayType.Road) && !GameTest.Has(tile, OverlayType.River) && !GameTest.Has(tile, OverlayType.Jungle)
             && tile.Rice == null && tile.Rocks == null && tile.ContainedBuilding == null && tile.ContainedUnits.Count == 0 && tile.ContainedHelicopters.Count == 0;
 
         public static int Distance(MapTile a, MapTile b) => a.Position.DistanceFrom(b.Position);
-
-        /// <summary>A left click on the tile, through Input, as a player taps it.</summary>
-        public static void Tap(MapTile tile) => Driver.Click(Driver.ScreenPointOf(tile.transform.position), 0);
-
-        /// <summary>Starts a game, closes the CIA map and pans to the main base, where the units start.</summary>
-        public static GameController StartAtBase(int seed, GameSettings settings = null)
-        {
-            GameController game = NewGame.Start(settings, seed);
-            Driver.Execute("key M");
-            Driver.Execute("key Home");
-            return game;
-        }
 
         /// <summary>Taps the main base and picks this object from the list of what stands there.</summary>
         public static void SelectAtBase(string name)
@@ -139,37 +116,37 @@ namespace Vietnam.Tests
         [Fact]
         public void MoveWalksThePathWithinTheMovesAndTheRestGoesOnNextTurn()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             OrdersPlay.SelectAtBase("2nd Infantry");
             USAUnit unit = (USAUnit)game.SelectedObject;
             MapTile start = unit.ContainingTile;
 
             // Four clear steps (3 moves each) away: the 6 moves of a turn reach the second step.
-            MapTile target = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, start) == 4 && Map.GetPath(unit, t.Position, false)?.Count == 5
+            MapTile target = PlayableTiles().First(t => OrdersPlay.Distance(t, start) == 4 && Map.GetPath(unit, t.Position, false)?.Count == 5
                 && Map.GetPath(unit, t.Position, false).Skip(1).All(p => OrdersPlay.IsClear(OrdersPlay.Tile(p))));
             PointList<PointyHexPoint> path = Map.GetPath(unit, target.Position, false);
             MapTile stop = OrdersPlay.Tile(path[2]);
             // A hidden enemy two tiles from that step, out of every unit's sight from the base.
-            MapTile hidden = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, stop) == 2 && OrdersPlay.Distance(t, OrdersPlay.Tile(path[1])) > 2
+            MapTile hidden = PlayableTiles().First(t => OrdersPlay.Distance(t, stop) == 2 && OrdersPlay.Distance(t, OrdersPlay.Tile(path[1])) > 2
                 && OrdersPlay.Distance(t, start) > 3 && t.ContainedBuilding == null && !path.Contains(t.Position));
             EnemyUnit enemy = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, hidden.Position);
             Assert.False(enemy.Visible);
-            Assert.True(OrdersPlay.Has(hidden, OverlayType.Fog));
+            Assert.True(Has(hidden, OverlayType.Fog));
             int money = game.Money;
 
-            OrdersPlay.Tap(target);
+            Tap(target);
             OrdersPlay.Settle();
 
             Assert.Same(stop, unit.ContainingTile);
             Assert.Equal(0, unit.MovesLeft);
             Assert.Equal(money - 2 * game.UnitMovementCost, game.Money);
             Assert.True(enemy.Visible);
-            Assert.False(OrdersPlay.Has(hidden, OverlayType.Fog));
+            Assert.False(Has(hidden, OverlayType.Fog));
             Assert.NotNull(unit.CurrentMission);
 
             // Next turn the unit, tapped, offers to continue; C walks the rest of the way.
             OrdersPlay.EndTurn();
-            OrdersPlay.Tap(stop);
+            Tap(stop);
             Assert.Same(unit, game.SelectedObject);
             Assert.Equal(PopupOptions.ResumeMission, GameUI.Instance.CurrentTools & PopupOptions.ResumeMission);
             Run("key C");
@@ -183,7 +160,7 @@ namespace Vietnam.Tests
         [Fact]
         public void MovingIntoAKnownEnemyFightsItByTheCombatChance()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
             List<MapTile> around = baseTile.Position.GetNeighbors().Select(OrdersPlay.Tile).Where(OrdersPlay.IsClear).ToList();
 
@@ -195,7 +172,7 @@ namespace Vietnam.Tests
             OrdersPlay.SelectAtBase("1st Infantry");
             USAUnit first = (USAUnit)game.SelectedObject;
             OrdersPlay.NextRoll(true, first.GetCombatChance(vc, false, false));
-            OrdersPlay.Tap(around[0]);
+            Tap(around[0]);
             OrdersPlay.Settle();
             Assert.True(vc == null);
             Assert.Equal(money + game.EnemyUnitCashBonus - game.UnitMovementCost, game.Money);
@@ -208,7 +185,7 @@ namespace Vietnam.Tests
             OrdersPlay.SelectAtBase("2nd Infantry");
             USAUnit second = (USAUnit)game.SelectedObject;
             OrdersPlay.NextRoll(false, second.GetCombatChance(nva, false, false));
-            OrdersPlay.Tap(around[1]);
+            Tap(around[1]);
             OrdersPlay.Settle();
             Assert.Equal(1, second.Health);
             Assert.Equal(1, game.USCasualties);
@@ -219,7 +196,7 @@ namespace Vietnam.Tests
             money = game.Money;
             Assert.Same(second, game.SelectedObject);
             OrdersPlay.NextRoll(false, second.GetCombatChance(nva, false, false));
-            OrdersPlay.Tap(around[1]);
+            Tap(around[1]);
             OrdersPlay.Settle();
             Assert.True(second == null);
             Assert.DoesNotContain(second, game.PlayerUnits);
@@ -232,30 +209,30 @@ namespace Vietnam.Tests
         [Fact]
         public void ArtilleryAttackFiresAtAnEnemyInRangeAndSpendsSupply()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
             OrdersPlay.SelectAtBase(game.USABase.CustomName);
             Run("press BuildArtillery");
             USAUnit artillery = (USAUnit)game.SelectedObject;
             Assert.Equal(SavableObjectType.Artillery, artillery.SaveData.ObjectType);
 
-            MapTile far = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == artillery.CombatRange + 1 && OrdersPlay.IsClear(t));
-            MapTile near = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t));
+            MapTile far = PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == artillery.CombatRange + 1 && OrdersPlay.IsClear(t));
+            MapTile near = PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t));
             EnemyUnit outOfRange = OrdersPlay.SpawnSeenEnemy(SavableObjectType.VCUnit, far);
             EnemyUnit vc = OrdersPlay.SpawnSeenEnemy(SavableObjectType.VCUnit, near);
             int money = game.Money;
 
             Run("key A");
             Assert.Equal(PopupOptions.Attack, GameUI.Instance.State);
-            Assert.True(OrdersPlay.Has(near, OverlayType.AttackRange));
-            Assert.False(OrdersPlay.Has(far, OverlayType.AttackRange));
-            OrdersPlay.Tap(far);
+            Assert.True(Has(near, OverlayType.AttackRange));
+            Assert.False(Has(far, OverlayType.AttackRange));
+            Tap(far);
             Assert.Equal(artillery.MaxSupply, artillery.Supply);
             Assert.True(outOfRange != null && outOfRange.State == UnitState.Idle);
 
             Run("key A");
             OrdersPlay.NextRoll(true, artillery.GetCombatChance(vc, true, false));
-            OrdersPlay.Tap(near);
+            Tap(near);
             OrdersPlay.Settle();
             Assert.True(vc == null);
             Assert.Equal(artillery.MaxSupply - 1, artillery.Supply);
@@ -270,7 +247,7 @@ namespace Vietnam.Tests
         [Fact]
         public void TheBaseBuildMenuSellsUnitsAtPricesThatRiseByTheirInflation()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
             OrdersPlay.SelectAtBase(game.USABase.CustomName);
             BuildMenu menu = GameUI.Instance.BuildMenu;
@@ -301,7 +278,7 @@ namespace Vietnam.Tests
         {
             GameSettings settings = NewGame.Normal();
             settings.StartingMoney = 400;
-            GameController game = OrdersPlay.StartAtBase(seed: 5, settings);
+            GameController game = NewGame.StartAtBase(settings, 5);
             int units = game.PlayerUnits.Count;
 
             OrdersPlay.SelectAtBase(game.USABase.CustomName);
@@ -326,18 +303,18 @@ namespace Vietnam.Tests
         [Fact]
         public void AirStrikeEngagesEveryUnitOnTheTileAndAirSupplyRefillsAUnit()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
-            MapTile target = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 2 && OrdersPlay.IsClear(t));
+            MapTile target = PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 2 && OrdersPlay.IsClear(t));
             EnemyUnit a = OrdersPlay.SpawnSeenEnemy(SavableObjectType.VCUnit, target);
             EnemyUnit b = OrdersPlay.SpawnSeenEnemy(SavableObjectType.VCUnit, target);
             int money = game.Money;
 
             Run("press AirStrikeButton");
             Assert.Equal("AIR STRIKE ($500)\nSelect any tile", OrdersPlay.Hint);
-            OrdersPlay.Tap(baseTile);  // no visible enemy there: nothing happens
+            Tap(baseTile);  // no visible enemy there: nothing happens
             Assert.Equal(money, game.Money);
-            OrdersPlay.Tap(target);
+            Tap(target);
             OrdersPlay.Settle();
             Assert.True(a == null && b == null);
             Assert.Equal(money - game.AirstrikeCost + 2 * game.EnemyUnitCashBonus, game.Money);
@@ -349,7 +326,7 @@ namespace Vietnam.Tests
             OrdersPlay.SelectAtBase("1st Infantry");
             USAUnit infantry = (USAUnit)game.SelectedObject;
             MapTile field = baseTile.Position.GetNeighbors().Select(OrdersPlay.Tile).First(OrdersPlay.IsClear);
-            OrdersPlay.Tap(field);
+            Tap(field);
             OrdersPlay.Settle();
             OrdersPlay.EndTurn();
             Assert.Equal(infantry.MaxSupply - 1, infantry.Supply);
@@ -359,9 +336,9 @@ namespace Vietnam.Tests
 
             money = game.Money;
             Run("key Alpha2");
-            OrdersPlay.Tap(baseTile.Position.GetNeighbors().Select(OrdersPlay.Tile).First(t => t != field && OrdersPlay.IsClear(t)));  // nobody to supply
+            Tap(baseTile.Position.GetNeighbors().Select(OrdersPlay.Tile).First(t => t != field && OrdersPlay.IsClear(t)));  // nobody to supply
             Assert.Equal(money, game.Money);
-            OrdersPlay.Tap(field);
+            Tap(field);
             Assert.Equal(infantry.MaxSupply, infantry.Supply);
             Assert.Equal(money - game.AirResupplyCost, game.Money);
             Assert.Equal(game.AirSupplyMaxCooldown, game.AirSupplyCountdown);
@@ -373,7 +350,7 @@ namespace Vietnam.Tests
         [Fact]
         public void SkipPassesTheUnitsTurnAndSelectsTheNextOne()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             OrdersPlay.SelectAtBase("1st Infantry");
             USAUnit first = (USAUnit)game.SelectedObject;
             Run("key Space");

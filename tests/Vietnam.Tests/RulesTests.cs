@@ -19,21 +19,21 @@ namespace Vietnam.Tests
         /// <summary>A step onto a tile of this kind, from a neighbour off the road.</summary>
         private static (PointyHexPoint From, PointyHexPoint To) StepOnto(System.Func<MapTile, bool> kind)
         {
-            MapTile to = OrdersPlay.PlayableTiles().First(t => kind(t) && !OrdersPlay.Has(t, OverlayType.Road)
-                && t.Position.GetNeighbors().Any(n => Map.IsPointOnPlayableMap(n) && !OrdersPlay.Has(OrdersPlay.Tile(n), OverlayType.Road)));
-            PointyHexPoint from = to.Position.GetNeighbors().First(n => Map.IsPointOnPlayableMap(n) && !OrdersPlay.Has(OrdersPlay.Tile(n), OverlayType.Road));
+            MapTile to = PlayableTiles().First(t => kind(t) && !Has(t, OverlayType.Road)
+                && t.Position.GetNeighbors().Any(n => Map.IsPointOnPlayableMap(n) && !Has(OrdersPlay.Tile(n), OverlayType.Road)));
+            PointyHexPoint from = to.Position.GetNeighbors().First(n => Map.IsPointOnPlayableMap(n) && !Has(OrdersPlay.Tile(n), OverlayType.Road));
             return (from, to.Position);
         }
 
         /// <summary>Costs of a step onto clear ground, jungle and river, and along a road, for this unit.</summary>
         private static int[] Costs(USAUnit unit)
         {
-            var clear = StepOnto(t => !OrdersPlay.Has(t, OverlayType.Jungle) && !OrdersPlay.Has(t, OverlayType.River));
-            var jungle = StepOnto(t => OrdersPlay.Has(t, OverlayType.Jungle) && !OrdersPlay.Has(t, OverlayType.River));
-            var river = StepOnto(t => OrdersPlay.Has(t, OverlayType.River));
-            MapTile roadEnd = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Has(t, OverlayType.Road)
-                && t.Position.GetNeighbors().Any(n => Map.IsPointOnPlayableMap(n) && OrdersPlay.Has(OrdersPlay.Tile(n), OverlayType.Road)));
-            PointyHexPoint roadStart = roadEnd.Position.GetNeighbors().First(n => Map.IsPointOnPlayableMap(n) && OrdersPlay.Has(OrdersPlay.Tile(n), OverlayType.Road));
+            var clear = StepOnto(t => !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River));
+            var jungle = StepOnto(t => Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River));
+            var river = StepOnto(t => Has(t, OverlayType.River));
+            MapTile roadEnd = PlayableTiles().First(t => Has(t, OverlayType.Road)
+                && t.Position.GetNeighbors().Any(n => Map.IsPointOnPlayableMap(n) && Has(OrdersPlay.Tile(n), OverlayType.Road)));
+            PointyHexPoint roadStart = roadEnd.Position.GetNeighbors().First(n => Map.IsPointOnPlayableMap(n) && Has(OrdersPlay.Tile(n), OverlayType.Road));
             return new[]
             {
                 Map.GetMovementCost(unit, clear.From, clear.To), Map.GetMovementCost(unit, jungle.From, jungle.To),
@@ -46,7 +46,7 @@ namespace Vietnam.Tests
         {
             GameSettings settings = NewGame.Normal();
             settings.Weather = GameSettings.WeatherSettings.Typhoon;
-            GameController game = OrdersPlay.StartAtBase(seed: 1, settings);
+            GameController game = NewGame.StartAtBase(settings, 1);
             USAUnit infantry = game.PlayerUnits.First(u => u.SaveData.ObjectType == SavableObjectType.Infantry);
             USAUnit engineer = game.PlayerUnits.First(u => u.SaveData.ObjectType == SavableObjectType.Engineer);
             USAUnit huey = game.PlayerUnits.First(u => u.SaveData.ObjectType == SavableObjectType.Huey);
@@ -75,7 +75,7 @@ namespace Vietnam.Tests
         [Fact]
         public void TheOddsOfAFightWeighTerrainGarrisonSpottingAndIndirectFire()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
             USAUnit infantry = game.PlayerUnits.First(u => u.CustomName == "1st Infantry");
             USAUnit rangers = game.PlayerUnits.Single(u => u.SaveData.ObjectType == SavableObjectType.Ranger);
@@ -87,17 +87,17 @@ namespace Vietnam.Tests
             bool Far(MapTile t) => OrdersPlay.Distance(t, baseTile) > rangers.GetDetectionRange(null) && t.ContainedBuilding == null && t.ContainedUnits.Count == 0;
             var terrains = new List<(System.Func<MapTile, bool> Kind, float Multiplier)>
             {
-                (t => OrdersPlay.Has(t, OverlayType.Road), game.RoadTerrainBonus),
-                (t => !OrdersPlay.Has(t, OverlayType.Road) && OrdersPlay.Has(t, OverlayType.River), game.RiverTerrainBonus),
-                (t => !OrdersPlay.Has(t, OverlayType.Road) && !OrdersPlay.Has(t, OverlayType.River) && t.Rice != null, game.RiceTerrainBonus),
-                (t => !OrdersPlay.Has(t, OverlayType.Road) && !OrdersPlay.Has(t, OverlayType.River) && t.Rice == null && t.Rocks != null, game.RocksTerrainBonus),
-                (t => !OrdersPlay.Has(t, OverlayType.Road) && !OrdersPlay.Has(t, OverlayType.River) && t.Rice == null && t.Rocks == null && OrdersPlay.Has(t, OverlayType.Jungle), game.JungleTerrainBonus),
+                (t => Has(t, OverlayType.Road), game.RoadTerrainBonus),
+                (t => !Has(t, OverlayType.Road) && Has(t, OverlayType.River), game.RiverTerrainBonus),
+                (t => !Has(t, OverlayType.Road) && !Has(t, OverlayType.River) && t.Rice != null, game.RiceTerrainBonus),
+                (t => !Has(t, OverlayType.Road) && !Has(t, OverlayType.River) && t.Rice == null && t.Rocks != null, game.RocksTerrainBonus),
+                (t => !Has(t, OverlayType.Road) && !Has(t, OverlayType.River) && t.Rice == null && t.Rocks == null && Has(t, OverlayType.Jungle), game.JungleTerrainBonus),
                 (t => OrdersPlay.IsClear(t), game.ClearTerrainBonus),
             };
             int weighed = 0;
             foreach (var (kind, multiplier) in terrains)
             {
-                MapTile tile = OrdersPlay.PlayableTiles().FirstOrDefault(t => Far(t) && kind(t));
+                MapTile tile = PlayableTiles().FirstOrDefault(t => Far(t) && kind(t));
                 if (tile == null)
                     continue;
                 weighed++;
@@ -109,7 +109,7 @@ namespace Vietnam.Tests
             Assert.True(weighed >= 4);
 
             // Within the rangers' sight they spot for the attacker: a point more.
-            MapTile seen = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 2 && OrdersPlay.IsClear(t));
+            MapTile seen = PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 2 && OrdersPlay.IsClear(t));
             EnemyUnit spotted = OrdersPlay.SpawnSeenEnemy(SavableObjectType.VCUnit, seen);
             Assert.Equal((strength + 1f) / (3 + strength + 1f), infantry.GetCombatChance(spotted, false, false, out CombatModifiers spotting), 4);
             Assert.Equal(CombatModifiers.Spotting, spotting);
@@ -144,7 +144,7 @@ namespace Vietnam.Tests
         [Fact]
         public void EachKindOfUnitOffersTheOrdersItMayGive()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
             PopupOptions ToolsOf(string name)
             {
@@ -176,7 +176,7 @@ namespace Vietnam.Tests
             // Armour cannot be airlifted: the Huey's list at the base leaves it out.
             ToolsOf(huey.CustomName);
             Run("key L");
-            OrdersPlay.Tap(baseTile);
+            Tap(baseTile);
             List<string> boarding = GameUI.Instance.SelectionMenu.ScrollList.GetComponentsInChildren<SelectionMenuItem>().Select(i => i.Subtitle.Text).ToList();
             Assert.Contains("1st Infantry", boarding);
             Assert.DoesNotContain(armour.CustomName, boarding);
@@ -186,16 +186,16 @@ namespace Vietnam.Tests
             OrdersPlay.SelectAtBase(game.USABase.CustomName);
             Run("press BuildArtillery");
             Assert.Equal(Fighter, GameUI.Instance.CurrentTools);
-            Assert.Equal(new[] { baseTile }, OrdersPlay.PlayableTiles().Where(t => OrdersPlay.Has(t, OverlayType.MoveRange)));
+            Assert.Equal(new[] { baseTile }, PlayableTiles().Where(t => Has(t, OverlayType.MoveRange)));
 
             // Once the engineer has built, its building orders are gone for the turn.
             ToolsOf(engineer.CustomName);
             Run("key R");
-            OrdersPlay.Tap(OrdersPlay.PlayableTiles().First(t => OrdersPlay.Has(t, OverlayType.MoveRange) && OrdersPlay.Distance(t, baseTile) == 1));
+            Tap(PlayableTiles().First(t => Has(t, OverlayType.MoveRange) && OrdersPlay.Distance(t, baseTile) == 1));
             OrdersPlay.Settle();
             Assert.True(engineer.HasActed);
             Run("rclick");
-            OrdersPlay.Tap(engineer.ContainingTile);
+            Tap(engineer.ContainingTile);
             Assert.Equal(PopupOptions.None, GameUI.Instance.CurrentTools & (Builder | PopupOptions.Minesweep));
         }
     }

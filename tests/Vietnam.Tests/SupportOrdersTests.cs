@@ -27,7 +27,7 @@ namespace Vietnam.Tests
         /// <summary>The tiles the current order may target, as the action overlay marks them, nearest by path first.</summary>
         private static List<MapTile> Marked(Unit unit)
         {
-            return OrdersPlay.PlayableTiles().Where(t => OrdersPlay.Has(t, OverlayType.MoveRange) && Map.GetPath(unit, t.Position, false) != null)
+            return PlayableTiles().Where(t => Has(t, OverlayType.MoveRange) && Map.GetPath(unit, t.Position, false) != null)
                 .OrderBy(t => Map.GetPath(unit, t.Position, false).Count).ToList();
         }
 
@@ -44,7 +44,7 @@ namespace Vietnam.Tests
         /// <summary>Taps the tile and, if more than one thing there could be meant, picks this one from the list.</summary>
         private static void TapAndPick(MapTile tile, TileObject choice)
         {
-            OrdersPlay.Tap(tile);
+            Tap(tile);
             if (GameUI.Instance.SelectionMenu.gameObject.activeSelf)
                 Run("press " + choice.CustomName);
         }
@@ -62,7 +62,7 @@ namespace Vietnam.Tests
         [Fact]
         public void EngineersBuildBasesRoadsClearJungleRepairAndRefuel()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
 
             // A firebase, free, on the nearest tile the rules allow.
@@ -70,13 +70,13 @@ namespace Vietnam.Tests
             OrdersPlay.SelectAtBase(first.CustomName);
             Run("key B");
             List<MapTile> allowed = Marked(first);
-            Assert.All(allowed, t => Assert.True(t.ContainedBuilding == null && !OrdersPlay.Has(t, OverlayType.River) && !OrdersPlay.Has(t, OverlayType.Jungle)
+            Assert.All(allowed, t => Assert.True(t.ContainedBuilding == null && !Has(t, OverlayType.River) && !Has(t, OverlayType.Jungle)
                 && t.Rocks == null && t.Rice == null));
             Assert.All(allowed, t => Assert.All(game.Villages, v => Assert.True(OrdersPlay.Distance(t, v.ContainingTile) >= 4)));
             MapTile fireTile = allowed.First();
             int steps = Map.GetPath(first, fireTile.Position, false).Count - 1;
             int money = game.Money;
-            OrdersPlay.Tap(fireTile);
+            Tap(fireTile);
             OrdersPlay.Settle();
             Assert.Same(fireTile, game.FireBase.ContainingTile);
             Assert.Same(fireTile, first.ContainingTile);
@@ -91,7 +91,7 @@ namespace Vietnam.Tests
             MapTile forwardTile = Marked(second).First();
             steps = Map.GetPath(second, forwardTile.Position, false).Count - 1;
             money = game.Money;
-            OrdersPlay.Tap(forwardTile);
+            Tap(forwardTile);
             OrdersPlay.Settle();
             Assert.IsType<USAForwardBase>(forwardTile.ContainedBuilding);
             Assert.Contains(forwardTile.ContainedBuilding, game.ForwardBases);
@@ -101,37 +101,37 @@ namespace Vietnam.Tests
             USAEngineer third = Buy<USAEngineer>(game, SavableObjectType.Engineer);
             Run("key R");
             MapTile roadTile = Marked(third).First();
-            Assert.False(OrdersPlay.Has(roadTile, OverlayType.Road));
+            Assert.False(Has(roadTile, OverlayType.Road));
             steps = Map.GetPath(third, roadTile.Position, false).Count - 1;
             money = game.Money;
-            OrdersPlay.Tap(roadTile);
+            Tap(roadTile);
             OrdersPlay.Settle();
-            Assert.True(OrdersPlay.Has(roadTile, OverlayType.Road));
+            Assert.True(Has(roadTile, OverlayType.Road));
             Assert.Equal(money - game.EngineerBuildRoadCost - game.UnitMovementCost * steps, game.Money);
 
             // Jungle cleared.
             USAEngineer fourth = Buy<USAEngineer>(game, SavableObjectType.Engineer);
             Run("key J");
             MapTile jungleTile = Marked(fourth).First(t => ReachableNow(fourth, t));
-            Assert.True(OrdersPlay.Has(jungleTile, OverlayType.Jungle));
+            Assert.True(Has(jungleTile, OverlayType.Jungle));
             steps = Map.GetPath(fourth, jungleTile.Position, false).Count - 1;
             money = game.Money;
-            OrdersPlay.Tap(jungleTile);
+            Tap(jungleTile);
             OrdersPlay.Settle();
             Assert.Same(jungleTile, fourth.ContainingTile);
-            Assert.False(OrdersPlay.Has(jungleTile, OverlayType.Jungle));
+            Assert.False(Has(jungleTile, OverlayType.Jungle));
             Assert.Equal(money - game.EngineerClearJungleCost - game.UnitMovementCost * steps, game.Money);
 
             // Armour steps off the base and loses a fight: wounded, and a turn in the field uses a supply.
             USAUnit armour = Buy<USAUnit>(game, SavableObjectType.Armour);
             MapTile field = baseTile.Position.GetNeighbors().Select(OrdersPlay.Tile).First(t => OrdersPlay.IsClear(t)
                 && t.Position.GetNeighbors().Any(n => Map.IsPointOnPlayableMap(n) && OrdersPlay.IsClear(OrdersPlay.Tile(n)) && OrdersPlay.Distance(OrdersPlay.Tile(n), baseTile) == 2));
-            OrdersPlay.Tap(field);
+            Tap(field);
             OrdersPlay.Settle();
             MapTile enemyTile = field.Position.GetNeighbors().Select(OrdersPlay.Tile).First(t => OrdersPlay.IsClear(t) && OrdersPlay.Distance(t, baseTile) == 2);
             EnemyUnit nva = OrdersPlay.SpawnSeenEnemy(SavableObjectType.NVAInfantry, enemyTile);
             OrdersPlay.NextRoll(false, armour.GetCombatChance(nva, false, false));
-            OrdersPlay.Tap(enemyTile);
+            Tap(enemyTile);
             OrdersPlay.Settle();
             Assert.Same(field, armour.ContainingTile);
             Assert.Equal(armour.MaxHealth - 1, armour.Health);
@@ -163,7 +163,7 @@ namespace Vietnam.Tests
         [Fact]
         public void TransportsCarryUnitsAndSuppliesAndUnloadOnLandingAtABase()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
 
             // The Huey picks up infantry at the base (the base lists who may board) and drops it in the field.
@@ -171,7 +171,7 @@ namespace Vietnam.Tests
             USAUnit infantry = game.PlayerUnits.First(u => u.CustomName == "1st Infantry");
             OrdersPlay.SelectAtBase(huey.CustomName);
             Run("key L");
-            OrdersPlay.Tap(baseTile);
+            Tap(baseTile);
             List<string> boarding = GameUI.Instance.SelectionMenu.ScrollList.GetComponentsInChildren<SelectionMenuItem>().Select(i => i.Subtitle.Text).ToList();
             Assert.Contains("1st Infantry", boarding);
             Assert.DoesNotContain(huey.CustomName, boarding);
@@ -181,9 +181,9 @@ namespace Vietnam.Tests
             Assert.False(infantry.Active);
             Assert.DoesNotContain(infantry, baseTile.ContainedUnits);
 
-            MapTile drop = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t));
+            MapTile drop = PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t));
             Run("key L");
-            OrdersPlay.Tap(drop);
+            Tap(drop);
             OrdersPlay.Settle();
             Assert.Null(huey.CarriedUnit);
             Assert.True(infantry.Active);
@@ -194,7 +194,7 @@ namespace Vietnam.Tests
             // A Chinook loads ammunition at the base (A) and discards it (X).
             USATransportHelicopter chinook = Buy<USATransportHelicopter>(game, SavableObjectType.Chinook);
             Run("key A");
-            OrdersPlay.Tap(baseTile);
+            Tap(baseTile);
             OrdersPlay.Settle();
             Assert.True(chinook.CarryingAmmunition);
             Select(chinook);
@@ -211,11 +211,11 @@ namespace Vietnam.Tests
             OrdersPlay.Settle();
             Assert.Same(rangers, apc.CarriedUnit);
             MapTile outside = baseTile.Position.GetNeighbors().Select(OrdersPlay.Tile).First(OrdersPlay.IsClear);
-            OrdersPlay.Tap(outside);
+            Tap(outside);
             OrdersPlay.Settle();
             Assert.Same(outside, apc.ContainingTile);
             Assert.Same(rangers, apc.CarriedUnit);
-            OrdersPlay.Tap(baseTile);
+            Tap(baseTile);
             OrdersPlay.Settle();
             Assert.Null(apc.CarriedUnit);
             Assert.True(rangers.Active);
@@ -226,7 +226,7 @@ namespace Vietnam.Tests
             Assert.Equal(infantry.MaxSupply - 1, infantry.Supply);
             Select(huey);
             Run("key S");
-            OrdersPlay.Tap(drop);
+            Tap(drop);
             OrdersPlay.Settle();
             Assert.Equal(infantry.MaxSupply, infantry.Supply);
             Assert.False(huey.CarryingSupplies);
@@ -245,13 +245,13 @@ namespace Vietnam.Tests
         [Fact]
         public void TrainingAtAForwardBaseRaisesAnARVNUnitEveryTrainTimeUpToTheLimit()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
 
             USAEngineer engineer = game.PlayerUnits.OfType<USAEngineer>().Single();
             OrdersPlay.SelectAtBase(engineer.CustomName);
             Run("key F");
             MapTile forwardTile = Marked(engineer).First(t => ReachableNow(engineer, t));
-            OrdersPlay.Tap(forwardTile);
+            Tap(forwardTile);
             OrdersPlay.Settle();
             USAForwardBase forward = (USAForwardBase)forwardTile.ContainedBuilding;
 
@@ -264,7 +264,7 @@ namespace Vietnam.Tests
                 Assert.Equal(PopupOptions.Train, GameUI.Instance.CurrentTools & PopupOptions.Train);
                 Run("key T");
                 Assert.Equal("TRAIN ARVN\nSelect a forward base", OrdersPlay.Hint);
-                OrdersPlay.Tap(forwardTile);
+                Tap(forwardTile);
                 OrdersPlay.Settle();
                 Assert.Same(forwardTile, trainer.ContainingTile);
                 trainers.Add(trainer);
@@ -296,7 +296,7 @@ namespace Vietnam.Tests
             USAUnit idle = trainers.First();
             Select(idle);
             Run("key T");
-            OrdersPlay.Tap(forwardTile);
+            Tap(forwardTile);
             OrdersPlay.Settle();
             Assert.Equal(forward.TrainLimit, forward.NumARVN);
             Assert.Equal(idle.MovementRange * 3, idle.MovesLeft);
@@ -307,12 +307,12 @@ namespace Vietnam.Tests
         [Fact]
         public void AmbushFiresOnAnEnemyMovingNextToItAndTheSweepClearsMinesWithinTwo()
         {
-            GameController game = OrdersPlay.StartAtBase(seed: 5);
+            GameController game = NewGame.StartAtBase(seed: 5);
             MapTile baseTile = game.USABase.ContainingTile;
 
             // Mines two and three tiles out; the engineer sweeps from the base.
-            List<MapTile> two = OrdersPlay.PlayableTiles().Where(t => OrdersPlay.Distance(t, baseTile) == 2 && OrdersPlay.IsClear(t)).ToList();
-            MapTile three = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t));
+            List<MapTile> two = PlayableTiles().Where(t => OrdersPlay.Distance(t, baseTile) == 2 && OrdersPlay.IsClear(t)).ToList();
+            MapTile three = PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t));
             EnemyUnit near = (EnemyUnit)game.SpawnUnit(SavableObjectType.Mine, two[0].Position);
             EnemyUnit far = (EnemyUnit)game.SpawnUnit(SavableObjectType.Mine, three.Position);
             Village village = game.GetNearestVillage(baseTile.Position);
@@ -332,7 +332,7 @@ namespace Vietnam.Tests
             Run("press Ambush");
             Assert.True(infantry.Ambushing);
             Assert.Equal(0, infantry.MovesLeft);
-            MapTile start = OrdersPlay.PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t) && t != three);
+            MapTile start = PlayableTiles().First(t => OrdersPlay.Distance(t, baseTile) == 3 && OrdersPlay.IsClear(t) && t != three);
             MapTile next = baseTile.Position.GetNeighbors().Select(OrdersPlay.Tile).First(t => OrdersPlay.IsClear(t) && OrdersPlay.Distance(t, start) == 2);
             EnemyUnit vc = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, start.Position);
             vc.CurrentMission = new MoveMission(vc, next.Position, false);
@@ -351,7 +351,7 @@ namespace Vietnam.Tests
             OrdersPlay.Settle();
             Run("key L");
             MapTile byVillage = Marked(huey).First(t => game.Villages.Any(v => OrdersPlay.Distance(t, v.ContainingTile) == 1));
-            OrdersPlay.Tap(byVillage);
+            Tap(byVillage);
             OrdersPlay.Settle();
             // The flight stops if it spots an enemy on the way; the order then goes on (C).
             for (int tries = 0; tries < 3 && huey.CarriedUnit != null; tries++)

@@ -33,15 +33,6 @@ namespace Vietnam.Tests
 
         private static string Hint() => GameUI.Instance.HintPanel.gameObject.activeSelf ? GameUI.Instance.HintLabel.Text : "";
 
-        /// <summary>A new game with the CIA map closed and the view on the main base.</summary>
-        private static GameController StartAtBase(GameSettings settings = null, int seed = 1)
-        {
-            GameController game = NewGame.Start(settings, seed);
-            Run("key M");
-            Run("key Home");
-            return game;
-        }
-
         /// <summary>Selects the next unit of this type (PageDown), as the player cycles through them.</summary>
         private static T Next<T>(GameController game, SavableObjectType type) where T : USAUnit
         {
@@ -90,7 +81,7 @@ namespace Vietnam.Tests
         [Fact]
         public void EndTurnWarnsOnceThenEndsAndFirstPlaysOnUnfinishedMissions()
         {
-            GameController game = StartAtBase(seed: 7);
+            GameController game = NewGame.StartAtBase(seed: 7);
             USAUnit infantry = Next<USAUnit>(game, SavableObjectType.Infantry);
             MapTile far = ClearTileAt(infantry, 4);
             Tap(far);
@@ -129,7 +120,7 @@ namespace Vietnam.Tests
         [Fact]
         public void EndingTheTurnChargesUpkeepAndRecordsTheHeartsAndMinds()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase(seed: 1);
             USAUnit infantry = Next<USAUnit>(game, SavableObjectType.Infantry);
             MapTile field = ClearTileAt(infantry, 2);
             Tap(field);
@@ -151,7 +142,7 @@ namespace Vietnam.Tests
         [Fact]
         public void UnitsOutOfSupplyAreWarnedOfAndDieWhileBasesHealForTheirCostWhenItCanBePaid()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase(seed: 1);
             USAUnit infantry = Next<USAUnit>(game, SavableObjectType.Infantry);
             Tap(ClearTileAt(infantry, 1));
             USAUnit ranger = Next<USAUnit>(game, SavableObjectType.Ranger);
@@ -196,7 +187,7 @@ namespace Vietnam.Tests
         [Fact]
         public void TheEnemyTurnSpawnsAndPlaysItsMissionsThenTheNextTurnStarts()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase(seed: 1);
             USAUnit infantry = Next<USAUnit>(game, SavableObjectType.Infantry);
             Tap(ClearTileAt(infantry, 2));
             Assert.Equal(0, infantry.MovesLeft);
@@ -244,7 +235,7 @@ namespace Vietnam.Tests
         [Fact]
         public void EnemiesSpawnAtTunnelsOrTheWestEdgeAsTheirChancesSayNVABasesCostUpkeepAndOldIntelExpires()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase(seed: 1);
             MapTile[] hidden = PlayableTiles().Where(t => Open(t) && !Seen(game, t) && Map.HexToRectSpace(t.Position).X > 2).ToArray();
             game.SpawnUnit(SavableObjectType.NVABase, hidden[0].Position);
             // A village falling under 40 calls for an NVA guard.
@@ -373,7 +364,7 @@ namespace Vietnam.Tests
         [Fact]
         public void RangersInAVillageGatherIntelligenceOnANearbyEnemyAndLiftTheVillage()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase(seed: 1);
             USAUnit ranger = Next<USAUnit>(game, SavableObjectType.Ranger);
             Village village = game.Villages.OrderBy(v => Map.GetPath(ranger, v.ContainingTile.Position, true)?.Count ?? 99).First();
             List<PointyHexPoint> path = Map.GetPath(ranger, village.ContainingTile.Position, true).ToList();
@@ -409,7 +400,7 @@ namespace Vietnam.Tests
         [Fact]
         public void VillageIntelligenceGoesWithTheVillagesSupportAndRechargesAndKillsCanRevealMore()
         {
-            GameController game = StartAtBase();
+            GameController game = NewGame.StartAtBase(seed: 1);
             USAUnit ranger = game.PlayerUnits.First(u => u.CanGatherIntelligence);
             Village village = game.Villages.OrderBy(v => v.ContainingTile.Position.DistanceFrom(game.USABase.ContainingTile.Position)).First();
             MapTile baseTile = game.USABase.ContainingTile;
@@ -468,7 +459,7 @@ namespace Vietnam.Tests
         [Fact]
         public void UnitsClearTheFogRevealEnemiesInRangeAndAreAmbushedUnlessCovert()
         {
-            GameController game = StartAtBase(seed: 7);
+            GameController game = NewGame.StartAtBase(seed: 7);
             USAUnit infantry = Next<USAUnit>(game, SavableObjectType.Infantry);
             MapTile field = ClearTileAt(infantry, 2);
             Tap(field);
@@ -515,7 +506,7 @@ namespace Vietnam.Tests
             settings.Mode = GameSettings.GameMode.Veteran;
             settings.AI = GameSettings.AISetting.Hard;
             settings.GameLength = 2;
-            GameController game = StartAtBase(settings);
+            GameController game = NewGame.StartAtBase(settings, 1);
             PlayerStats stats = PlayerStats.Instance;
 
             EndTurn(game);
@@ -553,7 +544,7 @@ namespace Vietnam.Tests
         {
             GameSettings settings = NewGame.Normal();
             settings.AlternateDefeat = true;
-            GameController game = StartAtBase(settings);
+            GameController game = NewGame.StartAtBase(settings, 1);
             game.SpendMoney(game.Money + 5000);
             game.Villages[0].ModifyHeartsAndMinds(30);
             game.Villages[1].ModifyHeartsAndMinds(30);
@@ -585,7 +576,7 @@ namespace Vietnam.Tests
             GameSettings settings = NewGame.Normal();
             settings.VictoryMode = GameSettings.VictorySetting.HM;
             settings.StartingHM = 60;
-            GameController game = StartAtBase(settings);
+            GameController game = NewGame.StartAtBase(settings, 1);
             // Every village starts at the chosen value, and so does the history.
             Assert.All(game.Villages, v => Assert.Equal(60, v.HeartsAndMinds));
             Assert.Equal(new[] { 60f }, game.HistoricalHeartsAndMinds);
@@ -604,7 +595,7 @@ namespace Vietnam.Tests
             Assert.Equal(1, Achievements.Instance[Achievements.RVCAC].Level);
 
             settings.StartingHM = 45;
-            game = StartAtBase(settings);
+            game = NewGame.StartAtBase(settings, 1);
             foreach (Village village in game.Villages)
                 village.ModifyHeartsAndMinds(-20);
             Assert.True(game.HeartsAndMinds < 35f);
