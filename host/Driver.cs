@@ -17,12 +17,12 @@ namespace VietnamHost
     {
         public const int MaxFrames = 1800;
 
-        public static void Start()
+        public static void Start(string scene)
         {
             Scenes.RegisterAll();
             // The pointer rests mid-screen (not in a corner, where the game's camera pans) until a command moves it.
             Engine.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0));
-            Application.LoadLevel(Scenes.Splash);
+            Application.LoadLevel(scene);
             RunUntilIdle();
         }
 
@@ -43,7 +43,7 @@ namespace VietnamHost
                     case "rclick": Pointer(words, 1); break;
                     case "move": Pointer(words, -1); break;
                     case "scroll": Scroll(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
-                    case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
+                    case "key": Key(KeyByName(words[1])); break;
                     case "type": TypeText(words[1], rest.Substring(words[1].Length).Trim()); break;
                     case "wait": Wait(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
                     case "look": Console.Write(Look()); break;
@@ -190,6 +190,13 @@ namespace VietnamHost
         {
             Engine.SetMousePosition(screenPoint);
             RunUntilIdle();
+        }
+
+        private static KeyCode KeyByName(string name)
+        {
+            if (!Enum.GetNames(typeof(KeyCode)).Contains(name, StringComparer.OrdinalIgnoreCase))
+                throw new HostException("Unknown key: " + name);
+            return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
         }
 
         public static void Key(KeyCode key)

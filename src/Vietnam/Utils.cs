@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Gamelogic.Grids;
 
 namespace Vietnam
 {
@@ -14,13 +15,7 @@ namespace Vietnam
         public static T[] Shuffle<T>(T[] Items)
         {
             T[] Result = (T[])Items.Clone();
-            for (int i = Result.Length - 1; i > 0; i--)
-            {
-                int j = UnityEngine.Random.Range(0, i + 1);
-                T Temp = Result[i];
-                Result[i] = Result[j];
-                Result[j] = Temp;
-            }
+            Result.Shuffle();
             return Result;
         }
 

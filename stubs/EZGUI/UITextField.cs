@@ -4,7 +4,7 @@ using UnityEngine;
 public class UITextField : AutoSpriteControlBase, IKeyFocusable
 {
     /// <summary>
-    /// The label that shows the field's text; the field does not write to it by itself.
+    /// The label that shows the field's text.
     /// </summary>
     public SpriteText spriteText;
 
@@ -16,7 +16,11 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
     public string Text
     {
         get { return text; }
-        set { text = value; }
+        set
+        {
+            text = value;
+            if (spriteText != null) spriteText.Text = value;
+        }
     }
 
     public void SetCommitDelegate(EZKeyboardCommitDelegate del)

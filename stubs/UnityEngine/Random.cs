@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Random, a seeded xorshift128 generator (the same seed gives the same sequence).
+// Stand-in for the Unity engine: Random, a seeded xorshift128 generator (the same seed gives the same sequence;
+// it starts from the clock, and Engine.Reset sets seed 0 for tests).
 namespace UnityEngine
 {
     public static class Random
@@ -9,9 +10,10 @@ namespace UnityEngine
         private static uint s2;
         private static uint s3;
 
+        // Each start of the program draws other numbers, as the engine's generator does.
         static Random()
         {
-            seed = 0;
+            seed = System.Environment.TickCount;
         }
 
         public static int seed

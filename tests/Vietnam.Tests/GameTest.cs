@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Vietnam.Terrain;
 using VietnamHost;
@@ -34,6 +35,17 @@ namespace Vietnam.Tests
         {
             Driver.Execute(command);
         }
+
+        /// <summary>The game starts again: the engine is reset and the scene loaded afresh.</summary>
+        protected static void Restart(string scene)
+        {
+            Engine.Reset();
+            Scenes.RegisterAll();
+            Load(scene);
+        }
+
+        /// <summary>The first game object of this name, active or not.</summary>
+        public static GameObject Find(string name) => Engine.AllGameObjects.First(g => g.name == name);
 
         public static MapManager Map => MapManager.Instance;
 

@@ -12,11 +12,6 @@ namespace Vietnam.Tests
 {
     public class MainMenuTests : GameTest
     {
-        private static GameObject Find(string name)
-        {
-            return Engine.AllGameObjects.First(g => g.name == name);
-        }
-
         private static T Active<T>() where T : class
         {
             return Driver.ActiveComponents<T>().FirstOrDefault();
@@ -25,14 +20,6 @@ namespace Vietnam.Tests
         private static string Text(string name)
         {
             return Find(name).GetComponent<SpriteText>().Text;
-        }
-
-        /// <summary>The game starts again: the engine is reset and the menu loaded afresh.</summary>
-        private static void Restart()
-        {
-            Engine.Reset();
-            Scenes.RegisterAll();
-            Load("MainMenu");
         }
 
         /// <summary>A save file holding a game with this name, written by the game's JSON writer.</summary>
@@ -61,13 +48,6 @@ namespace Vietnam.Tests
             Assert.False(Find("GameModeSelect").activeInHierarchy);
             Assert.NotNull(Active<OptionsManager>());
             Assert.NotNull(Active<Achievements>());
-        }
-
-        [Fact]
-        public void SerialCheckIsNeverRun()
-        {
-            Load("MainMenu");
-
             Assert.True(Active<MainMenu>().ValidationPassed);
             Assert.DoesNotContain(Engine.LogLines, l => l.Contains("Validation") || l.Contains("serial"));
         }
@@ -138,7 +118,7 @@ namespace Vietnam.Tests
             Assert.Equal(1, PlayerPrefs.GetInt("cycle", 0));
 
             AudioListener.volume = 1f;
-            Restart();
+            Restart("MainMenu");
             Assert.Equal(0.4f, AudioListener.volume, 3);
             Run("click MainMenu.Options");
             Assert.Equal(0.4f, Find("VolumeSlider").GetComponent<UISlider>().Value, 3);
@@ -218,11 +198,11 @@ namespace Vietnam.Tests
             Assert.Contains(Engine.LogLines, l => l.Contains("FileNotFoundException") && l.Contains("game.sav"));
 
             // A game played and saved under the name the code resumes.
-            Restart();
+            Restart("MainMenu");
             Run("click MainMenu.NewGame");
             Run("press Veteran");
             Run("press Start");
-            Restart();
+            Restart("MainMenu");
             File.Copy(Path.Combine(DataPath, "saves", "auto.sav"), Path.Combine(DataPath, "saves", "game.sav"));
             Run("click MainMenu.Resume");
             Assert.Equal("GameScene", Application.loadedLevelName);

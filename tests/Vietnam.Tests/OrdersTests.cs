@@ -19,9 +19,10 @@ namespace Vietnam.Tests
     {
         public static MapTile Tile(PointyHexPoint point) => GameTest.Map.Grid[point];
 
-        /// <summary>Open ground: no road, river, jungle, rice, rocks, building or unit.</summary>
+        /// <summary>Open ground: no road, river, jungle, rice, rocks, building, unit or mine.</summary>
         public static bool IsClear(MapTile tile) => !GameTest.Has(tile, OverlayType.Road) && !GameTest.Has(tile, OverlayType.River) && !GameTest.Has(tile, OverlayType.Jungle)
-            && tile.Rice == null && tile.Rocks == null && tile.ContainedBuilding == null && tile.ContainedUnits.Count == 0 && tile.ContainedHelicopters.Count == 0;
+            && tile.Rice == null && tile.Rocks == null && tile.ContainedBuilding == null && tile.ContainedUnits.Count == 0 && tile.ContainedHelicopters.Count == 0
+            && tile.ContainedMine == null;
 
         public static int Distance(MapTile a, MapTile b) => a.Position.DistanceFrom(b.Position);
 
@@ -34,15 +35,15 @@ namespace Vietnam.Tests
         }
 
         /// <summary>
-        /// Runs frames until the game waits for the player and every unit is idle again (a fight
-        /// or a mission holds still for longer than the host's idle check waits).
+        /// Runs frames until the game waits for the player (or has ended) and every unit is idle
+        /// again (a fight or a mission holds still for longer than the host's idle check waits).
         /// </summary>
         public static void Settle()
         {
             GameController game = GameController.Instance;
             for (int frame = 0; frame < 3000; frame++)
             {
-                bool idle = game.State == GameState.WaitingForPlayer
+                bool idle = (game.State == GameState.WaitingForPlayer || game.State == GameState.EndGame)
                     && game.PlayerUnits.All(u => u.State == UnitState.Idle) && game.EnemyUnits.All(u => u.State == UnitState.Idle);
                 if (idle)
                     break;
@@ -53,15 +54,16 @@ namespace Vietnam.Tests
 
         /// <summary>
         /// Ends the turn as the button does: a first press runs the units' pending missions,
-        /// a warning asks for another; then the enemy plays, and the CIA map of the new turn is
-        /// closed.
+        /// a warning asks for another; then the enemy plays, and the CIA map of the new turn, if
+        /// it opened, is closed. Stops early if the game ends.
         /// </summary>
         public static void EndTurn()
         {
             GameController game = GameController.Instance;
             int turn = game.TurnNumber;
             int presses = 0;
-            for (int frame = 0; frame < 6000 && (game.TurnNumber == turn || game.State != GameState.WaitingForPlayer); frame++)
+            for (int frame = 0; frame < 6000 && game.State != GameState.EndGame
+                && (game.TurnNumber == turn || game.State != GameState.WaitingForPlayer); frame++)
             {
                 if (game.TurnNumber == turn && game.State == GameState.WaitingForPlayer && presses < 6)
                 {
@@ -72,7 +74,8 @@ namespace Vietnam.Tests
                     Engine.Step();
             }
             Settle();
-            Driver.Execute("key M");
+            if (GameUI.Instance.CIAMapMode)
+                Driver.Execute("key M");
         }
 
         /// <summary>

@@ -19,10 +19,6 @@ namespace Vietnam.Tests
     /// </summary>
     public class TurnTests : GameTest
     {
-        private static bool Clear(MapTile tile) => !Has(tile, OverlayType.Road) && !Has(tile, OverlayType.River)
-            && !Has(tile, OverlayType.Jungle) && tile.Rice == null && tile.Rocks == null && tile.ContainedBuilding == null
-            && tile.ContainedUnits.Count == 0 && tile.ContainedMine == null;
-
         /// <summary>A tile a unit may stand on: land with nothing on it.</summary>
         private static bool Open(MapTile tile) => !Has(tile, OverlayType.River) && tile.Rocks == null && tile.ContainedBuilding == null
             && tile.ContainedUnits.Count == 0 && tile.ContainedMine == null && Map.IsPointOnPlayableMap(tile.Position);
@@ -30,8 +26,6 @@ namespace Vietnam.Tests
         /// <summary>Whether a unit or base of the player's sees this tile.</summary>
         private static bool Seen(GameController game, MapTile tile) => game.Detectors.Any(d => d.Active && d.HasDetection
             && d.ContainingTile != null && d.ContainingTile.Position.DistanceFrom(tile.Position) <= d.GetDetectionRange(null));
-
-        private static string Hint() => GameUI.Instance.HintPanel.gameObject.activeSelf ? GameUI.Instance.HintLabel.Text : "";
 
         /// <summary>Selects the next unit of this type (PageDown), as the player cycles through them.</summary>
         private static T Next<T>(GameController game, SavableObjectType type) where T : USAUnit
@@ -48,32 +42,9 @@ namespace Vietnam.Tests
         /// <summary>A clear tile this far from the unit that it reaches by clear steps only.</summary>
         private static MapTile ClearTileAt(Unit unit, int distance)
         {
-            return PlayableTiles().First(t => Clear(t) && t.Position.DistanceFrom(unit.ContainingTile.Position) == distance
+            return PlayableTiles().First(t => OrdersPlay.IsClear(t) && t.Position.DistanceFrom(unit.ContainingTile.Position) == distance
                 && Map.GetPath(unit, t.Position, false)?.Count == distance + 1
-                && Map.GetPath(unit, t.Position, false).Skip(1).All(p => Clear(Map.Grid[p])));
-        }
-
-        /// <summary>
-        /// Waits out a fight or the enemy's turn: the host counts the game idle once nothing has moved
-        /// for a few frames, which a fight's shooting also is.
-        /// </summary>
-        private static void Settle(GameController game)
-        {
-            for (int i = 0; i < 60 && (game.State != GameState.WaitingForPlayer && game.State != GameState.EndGame
-                || game.PlayerUnits.Concat<Unit>(game.EnemyUnits).Any(u => u.State != UnitState.Idle)); i++)
-                Run("wait 0.5");
-        }
-
-        /// <summary>Ends the turn as the player does: Return, confirming the warning if one shows; the CIA map that opens is closed.</summary>
-        private static void EndTurn(GameController game)
-        {
-            int turn = game.TurnNumber;
-            Run("key Return");
-            if (game.TurnNumber == turn && game.State == GameState.WaitingForPlayer)
-                Run("key Return");
-            Settle(game);
-            if (GameUI.Instance.CIAMapMode)
-                Run("key M");
+                && Map.GetPath(unit, t.Position, false).Skip(1).All(p => OrdersPlay.IsClear(Map.Grid[p])));
         }
 
         // ---- 1. End turn ----
@@ -94,9 +65,9 @@ namespace Vietnam.Tests
 
             Run("key Return");
             Assert.Equal(1, game.TurnNumber);
-            Assert.Contains("Some units have not acted", Hint());
+            Assert.Contains("Some units have not acted", OrdersPlay.Hint);
             Run("click GameUI.EndTurn");
-            Settle(game);
+            OrdersPlay.Settle();
             Assert.Equal(2, game.TurnNumber);
             Assert.True(GameUI.Instance.CIAMapMode);
             Run("key M");
@@ -106,7 +77,7 @@ namespace Vietnam.Tests
             Assert.Contains(infantry, game.MissionUnits);
             Assert.Contains(second, game.MissionUnits);
             Run("key Return");
-            Settle(game);
+            OrdersPlay.Settle();
             Assert.Same(far, infantry.ContainingTile);
             Assert.Same(farther, second.ContainingTile);
             Assert.Null(infantry.CurrentMission);
@@ -128,7 +99,7 @@ namespace Vietnam.Tests
             Assert.Equal(12500 - 2 * game.UnitMovementCost, game.Money);
             USAUnit ranger = game.PlayerUnits.First(u => u.SaveData.ObjectType == SavableObjectType.Ranger);
 
-            EndTurn(game);
+            OrdersPlay.EndTurn();
 
             // Out in the field a unit spends a supply; on the main base it is kept full.
             Assert.Equal(infantry.MaxSupply - 1, infantry.Supply);
@@ -156,10 +127,10 @@ namespace Vietnam.Tests
             int money = game.Money;
 
             Run("key Return");
-            Assert.Contains("Some units will run out of supply", Hint());
+            Assert.Contains("Some units will run out of supply", OrdersPlay.Hint);
             Assert.Equal(1, game.TurnNumber);
             Run("key Return");
-            Settle(game);
+            OrdersPlay.Settle();
 
             // The unit with no supply left dies; the one with a last supply lives on it.
             Assert.DoesNotContain(infantry, game.PlayerUnits);
@@ -173,11 +144,11 @@ namespace Vietnam.Tests
             // In debt the base cannot heal, and the turn counts as a negative one; out of debt the count starts again.
             game.SpendMoney(game.Money + 1000);
             wounded.TakeHit();
-            EndTurn(game);
+            OrdersPlay.EndTurn();
             Assert.Equal(1, game.NegativePPTurns);
             Assert.Equal(1, wounded.Health);
             game.AddMoney(2000);
-            EndTurn(game);
+            OrdersPlay.EndTurn();
             Assert.Equal(0, game.NegativePPTurns);
             Assert.Equal(wounded.MaxHealth, wounded.Health);
         }
@@ -198,7 +169,7 @@ namespace Vietnam.Tests
 
             Run("key Return");
             Run("key Return");
-            Settle(game);
+            OrdersPlay.Settle();
 
             List<string> log = Engine.LogLines.Skip(logStart).ToList();
             Assert.Contains(log, l => l.EndsWith("mission launched"));
@@ -299,7 +270,7 @@ namespace Vietnam.Tests
 
             Run("key M");
             while (rain.GetWeatherForTurn(game.TurnNumber) != WeatherType.Raining)
-                EndTurn(game);
+                OrdersPlay.EndTurn();
             Run("key Home");
             Assert.False(GameUI.Instance.AirStrikeButton.controlIsEnabled);
             Assert.Equal(1f, rain.RainSound.volume);
@@ -311,7 +282,7 @@ namespace Vietnam.Tests
 
             // A unit whose fire suffers in the rain (none of the scene's do: the flag is set here) is marked weaker.
             infantry.WeatherAttackPenalty = true;
-            MapTile next = step.Position.GetNeighbors().Select(p => Map.Grid[p]).First(t => Clear(t) && Map.IsPointOnPlayableMap(t.Position));
+            MapTile next = step.Position.GetNeighbors().Select(p => Map.Grid[p]).First(t => OrdersPlay.IsClear(t) && Map.IsPointOnPlayableMap(t.Position));
             EnemyUnit enemy = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, next.Position);
             enemy.OnDetect(false);
             Driver.MoveTo(Driver.ScreenPointOf(next.transform.position));
@@ -369,7 +340,7 @@ namespace Vietnam.Tests
             Village village = game.Villages.OrderBy(v => Map.GetPath(ranger, v.ContainingTile.Position, true)?.Count ?? 99).First();
             List<PointyHexPoint> path = Map.GetPath(ranger, village.ContainingTile.Position, true).ToList();
             // A hidden enemy within the village's intelligence radius but out of the rangers' sight.
-            MapTile hideout = PlayableTiles().First(t => Clear(t) && t.Position.DistanceFrom(village.ContainingTile.Position) <= game.VillageIntelligenceRadius
+            MapTile hideout = PlayableTiles().First(t => OrdersPlay.IsClear(t) && t.Position.DistanceFrom(village.ContainingTile.Position) <= game.VillageIntelligenceRadius
                 && path.All(p => p.DistanceFrom(t.Position) > 4) && game.Detectors.All(d => d.ContainingTile.Position.DistanceFrom(t.Position) > 4));
             EnemyUnit enemy = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, hideout.Position);
             Assert.False(enemy.Visible);
@@ -377,9 +348,9 @@ namespace Vietnam.Tests
             Tap(village.ContainingTile);
             while (ranger.ContainingTile != village.ContainingTile)
             {
-                EndTurn(game);
+                OrdersPlay.EndTurn();
                 Run("key Return");
-                Settle(game);
+                OrdersPlay.Settle();
             }
 
             Assert.True(enemy.Visible);
@@ -429,7 +400,7 @@ namespace Vietnam.Tests
             Assert.True(village.USAFlag.activeSelf);
             Assert.False(village.NVAFlag.activeSelf);
             Assert.Equal(Mathf.FloorToInt(game.HeartsAndMinds).ToString(), GameUI.Instance.HeartsAndMindsScoreLabel.Text);
-            EndTurn(game);
+            OrdersPlay.EndTurn();
             Assert.Equal(village.IntelligenceRecharge - 1, village.IntelligenceCountdown);
 
             // Killing a VC unit in a fight may bring intelligence on another, as likely as its nearest village supports us.
@@ -439,12 +410,12 @@ namespace Vietnam.Tests
             MapTile next = null;
             foreach (SavableObjectType type in new[] { SavableObjectType.Infantry, SavableObjectType.Ranger, SavableObjectType.Engineer })
             {
-                next = baseTile.Position.GetNeighbors().Select(p => Map.Grid[p]).First(Clear);
+                next = baseTile.Position.GetNeighbors().Select(p => Map.Grid[p]).First(OrdersPlay.IsClear);
                 game.GetNearestVillage(next.Position).ModifyHeartsAndMinds(100);
                 EnemyUnit target = (EnemyUnit)game.SpawnUnit(SavableObjectType.VCUnit, next.Position);
                 Next<USAUnit>(game, type);
                 Tap(next);
-                Settle(game);
+                OrdersPlay.Settle();
                 Assert.True(target == null);
                 if (game.VietcongKills > 0)
                     break;
@@ -497,6 +468,32 @@ namespace Vietnam.Tests
             Assert.Equal(1, second.ContainingTile.Position.DistanceFrom(lair.Position));
         }
 
+        [Fact]
+        public void AnRPGTeamFiresOnAHelicopterThatStopsBesideIt()
+        {
+            GameController game = NewGame.StartAtBase(seed: 5);
+            MapTile baseTile = game.USABase.ContainingTile;
+            USAUnit huey = game.PlayerUnits.Single(u => u.SaveData.ObjectType == SavableObjectType.Huey);
+            bool Lair(MapTile t) => OrdersPlay.IsClear(t) && OrdersPlay.Distance(t, baseTile) == 4;
+            MapTile landing = PlayableTiles().First(t => OrdersPlay.IsClear(t) && OrdersPlay.Distance(t, baseTile) == 3
+                && t.Position.GetNeighbors().Any(n => Map.IsPointOnPlayableMap(n) && Lair(OrdersPlay.Tile(n))));
+            MapTile lair = landing.Position.GetNeighbors().Where(Map.IsPointOnPlayableMap).Select(OrdersPlay.Tile).First(Lair);
+            EnemyUnit rpg = (EnemyUnit)game.SpawnUnit(SavableObjectType.RPGUnit, lair.Position);
+            int health = huey.Health;
+
+            // The Huey halts where it first sees the team; sent on, it stops beside it and is hit.
+            OrdersPlay.SelectAtBase(huey.CustomName);
+            Tap(landing);
+            OrdersPlay.Settle();
+            Assert.False(rpg.HasAttacked);
+            OrdersPlay.NextRoll(true, rpg.GetCombatChance(huey, true, true));
+            Tap(landing);
+            Run("wait 2");
+            OrdersPlay.Settle();
+            Assert.True(rpg.HasAttacked);
+            Assert.Equal(health - 1, huey.Health);
+        }
+
         // ---- 7. The end of the game ----
 
         [Fact]
@@ -509,11 +506,11 @@ namespace Vietnam.Tests
             GameController game = NewGame.StartAtBase(settings, 1);
             PlayerStats stats = PlayerStats.Instance;
 
-            EndTurn(game);
+            OrdersPlay.EndTurn();
             Assert.Equal(2, game.TurnNumber);
             Run("key Return");
             Run("key Return");
-            Settle(game);
+            OrdersPlay.Settle();
 
             Assert.Equal(GameState.EndGame, game.State);
             Assert.True(game.HeartsAndMinds >= 50f && game.HeartsAndMinds < 60f);
@@ -549,13 +546,13 @@ namespace Vietnam.Tests
             game.Villages[0].ModifyHeartsAndMinds(30);
             game.Villages[1].ModifyHeartsAndMinds(30);
 
-            EndTurn(game);
-            EndTurn(game);
+            OrdersPlay.EndTurn();
+            OrdersPlay.EndTurn();
             Assert.Equal(2, game.NegativePPTurns);
             Assert.Equal(GameState.WaitingForPlayer, game.State);
             Run("key Return");
             Run("key Return");
-            Settle(game);
+            OrdersPlay.Settle();
 
             Assert.Equal(GameState.EndGame, game.State);
             Assert.True(game.HeartsAndMinds >= 50f);
@@ -581,13 +578,13 @@ namespace Vietnam.Tests
             Assert.All(game.Villages, v => Assert.Equal(60, v.HeartsAndMinds));
             Assert.Equal(new[] { 60f }, game.HistoricalHeartsAndMinds);
 
-            EndTurn(game);
+            OrdersPlay.EndTurn();
             Assert.Equal(GameState.WaitingForPlayer, game.State);
             game.Villages[0].ModifyHeartsAndMinds(40);
             game.Villages[1].ModifyHeartsAndMinds(40);
             Run("key Return");
             Run("key Return");
-            Settle(game);
+            OrdersPlay.Settle();
             Assert.Equal(GameState.EndGame, game.State);
             Assert.True(game.EndGameState.Victory);
             Assert.True(game.EndGameState.Decisive);
@@ -601,7 +598,7 @@ namespace Vietnam.Tests
             Assert.True(game.HeartsAndMinds < 35f);
             Run("key Return");
             Run("key Return");
-            Settle(game);
+            OrdersPlay.Settle();
             Assert.Equal(GameState.EndGame, game.State);
             Assert.False(game.EndGameState.Victory);
         }

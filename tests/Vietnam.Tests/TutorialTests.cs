@@ -74,14 +74,6 @@ namespace Vietnam.Tests
             Assert.Same(target, Game.SelectedObject);
         }
 
-        /// <summary>Runs frames until the ordered units are done and the game waits for the player.</summary>
-        private static void Settle()
-        {
-            for (int i = 0; i < 20 && !(Game.State == GameState.WaitingForPlayer && Game.PlayerUnits.All(u => u.State == UnitState.Idle)); i++)
-                Run("wait 0.25");
-            Run("wait 0.25");
-        }
-
         [Fact]
         public void TrainingPlaysEveryStepOnItsTriggerToFinished()
         {
@@ -106,10 +98,10 @@ namespace Vietnam.Tests
             Select(Infantry, infantry);
             Assert.Equal(PopupOptions.Move, GameUI.Instance.State);
             TapTile(new PointyHexPoint(16, 12));
-            Settle();
+            OrdersPlay.Settle();
             Assert.Equal(Infantry, infantry.ContainingTile.Position);
             TapTile(Village);
-            Settle();
+            OrdersPlay.Settle();
             Assert.Equal(Village, infantry.ContainingTile.Position);
             Assert.True(vc.Visible);
             Assert.Equal(TutorialState.BuildInfantry, Game.TutorialState);
@@ -130,7 +122,7 @@ namespace Vietnam.Tests
             Assert.Equal(PopupOptions.Pickup, GameUI.Instance.CurrentTools);
             Run("press Pickup");
             TapTile(Base);
-            Settle();
+            OrdersPlay.Settle();
             Assert.Same(second, huey.CarriedUnit);
             Assert.Equal(TutorialState.TransportInfantry, Game.TutorialState);
             Read("Hueys can only transport");
@@ -140,7 +132,7 @@ namespace Vietnam.Tests
             Assert.Equal(PopupOptions.DropOff, GameUI.Instance.CurrentTools);
             Run("press DropOff");
             TapTile(LandingZone);
-            Settle();
+            OrdersPlay.Settle();
             Assert.Null(huey.CarriedUnit);
             Assert.Equal(LandingZone, second.ContainingTile.Position);
             Assert.Equal(TutorialState.EngageEnemy, Game.TutorialState);
@@ -150,7 +142,7 @@ namespace Vietnam.Tests
             Select(LandingZone, second);
             int moneyBefore = Game.Money;
             TapTile(Enemy);
-            Settle();
+            OrdersPlay.Settle();
             Assert.DoesNotContain(vc, Game.EnemyUnits);
             Assert.True(Game.Money > moneyBefore);
             Assert.Equal(TutorialState.EndTurn1, Game.TutorialState);
@@ -174,7 +166,7 @@ namespace Vietnam.Tests
             Assert.Equal(PopupOptions.Resupply, GameUI.Instance.CurrentTools);
             Run("press Resupply");
             TapTile(Village);
-            Settle();
+            OrdersPlay.Settle();
             Assert.True(huey.CarryingSupplies);
             Assert.Equal(TutorialState.BuildFirebase, Game.TutorialState);
             Read("Your huey cannot complete", "Having good response time");
@@ -185,7 +177,7 @@ namespace Vietnam.Tests
             Assert.Equal(PopupOptions.ConstructFireBase, GameUI.Instance.CurrentTools);
             Run("press ConstructFireBase");
             TapTile(Firebase);
-            Settle();
+            OrdersPlay.Settle();
             Assert.Equal(Firebase, Game.FireBase.ContainingTile.Position);
             Assert.Equal(TutorialState.RangerScout, Game.TutorialState);
             Read("Rangers are excellent", "You have been provided with a free Ranger");
@@ -196,7 +188,7 @@ namespace Vietnam.Tests
             Assert.False(camp.Visible);
             Select(Firebase, ranger);
             TapTile(JungleEdge);
-            Settle();
+            OrdersPlay.Settle();
             Assert.Equal(JungleEdge, ranger.ContainingTile.Position);
             Assert.True(camp.Visible);
             Assert.Equal(TutorialState.Artillery, Game.TutorialState);
@@ -207,10 +199,11 @@ namespace Vietnam.Tests
             Select(Firebase, artillery);
             Assert.Equal(PopupOptions.Attack, GameUI.Instance.State);
             TapTile(NVACamp);
-            Settle();
+            OrdersPlay.Settle();
             Assert.Empty(Game.EnemyUnits);
             Assert.Equal(TutorialState.Finished, Game.TutorialState);
-            Read("This concludes basic training", "This concludes basic training");
+            string end = "This concludes basic training. Enemy AI has now been enabled. You can continue playing this scenario to its conclusion on turn " + Game.GameDuration + ".";
+            Read(end, end);
 
             // Nothing of the tutorial counts towards the player's stats.
             Assert.All(PlayerStats.Instance.GlobalStats.Stat, s => Assert.Equal(0, s.Value + s.VeteranValue));

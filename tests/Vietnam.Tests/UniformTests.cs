@@ -10,21 +10,9 @@ namespace Vietnam.Tests
 {
     public class UniformTests : GameTest
     {
-        private static GameObject Find(string name)
-        {
-            return Engine.AllGameObjects.First(g => g.name == name);
-        }
-
         private static DecorationsItem Row(string achievement)
         {
             return Driver.ActiveComponents<DecorationsItem>().First(i => i.DisplayedAchievement.Name == achievement);
-        }
-
-        private static void Restart(string scene)
-        {
-            Engine.Reset();
-            Scenes.RegisterAll();
-            Load(scene);
         }
 
         /// <summary>What the end of a game does: the global stats change, then they are kept.</summary>

@@ -12,9 +12,5 @@ namespace Vietnam.AI
         /// Turn of the last NVA offensive.
         /// </summary>
         public int LastNVAAttack;
-
-        public AIData()
-        {
-        }
     }
 }

@@ -4255,7 +4255,7 @@ namespace Vietnam.GameSystems
                     break;
                 case TutorialState.Finished:
                     DisplayTutorialMessage(null, String.Format(Strings.PostTutorial1, GameDuration),
-                        Strings.PostTutorial2);
+                        String.Format(Strings.PostTutorial2, GameDuration));
                     break;
             }
 

@@ -21,9 +21,10 @@ namespace Vietnam.Terrain
         }
 
         /// <summary>
-        /// Makes one object under the parent, on the layer of the first mesh, carrying the joined
-        /// mesh and the group's material. The renderers of the joined meshes are switched off; the
-        /// meshes stay where they are, so a pooled grid tile turns its renderer back on when reused.
+        /// Makes one object under the parent, on the layer of the first mesh, carrying an empty mesh
+        /// (the group's meshes are not joined into it) and the group's material. The renderers of the
+        /// group's meshes are switched off; the meshes stay where they are, so a pooled grid tile
+        /// turns its renderer back on when reused.
         /// </summary>
         public void Combine(Transform parent)
         {
@@ -32,7 +33,6 @@ namespace Vietnam.Terrain
             combined.layer = meshFilters[0].gameObject.layer;
             MeshFilter filter = combined.AddComponent<MeshFilter>();
             filter.sharedMesh = new Mesh();
-            filter.sharedMesh.name = combined.name;
             combined.AddComponent<Renderer>().sharedMaterial = material;
 
             foreach (MeshFilter meshFilter in meshFilters)
