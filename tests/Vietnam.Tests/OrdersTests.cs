@@ -74,6 +74,12 @@ namespace Vietnam.Tests
                     Engine.Step();
             }
             Settle();
+            CloseMap();
+        }
+
+        /// <summary>Closes the CIA map (M) if it is open.</summary>
+        public static void CloseMap()
+        {
             if (GameUI.Instance.CIAMapMode)
                 Driver.Execute("key M");
         }
