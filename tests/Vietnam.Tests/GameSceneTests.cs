@@ -193,6 +193,12 @@ namespace Vietnam.Tests
             Assert.True(hover.gameObject.activeSelf);
             Assert.Equal("62", hover.AttackChanceWidget.AttackChanceLabel.Text);
             Assert.True(hover.AttackChanceWidget.Spotting.activeSelf);
+            // After a second the tooltip names it by the pointer, the background sprite being optional.
+            TooltipController tooltips = TooltipController.Instance;
+            tooltips.TooltipBackgroundSprite = null;
+            Run("wait 1.5");
+            Assert.Equal(enemy.Name, tooltips.TooltipString.Text);
+            Assert.Equal(tooltips.TooltipDepth, tooltips.TooltipPanel.transform.position.z);
 
             Run("key I");
             Assert.Contains("NameLabel: INFANTRY", Driver.Look());
@@ -218,6 +224,18 @@ namespace Vietnam.Tests
             Run("scroll 0.5");
             Assert.True(camera.ZoomDist < zoom);
 
+            // A right drag held 100 pixels right of its start for a second pans at most
+            // MouseRMBPanSpeed world units a second per 1000 pixels.
+            before = camera.LookPosition;
+            Engine.SetMouseButton(1, true);
+            Engine.Step();
+            Engine.SetMousePosition(new Vector3(740, 360, 0));
+            for (int frame = 0; frame * Engine.FrameTime < 1f; frame++)
+                Engine.Step();
+            Engine.SetMouseButton(1, false);
+            Run("move 640 360");
+            Assert.InRange(camera.LookPosition.x - before.x, 0.01f, camera.MouseRMBPanSpeed * 100 / 1000f);
+
             // A unit in the middle of the map, away from the camera's bounds, moves two rows south.
             MapTile start = PlayableTiles().Where(t => !Has(t, OverlayType.Jungle) && !Has(t, OverlayType.River) && t.ContainedUnits.Count == 0 && t.ContainedBuilding == null)
                 .OrderBy(t => t.transform.position.magnitude).First();
@@ -228,7 +246,18 @@ namespace Vietnam.Tests
                 && unit.GetMovementCost(path[0], path[1]) + unit.GetMovementCost(path[1], path[2]) <= unit.MovesLeft)
                 .OrderBy(t => t.transform.position.z).First();
             Vector3 startLook = camera.LookPosition;
-            Tap(target);
+            Engine.SetMousePosition(Driver.ScreenPointOf(target.transform.position));
+            Engine.Step();
+            Engine.SetMouseButton(0, true);
+            Engine.Step();
+            Engine.SetMouseButton(0, false);
+            Engine.Step();
+            // The pointer resting in the right edge band while the unit moves leaves it tracked.
+            Engine.SetMousePosition(new Vector3(Screen.width - 1, 360, 0));
+            for (int frame = 0; frame < 10; frame++)
+                Engine.Step();
+            Assert.Same(unit, camera.TrackingUnit);
+            Run("move 640 360");
             Assert.Same(target, unit.ContainingTile);
             Assert.True(camera.LookPosition.z < startLook.z - 2f);
             Assert.Equal(unit.transform.position.z, camera.LookPosition.z, 2);

@@ -69,7 +69,23 @@ namespace Vietnam.Tests
             Assert.False(GameUI.Instance.AirStrikeButton.controlIsEnabled);
             Run("press AirStrikeButton");
             Assert.Null(game.SelectedObject);
+            Run("key Alpha1");
+            Assert.Null(game.SelectedObject);
             Assert.True(GameUI.Instance.AirSupplyButton.controlIsEnabled);
+        }
+
+        [Fact]
+        public void TheMoveRangeReachesEachTileByItsCheapestRoute()
+        {
+            GameController game = NewGame.StartAtBase(seed: 5);
+            // From this jungle tile armour (9 moves) reaches the road tile two rows south for all its
+            // moves through the jungle, but for 8 by the open tile and the road, so it may go one step on.
+            PointyHexPoint start = new PointyHexPoint(-5, 13), jungle = new PointyHexPoint(-5, 14), road = new PointyHexPoint(-5, 15);
+            USAUnit armour = (USAUnit)game.SpawnUnit(SavableObjectType.Armour, start);
+            Assert.Equal(armour.MovesLeft, Map.GetMovementCost(armour, start, jungle) + Map.GetMovementCost(armour, jungle, road));
+            Assert.Equal(4, Map.GetPath(armour, road, false).Count);
+            game.SelectObject(armour);
+            Assert.True(Has(Map.Grid[new PointyHexPoint(-5, 16)], OverlayType.MoveRange));
         }
 
         [Fact]
@@ -113,6 +129,8 @@ namespace Vietnam.Tests
             EnemyUnit spotted = OrdersPlay.SpawnSeenEnemy(SavableObjectType.VCUnit, seen);
             Assert.Equal((strength + 1f) / (3 + strength + 1f), infantry.GetCombatChance(spotted, false, false, out CombatModifiers spotting), 4);
             Assert.Equal(CombatModifiers.Spotting, spotting);
+            AirStrike strike = Find("Airstrike").GetComponent<AirStrike>();
+            Assert.Equal((strike.Strength + 1f) / (3 + strike.Strength + 1f), strike.GetCombatChance(spotted, false, false), 4);
             // ... but not for themselves.
             Assert.Equal((float)rangers.CombatStrength / (3 + rangers.CombatStrength), rangers.GetCombatChance(spotted, false, false), 4);
 

@@ -149,9 +149,18 @@ namespace Vietnam.Tests
             Assert.True(OrdersPlay.Distance(first.ContainingTile, field) <= 1);
             Assert.Equal(money - game.EngineerRepairCost - game.UnitMovementCost * OrdersPlay.Distance(first.ContainingTile, fireTile), game.Money);
 
+            // With no money left it goes next to the armour but cannot pay, and keeps its turn.
             Select(second);
             Run("key V");
             money = game.Money;
+            game.SpendMoney(money);
+            TapAndPick(field, armour);
+            OrdersPlay.Settle();
+            Assert.Equal(armour.MaxSupply - 1, armour.Supply);
+            Assert.False(second.HasActed);
+            game.AddMoney(money);
+            Select(second);
+            Run("key V");
             TapAndPick(field, armour);
             OrdersPlay.Settle();
             Assert.Equal(armour.MaxSupply, armour.Supply);

@@ -228,6 +228,7 @@ namespace Vietnam.Tests
             List<(EnemyUnit Unit, MapTile Tile)> spawns = EndTurnNotingSpawns(game);
 
             Assert.Equal(money - game.NVABaseCost, game.Money);
+            Assert.Contains("NVABases: 1", Driver.Look());
             Assert.Equal(new[] { 2 }, game.IntelEvents.Select(e => e.IntelDuration));
             // The map that opens marks where the enemy was seen while the intelligence lasts.
             Assert.Contains(Driver.ActiveComponents<IntelPins>(), pin => pin.IntelVC.activeSelf);
@@ -335,7 +336,7 @@ namespace Vietnam.Tests
         [Fact]
         public void RangersInAVillageGatherIntelligenceOnANearbyEnemyAndLiftTheVillage()
         {
-            GameController game = NewGame.StartAtBase(seed: 1);
+            GameController game = NewGame.StartAtBase(seed: 3);
             USAUnit ranger = Next<USAUnit>(game, SavableObjectType.Ranger);
             Village village = game.Villages.OrderBy(v => Map.GetPath(ranger, v.ContainingTile.Position, true)?.Count ?? 99).First();
             List<PointyHexPoint> path = Map.GetPath(ranger, village.ContainingTile.Position, true).ToList();
@@ -601,6 +602,7 @@ namespace Vietnam.Tests
             OrdersPlay.Settle();
             Assert.Equal(GameState.EndGame, game.State);
             Assert.False(game.EndGameState.Victory);
+            Assert.False(game.EndGameState.Decisive);
         }
     }
 }

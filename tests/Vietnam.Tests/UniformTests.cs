@@ -67,6 +67,12 @@ namespace Vietnam.Tests
             Assert.Equal(-0.35f, Find(Achievements.DSC).transform.position.x, 3);
             Assert.Equal(-0.25f, Find(Achievements.MoH).transform.position.x, 3);
             Assert.Equal(0.35f, Find(Achievements.MoH).transform.position.y, 3);
+
+            // A row made to hold one medal holds it at the row's centre.
+            AchievementItemArranger medals = Find("Medals").GetComponent<AchievementItemArranger>();
+            medals.Rows[0].NumItems = 1;
+            medals.Start();
+            Assert.Equal(new Vector3(-0.3f, 0.4f, 0), Find(Achievements.POWM).transform.position);
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace Gamelogic.Grids
 
 		protected override ArrayPoint ArrayPointFromPoint(int hX, int hY)
 		{
-			return ArrayPointFromPoint(new PointyHexPoint(hY, hX));
+			return ArrayPointFromPoint(new PointyHexPoint(hX, hY));
 		}
 		
 		protected override ArrayPoint ArrayPointFromPoint(PointyHexPoint hexPoint)

@@ -52,7 +52,7 @@ namespace Gamelogic.Grids
 									new PointList<PointyTriPoint> //Even
 									{
 										new PointyTriPoint(0, 0, 1),
-										new PointyTriPoint(0, 1, 1),
+										new PointyTriPoint(0, -1, 1),
 										new PointyTriPoint(-1, 0, 1)
 									},
 									new PointList<PointyTriPoint> //Odd

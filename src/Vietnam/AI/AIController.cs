@@ -129,9 +129,7 @@ namespace Vietnam.AI
           }
         }
 
-        // Attempts only reaches 100 when the last try was also too close, so a point found on the
-        // hundredth try is rejected as well.
-        if (Attempts >= 100)
+        if (TooClose)
         {
           Debug.LogWarning("Broke out of loop, unable to find acceptable trail position. We will have fewer trail points than we should. This may be okay anyway");
           continue;
@@ -150,9 +148,9 @@ namespace Vietnam.AI
     {
       Spawning = false;
       LastSpawnedUnit = null;
+      UnitIndex = GameController.Instance.EnemyUnits.Count - 1;
       StartCoroutine(DoNewUnitSpawns());
       AIWaitTimer = AIWaitTime;
-      UnitIndex = GameController.Instance.EnemyUnits.Count - 1;
     }
 
     /// <summary>

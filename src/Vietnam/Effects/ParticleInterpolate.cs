@@ -73,8 +73,9 @@ namespace Vietnam.Effects
 	            {
 	                EmitOnce();
 	                // Moves the transform temporarily so each particle spawns at its step
-	                // position. Line 949 restores it.
-	                transform.position = prevEmitPos + directionStepVector;
+	                // position. The end of Update restores it.
+	                prevEmitPos += directionStepVector;
+	                transform.position = prevEmitPos;
 	            } while (--numParticlesToEmit > 0);
 	
 	            prevEmitPos = transform.position;

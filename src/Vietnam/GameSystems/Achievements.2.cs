@@ -1598,8 +1598,9 @@ namespace Vietnam.GameSystems
             Achievement Art = this[MarksmanArt];
             Achievement Mech = this[MarksmanMech];
 
-            // Unlike OnAchievementLevelUp, this does not check SteamManager.Initialized, so it
-            // depends on every caller having the platform running.
+            // Without the platform there is nothing to unlock.
+            if (!SteamManager.Initialized)
+                return;
             if (!MarksmanBadgeEarned && Inf.Level >= 1 && Art.Level >= 1 && Mech.Level >= 1)
             {
                 // The earned flag is not set to true after unlocking, so later level-ups send

@@ -211,8 +211,8 @@ namespace Vietnam.GameSystems
       {
         attack = Singleton<GameController>.Instance.ModifyAttack(Target, this, attack, ref ActiveModifiers);
       }
-      float defense = Target.GetDefensiveCombatStrength(ref ActiveModifiers, NoDefensiveBonus) + this.Strength;
-      return this.Strength / defense;
+      float defense = Target.GetDefensiveCombatStrength(ref ActiveModifiers, NoDefensiveBonus) + attack;
+      return attack / defense;
     }
 
     public virtual float GetDefensiveCombatStrength(ref CombatModifiers ActiveModifiers, bool NoDefensiveBonus)

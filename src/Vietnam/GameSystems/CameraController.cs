@@ -300,7 +300,7 @@ namespace Vietnam.GameSystems
           float panSpeedModifier = Mathf.Lerp(NearZoomPanSpeedModifier, 1f, zoomPercent);
           Vector2 panSpeed = info.CurrentPosition - info.StartPosition;
           
-          panSpeed = panSpeed * Time.deltaTime * MouseRMBPanSpeed * panSpeedModifier / ScreenPanThreshold;
+          panSpeed = panSpeed * Time.deltaTime * MouseRMBPanSpeed * panSpeedModifier / 1000f;
           Vector3 panVec = new Vector3(panSpeed.x, 0f, panSpeed.y);
           PanCamera(panVec);
           StopTracking();
@@ -451,8 +451,8 @@ namespace Vietnam.GameSystems
             if(TrackingUnit == null)
             {
               PanCamera(Vector3.right * Time.deltaTime * MouseEdgePanSpeed * right * panSpeedModifier);
+              StopTracking();
             }
-            StopTracking();
           }
           if(Input.GetKey(KeyCode.RightArrow) && notFocusedOnUI)
           {

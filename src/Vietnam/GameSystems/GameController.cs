@@ -2548,10 +2548,9 @@ namespace Vietnam.GameSystems
 					case GameSettings.VictorySetting.HM:
 						EndGameState.Victory = HeartsAndMinds >= 65;
 						// In HM mode the game ends early once the average reaches 65 or falls
-						// below 35, so Victory follows the same 65 threshold. Decisive only asks
-						// whether the end came by turn 45, so a loss on turn 20 still has Decisive
-						// true until the negative-money check below clears both flags.
-						EndGameState.Decisive = TurnNumber <= 45;
+						// below 35, so Victory follows the same 65 threshold. A victory is
+						// decisive when it came by turn 45.
+						EndGameState.Decisive = EndGameState.Victory && TurnNumber <= 45;
 						break;
 				}
 				
@@ -3849,7 +3848,7 @@ namespace Vietnam.GameSystems
 						}
 					} while (AttemptCount < 100);
 					
-					if (AttemptCount > 100)
+					if (AttemptCount >= 100)
 					{
 						if (!IsFree || !Viable)
 						{

@@ -647,7 +647,8 @@ namespace Vietnam.Terrain
         List<int> RemainingMovesList = new List<int>();
 
         /// <summary>
-        /// This is a breadth-first flood limited by MaxMoves. Any tile reached with at least zero
+        /// This is a flood limited by MaxMoves that takes the queued tile with the most moves left
+        /// first, so each tile is reached by its cheapest route. Any tile reached with at least zero
         /// moves left, or even with a negative amount, is added. Expansion only continues from
         /// tiles with moves left above zero, so the last step may go past the budget.
         /// </summary>
@@ -665,10 +666,11 @@ namespace Vietnam.Terrain
             {
                 while (NeighboursList.Count > 0)
                 {
-                    PointyHexPoint curPoint = NeighboursList[0];
-                    int movesLeft = RemainingMovesList[0];
-                    NeighboursList.RemoveAt(0);
-                    RemainingMovesList.RemoveAt(0);
+                    int best = RemainingMovesList.IndexOf(RemainingMovesList.Max());
+                    PointyHexPoint curPoint = NeighboursList[best];
+                    int movesLeft = RemainingMovesList[best];
+                    NeighboursList.RemoveAt(best);
+                    RemainingMovesList.RemoveAt(best);
                     range.Add(curPoint);
                     if (movesLeft > 0)
                     {

@@ -14,9 +14,8 @@ namespace Vietnam.UI
         public void ArrangeItems( List<IArrangeable> Items )
         {
             Vector3 Diff = EdgeElement2.position - EdgeElement1.position;
-            // Spacing assumes NumItems is at least 2; with 1 the divide by zero gives infinite or
-            // NaN positions.
-            Vector3 Stepper = Diff/(NumItems-1);
+            // A row of one item has no spacing, and the item sits at the centre.
+            Vector3 Stepper = NumItems > 1 ? Diff/(NumItems-1) : Vector3.zero;
             Vector3 Center = EdgeElement1.position + Diff/2.0f;
             // NoCenter lays items out from the first edge using the full row spacing; otherwise a
             // partial row is centred. With 5 slots and 3 items, the row starts one step in from

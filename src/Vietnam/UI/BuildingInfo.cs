@@ -78,11 +78,11 @@ namespace Vietnam.UI
 
             int NumArmour = 0, NumArtillery = 0, NumInfantry = 0, NumHelicopters = 0;
 
-            if (building != null && DisplayForAI)
+            if (building != null)
             {
                 USAForwardBase fb = building as USAForwardBase;
-                // Only a forward base has ARVN; in any other building every blip is hidden.
-                int NumARVN = fb != null ? fb.NumARVN : 0;
+                // Only a forward base has ARVN, shown in CIA map mode; otherwise every blip is hidden.
+                int NumARVN = fb != null && DisplayForAI ? fb.NumARVN : 0;
 
                 //Let's just be tricksy and fill this first, adding all those calls to ARVNBlips.Count
                 for (int j = 0; j < ARVNBlips.Length; j++)
@@ -94,7 +94,7 @@ namespace Vietnam.UI
                 }
 
                 //Now we can add the other units if we're stacking!
-                if (building.AllowStacking)
+                if (DisplayForAI && building.AllowStacking)
                 {
                     MapTile tile = building.ContainingTile;
 

@@ -134,13 +134,13 @@ namespace Vietnam.UI
 			{
 				GameController GC = GameController.Instance;
 				
-				// A unit counts in at most one bucket: sub-faction is checked before the base
-				// type, so an NVA-tagged base counts as an NVA unit, not a base.
+				// A unit counts in at most one bucket: an NVA base counts as a base, not as an
+				// NVA unit.
 				int NVAUnitCount = 0, NVABaseCount = 0, VCUnitCount = 0;
 				for (int i = 0; i < GC.EnemyUnits.Count; i++)
 				{
 					EnemyUnit ThisUnit = GC.EnemyUnits[i];
-					if (ThisUnit.SubFaction == SubFaction.NVA)
+					if (ThisUnit.SubFaction == SubFaction.NVA && !(ThisUnit is NVABase))
 					{
 						NVAUnitCount++;
 					}
@@ -240,8 +240,9 @@ namespace Vietnam.UI
 
 					// The graph shows at most HeartsAndMindsGraphSteps points: history for the
 					// earlier turns plus the current value as the last vertex. At turn 30 with 21
-					// steps, First is 9 and the loop writes vertices 0 to 20.
-					int First = Mathf.Max(0, TurnNumber-HeartsAndMindsGraphSteps);
+					// steps, First is 10, the loop writes vertices 0 to 19 and the current value
+					// vertex 20.
+					int First = Mathf.Max(0, TurnNumber+1-HeartsAndMindsGraphSteps);
 					// Count is TurnNumber+1 until the window fills, so HistoricalHeartsAndMinds
 					// needs at least TurnNumber entries.
 					int Count = Mathf.Min(TurnNumber+1, HeartsAndMindsGraphSteps);

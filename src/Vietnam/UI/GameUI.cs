@@ -537,6 +537,7 @@ namespace Vietnam.UI
 						if (controller.TutorialState != TutorialState.Finished &&
 							controller.TutorialState != TutorialState.None &&
 							controller.AvailablePositions.Count > 0 &&
+							Tile != null &&
 							!controller.AvailablePositions.Contains(Tile.Position))
 						{
 							// Tried to do something prohibited in the tutorial; play error
@@ -2591,8 +2592,9 @@ namespace Vietnam.UI
 			}
 			GameController controller = GameController.Instance;
 
-			// Air Strike only available on player turn
-			if (controller.AirStrikeCountdown == 0 && controller.State == GameState.WaitingForPlayer)
+			// Air Strike only available on player turn, and not while raining
+			if (controller.AirStrikeCountdown == 0 && controller.State == GameState.WaitingForPlayer &&
+				!(RainController.InstanceExists && RainController.Instance.GetWeatherForTurn(controller.TurnNumber) == WeatherType.Raining))
 			{
 				if (controller.CanAfford(controller.AirstrikeCost))
 				{

@@ -71,9 +71,9 @@ namespace Vietnam.UI
             {
                 SaveMenuItem OldItem = MenuItems[i];
                 OldItem.ItemButton.RemoveInputDelegate(ItemClick);
-                // Only the component is destroyed here, and the items are also removed from the
-                // list below. ClearList(false) is passed false to leave destruction to this loop.
-                Destroy(OldItem);
+                // The items are also removed from the list below. ClearList(false) is passed false
+                // to leave destruction to this loop.
+                Destroy(OldItem.gameObject);
             }
             MenuItems.Clear();
             ScrollList.ClearList(false);
@@ -133,7 +133,7 @@ namespace Vietnam.UI
             }
 
             // Remove inactive button if necessary
-            if (Item != null) DestroyImmediate(Item);
+            if (Item != null) DestroyImmediate(Item.gameObject);
 
             // If we have more items than we can display, show the slider
             if (Slider != null)

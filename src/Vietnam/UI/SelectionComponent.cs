@@ -28,6 +28,7 @@ namespace Vietnam.UI
 		//
 		public void SetEnabled(Boolean Enabled)
 		{
+			IsEnabled = Enabled;
 			if (RightButton != null)
 				RightButton.controlIsEnabled = Enabled;
 			
@@ -47,8 +48,8 @@ namespace Vietnam.UI
 		//
 		private void ButtonClick(ref POINTER_INFO ptr)
 		{
-			// Clicks are ignored while IsEnabled is true; only taps count.
-			if (IsEnabled ||
+			// Clicks are ignored while disabled; only taps count.
+			if (!IsEnabled ||
 				ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
 			{
 				return;

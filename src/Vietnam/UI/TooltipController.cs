@@ -117,9 +117,8 @@ namespace Vietnam.UI
                         Vector2 Size = new Vector2(TooltipString.TotalWidth + SizePadding, (TooltipString.LineSpan * TooltipString.GetDisplayLineCount()) + SizePadding);
 
                         float ExtraSize = OutlinePixelWidth * 2;
-                        // OutlinePixelWidth on each side is converted to world units. This call
-                        // dereferences the background sprite before the null check below.
-                        Vector2 BackgroundSize = Size + TooltipBackgroundSprite.GetWorldUnitsForPixels(new Vector2(ExtraSize, ExtraSize));
+                        // OutlinePixelWidth on each side is converted to world units.
+                        Vector2 BackgroundSize = TooltipBackgroundSprite != null ? Size + TooltipBackgroundSprite.GetWorldUnitsForPixels(new Vector2(ExtraSize, ExtraSize)) : Size;
 
                         if (TooltipBackgroundSprite != null)
                         {
@@ -151,7 +150,7 @@ namespace Vietnam.UI
                         const float HalfPixelWidth = 0.5f;
                         // Half the background's pixel width is used to clamp the centre so the
                         // panel stays on screen horizontally.
-                        float TooltipWidth = TooltipBackgroundSprite.PixelSize.x * HalfPixelWidth;
+                        float TooltipWidth = TooltipBackgroundSprite != null ? TooltipBackgroundSprite.PixelSize.x * HalfPixelWidth : 0f;
 
                         if (ScreenPosition.x < TooltipWidth) ScreenPosition.x = TooltipWidth;
                         if (ScreenPosition.x > Screen.width - TooltipWidth) ScreenPosition.x = Screen.width - TooltipWidth;

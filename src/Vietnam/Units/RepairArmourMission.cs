@@ -29,7 +29,7 @@ namespace Vietnam.Units
 			MonoBehaviour Mono = RepairTarget as MonoBehaviour;
 
             // if we have a unit, we should follow it around
-			if (Mono != null)
+			if (Mono != null && RepairTarget.ContainingTile != null)
 				Target = RepairTarget.ContainingTile.Position;
 		}
 

@@ -25,14 +25,10 @@ namespace Vietnam.Units
 			SupplyTarget = Target;
 		}
 
-		/// <summary>
-		/// Unlike the transport missions, this does not check ContainingTile, so a target without a
-		/// tile throws here.
-		/// </summary>
 		protected override void UpdateTarget()
 		{
 			// if we have a unit, we should follow it around
-            if (SupplyTarget != null)
+            if (SupplyTarget != null && SupplyTarget.ContainingTile != null)
                 Target = SupplyTarget.ContainingTile.Position;
 		}
 

@@ -236,9 +236,7 @@ namespace Vietnam.Units
         //(see CanInteract, which can return values from this list as well).
         public virtual IEnumerable<TileObject> GetInteractionUnits(MapTile Tile, PopupOptions Action)
         {
-            // Yields a single null element rather than an empty sequence, so callers iterating the
-            // result see one null entry.
-            yield return null;
+            yield break;
         }
 
         //Called each time the new player turn starts.

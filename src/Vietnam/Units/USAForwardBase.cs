@@ -90,11 +90,12 @@ namespace Vietnam.Units
                     if(unit!=null && unit.State == UnitState.Idle && controller.State != GameState.WaitingForAutoplay)
                         controller.SelectObject(unit);
 
-                    // The unit is added even if SpawnUnit returned null, in which case the handler
-                    // subscription on the next line throws.
-                    ActiveARVN.Add(unit);
-                    // Subscribing here lets a destroyed ARVN unit free up a training slot.
-                    unit.OnDestroyed += OnARVNUnitDestroyed;
+                    if (unit != null)
+                    {
+                        ActiveARVN.Add(unit);
+                        // Subscribing here lets a destroyed ARVN unit free up a training slot.
+                        unit.OnDestroyed += OnARVNUnitDestroyed;
+                    }
 
                     VOQueue.EnqueueSound("VOTrainComplete");
 

@@ -392,6 +392,9 @@ namespace Vietnam.Units
                     controller.SpendMoney(controller.EngineerResupplyCost);
                     // The flags passed to Target.Resupply are used exactly as given here.
                     Target.Resupply(true, false);
+
+                    HasActed = true;
+                    MovesLeft = 0;
                 }
                 else
                 {
@@ -400,15 +403,10 @@ namespace Vietnam.Units
                     VOQueue.EnqueueSound("VOInsufficientPP");
                 }
             }
-
-            // Unlike the repair and build actions, the turn is used up here even when the cost
-            // could not be paid or there is no GameController.
-            HasActed = true;
-            MovesLeft = 0;
         }
 
         /// <summary>
-        /// Repairs a unit or damaged US building within one hex. Unlike ResupplyUnit, the turn is
+        /// Repairs a unit or damaged US building within one hex. As in ResupplyUnit, the turn is
         /// spent only if the repair was paid for.
         /// </summary>
         public void RepairObject(ITargetable Target)
