@@ -117,11 +117,11 @@ namespace Vietnam.UI
                         Vector2 Size = new Vector2(TooltipString.TotalWidth + SizePadding, (TooltipString.LineSpan * TooltipString.GetDisplayLineCount()) + SizePadding);
 
                         float ExtraSize = OutlinePixelWidth * 2;
-                        // OutlinePixelWidth on each side is converted to world units.
-                        Vector2 BackgroundSize = TooltipBackgroundSprite != null ? Size + TooltipBackgroundSprite.GetWorldUnitsForPixels(new Vector2(ExtraSize, ExtraSize)) : Size;
 
                         if (TooltipBackgroundSprite != null)
                         {
+                            // OutlinePixelWidth on each side is converted to world units.
+                            Vector2 BackgroundSize = Size + TooltipBackgroundSprite.GetWorldUnitsForPixels(new Vector2(ExtraSize, ExtraSize));
                             TooltipBackgroundSprite.SetSize(BackgroundSize.x, BackgroundSize.y);
                         }
                         if (TooltipForegroundSprite != null)
