@@ -134,23 +134,23 @@ namespace Vietnam.UI
 			{
 				GameController GC = GameController.Instance;
 				
-				// A unit counts in at most one bucket: an NVA base counts as a base, not as an
-				// NVA unit.
+				// A unit counts in at most one bucket: the base type is checked before the
+				// sub-faction, so an NVA base counts as a base, not as an NVA unit.
 				int NVAUnitCount = 0, NVABaseCount = 0, VCUnitCount = 0;
 				for (int i = 0; i < GC.EnemyUnits.Count; i++)
 				{
 					EnemyUnit ThisUnit = GC.EnemyUnits[i];
-					if (ThisUnit.SubFaction == SubFaction.NVA && !(ThisUnit is NVABase))
+					if (ThisUnit is NVABase)
+					{
+						NVABaseCount++;
+					}
+					else if (ThisUnit.SubFaction == SubFaction.NVA)
 					{
 						NVAUnitCount++;
 					}
 					else if (ThisUnit.SubFaction == SubFaction.Vietcong)
 					{
 						VCUnitCount++;
-					}
-					else if (ThisUnit is NVABase)
-					{
-						NVABaseCount++;
 					}
 				}
 
