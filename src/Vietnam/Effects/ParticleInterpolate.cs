@@ -77,8 +77,6 @@ namespace Vietnam.Effects
 	                prevEmitPos += directionStepVector;
 	                transform.position = prevEmitPos;
 	            } while (--numParticlesToEmit > 0);
-	
-	            prevEmitPos = transform.position;
 	        }
 	        else if (!TrailParticles.isPlaying || TrailParticles.isPaused)
 	        {
