@@ -130,6 +130,9 @@ namespace Vietnam.Effects
 				}
 			}
 			
+			// An attached effect that ends without Stop leaves its attach point too.
+			transform.parent = DefaultParent;
+			
 			if (OnNextEffectEnded != null)
 			{
 				OnNextEffectEnded(this);
