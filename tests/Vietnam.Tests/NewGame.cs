@@ -7,7 +7,7 @@ namespace Vietnam.Tests
     /// <summary>
     /// Starts a new game the way the main menu does (GameController.StartNewGame, which loads the
     /// game scene through the loading scene) and runs frames until the game is idle at turn 1,
-    /// with the CIA map open. For tests of the game scene and of the issues that play on from it.
+    /// with the CIA map open. For the game scene's tests and those that play on from it.
     /// </summary>
     public static class NewGame
     {

@@ -120,7 +120,7 @@ namespace Vietnam.Tests
 
     public class OrdersTests : GameTest
     {
-        // ---- 1. Move ----
+        // ---- Move ----
 
         [Fact]
         public void MoveWalksThePathWithinTheMovesAndTheRestGoesOnNextTurn()
@@ -164,7 +164,7 @@ namespace Vietnam.Tests
             Assert.Null(unit.CurrentMission);
         }
 
-        // ---- 2. Fight ----
+        // ---- Fight ----
 
         [Fact]
         public void MovingIntoAKnownEnemyFightsItByTheCombatChance()
@@ -251,7 +251,7 @@ namespace Vietnam.Tests
             Assert.True(artillery.HasAttacked);
         }
 
-        // ---- 3. Buy a unit ----
+        // ---- Buy a unit ----
 
         [Fact]
         public void TheBaseBuildMenuSellsUnitsAtPricesThatRiseByTheirInflation()
@@ -307,7 +307,7 @@ namespace Vietnam.Tests
             Assert.Equal(400, game.Money);
         }
 
-        // ---- 4. Air strike and air supply ----
+        // ---- Air strike and air supply ----
 
         [Fact]
         public void AirStrikeEngagesEveryUnitOnTheTileAndAirSupplyRefillsAUnit()
@@ -354,7 +354,7 @@ namespace Vietnam.Tests
             Assert.False(GameUI.Instance.AirSupplyButton.controlIsEnabled);
         }
 
-        // ---- 9. Skip ----
+        // ---- Skip ----
 
         [Fact]
         public void SkipPassesTheUnitsTurnAndSelectsTheNextOne()

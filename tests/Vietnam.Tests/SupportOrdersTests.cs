@@ -11,8 +11,8 @@ using Xunit;
 namespace Vietnam.Tests
 {
     /// <summary>
-    /// The support orders of issue 11: engineers (5), transports (6), training (7), ambush and
-    /// minesweeping (8), each given as a player gives it.
+    /// The support orders: engineers, transports, training, ambush and
+    /// minesweeping, each given as a player gives it.
     /// </summary>
     public class SupportOrdersTests : GameTest
     {
@@ -57,7 +57,7 @@ namespace Vietnam.Tests
             Assert.Same(unit, GameController.Instance.SelectedObject);
         }
 
-        // ---- 5. Engineers ----
+        // ---- Engineers ----
 
         [Fact]
         public void EngineersBuildBasesRoadsClearJungleRepairAndRefuel()
@@ -167,7 +167,7 @@ namespace Vietnam.Tests
             Assert.Equal(money - game.EngineerResupplyCost - game.UnitMovementCost * OrdersPlay.Distance(second.ContainingTile, forwardTile), game.Money);
         }
 
-        // ---- 6. Transports ----
+        // ---- Transports ----
 
         [Fact]
         public void TransportsCarryUnitsAndSuppliesAndUnloadOnLandingAtABase()
@@ -243,7 +243,7 @@ namespace Vietnam.Tests
             Assert.Equal(0, huey.ActionsLeft);
         }
 
-        // ---- 7. Training ARVN ----
+        // ---- Training ARVN ----
 
         /// <summary>The purchasable unit whose kind may train ARVN.</summary>
         private static SavableObjectType Trainer(GameController game)
@@ -311,7 +311,7 @@ namespace Vietnam.Tests
             Assert.Equal(idle.MovementRange * 3, idle.MovesLeft);
         }
 
-        // ---- 8. Ambush and minesweep ----
+        // ---- Ambush and minesweep ----
 
         [Fact]
         public void AmbushFiresOnAnEnemyMovingNextToItAndTheSweepClearsMinesWithinTwo()

@@ -14,7 +14,7 @@ using Xunit;
 namespace Vietnam.Tests
 {
     /// <summary>
-    /// The turn cycle (issue 12): ending the turn, upkeep, the enemy's turn, weather, intelligence,
+    /// The turn cycle: ending the turn, upkeep, the enemy's turn, weather, intelligence,
     /// fog and detection, and the end of the game.
     /// </summary>
     public class TurnTests : GameTest
@@ -47,7 +47,7 @@ namespace Vietnam.Tests
                 && Map.GetPath(unit, t.Position, false).Skip(1).All(p => OrdersPlay.IsClear(Map.Grid[p])));
         }
 
-        // ---- 1. End turn ----
+        // ---- End turn ----
 
         [Fact]
         public void EndTurnWarnsOnceThenEndsAndFirstPlaysOnUnfinishedMissions()
@@ -86,7 +86,7 @@ namespace Vietnam.Tests
             Assert.Equal(GameState.WaitingForPlayer, game.State);
         }
 
-        // ---- 2. End of the player's turn ----
+        // ---- End of the player's turn ----
 
         [Fact]
         public void EndingTheTurnChargesUpkeepAndRecordsTheHeartsAndMinds()
@@ -153,7 +153,7 @@ namespace Vietnam.Tests
             Assert.Equal(wounded.MaxHealth, wounded.Health);
         }
 
-        // ---- 3. The enemy's turn ----
+        // ---- The enemy's turn ----
 
         [Fact]
         public void TheEnemyTurnSpawnsAndPlaysItsMissionsThenTheNextTurnStarts()
@@ -249,7 +249,7 @@ namespace Vietnam.Tests
                 s => Assert.Equal(0, Map.HexToRectSpace(s.Tile.Position).X));
         }
 
-        // ---- 4. Weather ----
+        // ---- Weather ----
 
         [Fact]
         public void RainIsForecastOnTheMapThenRaisesMoveCostsAndGroundsTheAirStrike()
@@ -331,7 +331,7 @@ namespace Vietnam.Tests
             }
         }
 
-        // ---- 5. Intelligence and hearts and minds ----
+        // ---- Intelligence and hearts and minds ----
 
         [Fact]
         public void RangersInAVillageGatherIntelligenceOnANearbyEnemyAndLiftTheVillage()
@@ -426,7 +426,7 @@ namespace Vietnam.Tests
             Assert.Contains(game.EnemyUnits, e => e.DetectedForTurn && e.ContainingTile.Position.DistanceFrom(next.Position) <= game.VillageIntelligenceRadius);
         }
 
-        // ---- 6. Fog of war and detection ----
+        // ---- Fog of war and detection ----
 
         [Fact]
         public void UnitsClearTheFogRevealEnemiesInRangeAndAreAmbushedUnlessCovert()
@@ -495,7 +495,7 @@ namespace Vietnam.Tests
             Assert.Equal(health - 1, huey.Health);
         }
 
-        // ---- 7. The end of the game ----
+        // ---- The end of the game ----
 
         [Fact]
         public void AfterItsLastTurnTheGameEndsAndATapShowsTheResultThenTheUniform()

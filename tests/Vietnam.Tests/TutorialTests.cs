@@ -13,7 +13,7 @@ using Xunit;
 namespace Vietnam.Tests
 {
     /// <summary>
-    /// The tutorial (issue 14): the main menu's Training loads the "tutorial" resource, a saved game
+    /// The tutorial: the main menu's Training loads the "tutorial" resource, a saved game
     /// at the first step, and the player plays each step from its messages to Finished.
     /// </summary>
     public class TutorialTests : GameTest
