@@ -125,9 +125,7 @@ namespace Gamelogic.Grids
 		{
 			// The clone shares this grid's contains test and transforms, so it covers the same
 			// cells.
-			var clone = new PointyHexGrid<NewCellType>(Width, Height, contains, PointTransform, InversePointTransform);
-
-			return clone;
+			return new PointyHexGrid<NewCellType>(Width, Height, contains, PointTransform, InversePointTransform);
 		}
 		#endregion
 
