@@ -729,14 +729,14 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                Component k = (Component)Activator.CreateInstance(c.GetType(), true);
-                Attach(copy, k);
+                Component componentCopy = (Component)Activator.CreateInstance(c.GetType(), true);
+                Attach(copy, componentCopy);
                 Behaviour b = c as Behaviour;
                 if (b != null)
                 {
-                    ((Behaviour)k).isEnabled = b.isEnabled;
+                    ((Behaviour)componentCopy).isEnabled = b.isEnabled;
                 }
-                map[c] = k;
+                map[c] = componentCopy;
             }
             foreach (Transform child in from.transform.children)
             {
