@@ -126,8 +126,8 @@ namespace UnityEngine
                 if (c == '\\' && i + 1 < text.Length)
                 {
                     i++;
-                    char n = text[i];
-                    result.Append(n == 't' ? '\t' : n == 'n' ? '\n' : n == 'r' ? '\r' : n);
+                    char escaped = text[i];
+                    result.Append(escaped == 't' ? '\t' : escaped == 'n' ? '\n' : escaped == 'r' ? '\r' : escaped);
                 }
                 else
                 {
