@@ -435,11 +435,11 @@ namespace UnityEngine
             }
         }
 
-        // Runs what follows a change of go's active state; was = whether it was active in the hierarchy before.
-        internal static void ActiveChanged(GameObject go, bool was)
+        // Runs what follows a change of go's active state; wasActive: whether it was active in the hierarchy before.
+        internal static void ActiveChanged(GameObject go, bool wasActive)
         {
-            bool now = go.activeInHierarchy;
-            if (!was && now)
+            bool nowActive = go.activeInHierarchy;
+            if (!wasActive && nowActive)
             {
                 foreach (GameObject g in Subtree(go, true))
                 {
@@ -449,7 +449,7 @@ namespace UnityEngine
                     }
                 }
             }
-            else if (was && !now)
+            else if (wasActive && !nowActive)
             {
                 Disable(go);
                 EndCoroutines();

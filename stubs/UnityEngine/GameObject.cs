@@ -63,9 +63,9 @@ namespace UnityEngine
             {
                 return;
             }
-            bool was = activeInHierarchy;
+            bool wasActive = activeInHierarchy;
             active = value;
-            Engine.ActiveChanged(this, was);
+            Engine.ActiveChanged(this, wasActive);
         }
 
         public T AddComponent<T>() where T : Component

@@ -36,12 +36,12 @@ namespace UnityEngine
                 Vector3 worldPosition = position;
                 Quaternion worldRotation = rotation;
                 Vector3 worldScale = LossyScale();
-                bool was = gameObject.activeInHierarchy;
+                bool wasActive = gameObject.activeInHierarchy;
                 SetParentRaw(newParent);
                 position = worldPosition;
                 rotation = worldRotation;
                 localScl = ReferenceEquals(newParent, null) ? worldScale : Divide(worldScale, newParent.LossyScale());
-                Engine.ActiveChanged(gameObject, was);
+                Engine.ActiveChanged(gameObject, wasActive);
             }
         }
 
