@@ -24,9 +24,9 @@ namespace Gamelogic.Grids
 		public override PointyHexPoint RawWorldToGrid( Vector2 point)
 		{
 			// This equals half the cell height, for example 2 for a cell height of 4.
-			float hexWidth = 2 * ( hexHeight ) / 3;
+			float halfCellHeight = 2 * ( hexHeight ) / 3;
 			
-		    float pY = point.y / hexWidth;
+		    float pY = point.y / halfCellHeight;
 		    float pX = point.x / cellDimensions.x;
 		    
 		    // The three floors split the plane into triangles, and the sums below combine them
