@@ -217,7 +217,7 @@ namespace Vietnam.UI
                 for (int i = 0; i < ChapterButtons.Length; i++)
                 {
                     // Compares references, so the button's index picks the chapter.
-                    if ((object)ChapterButtons[i] == ptr.targetObj)
+                    if (ChapterButtons[i] == ptr.targetObj)
                     {
                         // Buttons beyond the Chapters array do nothing.
                         if (i < Chapters.Length)

@@ -52,7 +52,7 @@ namespace Vietnam.UI
             {
                 // Every contained popup is cast to UnitInfo and gets the same object. A popup of
                 // another type yields null here.
-                UnitInfo Obj = (object)i as UnitInfo;
+                UnitInfo Obj = i as UnitInfo;
                 Obj.UpdateInfo(Object);
             }
 
