@@ -964,14 +964,14 @@ namespace Vietnam.UI
 				if (VillageInfoPool.Contains(Info))
 					VillageInfoPool.Return(Info);
 				else
-					BuildingInfoPool.Return((BuildingInfo)Info);
+					BuildingInfoPool.Return(Info);
 			}
 			else if (Info is ObjectInfo)
 			{
 				if (TileObjectInfoPool.Contains(Info))
 					TileObjectInfoPool.Return(Info);
 				else
-					UnitInfoPool.Return((ObjectInfo)Info);
+					UnitInfoPool.Return(Info);
 			}
 		}
 
