@@ -315,13 +315,13 @@ namespace Vietnam.UI
 						{
 							case WeatherType.Clear:
 							default:
-								CreatedPrefab = (GameObject)GameObject.Instantiate(SunStampPrefab);
+								CreatedPrefab = GameObject.Instantiate(SunStampPrefab);
 								break;
 							case WeatherType.Raining:
-								CreatedPrefab = (GameObject)GameObject.Instantiate(RainStampPrefab);
+								CreatedPrefab = GameObject.Instantiate(RainStampPrefab);
 								break;
 							case WeatherType.Cloudy:
-								CreatedPrefab = (GameObject)GameObject.Instantiate(CloudStampPrefab);
+								CreatedPrefab = GameObject.Instantiate(CloudStampPrefab);
 								break;
 						}
 

@@ -36,7 +36,7 @@ namespace Vietnam.UI
 				
 				for(int i = 0;i < achievements.AllAchievements.Length;i++)
 				{
-					DecorationsItem item = Instantiate(ItemPrefab) as DecorationsItem;
+					DecorationsItem item = Instantiate(ItemPrefab);
 					item.ShowForAchievement(achievements.AllAchievements[i]);
 					ScrollList.AddItem(item);
 				}

@@ -62,7 +62,7 @@ namespace Vietnam.UI
             }
 
             // Create an instance of the chapter and put it in the hierarchy
-            CurrentChapter = Instantiate(Chapter) as HowToPlayChapter;
+            CurrentChapter = Instantiate(Chapter);
             // The chapter is placed at PageRoot's origin whatever transform the prefab had.
             CurrentChapter.transform.parent = PageRoot;
             CurrentChapter.transform.localPosition = Vector3.zero;
@@ -183,7 +183,7 @@ namespace Vietnam.UI
             float pos = -((numDots - 1) * DotSpacing * 0.5f);
             for (int i = 0; i < numDots; i++)
             {
-                UIStateToggleBtn newDot = Instantiate(DotPrefab) as UIStateToggleBtn;
+                UIStateToggleBtn newDot = Instantiate(DotPrefab);
                 Dots[i] = newDot;
 
                 newDot.transform.parent = DotCenter;

@@ -93,7 +93,7 @@ namespace Vietnam.UI
             // In save mode, add a "New Save" item at the start of the list
             if (SaveMode)
             {
-                Item = (SaveMenuItem)Instantiate(ItemPrefab);
+                Item = Instantiate(ItemPrefab);
                 if (Item.ShowForNewSave())
                 {
                     MenuItems.Add(Item);
@@ -120,7 +120,7 @@ namespace Vietnam.UI
                 // The autosave is listed only in load mode, so it cannot be overwritten from the
                 // save list.
                 if (SaveMode && Path.GetFileName(File) == "auto.sav") continue;
-                if (Item == null) Item = (SaveMenuItem)Instantiate(ItemPrefab);
+                if (Item == null) Item = Instantiate(ItemPrefab);
                 // A file whose name cannot be read is skipped, and the same instance is tried for
                 // the next file.
                 if (Item.ShowForSaveFile(File))
