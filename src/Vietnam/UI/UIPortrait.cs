@@ -143,19 +143,19 @@ namespace Vietnam.UI
             // MineIcon and Portrait are handled separately by SetPortrait.
             if (Unit != null)
             {
-                bool IsDefender = Unit.ResupplyBehaviour == UnitResupplyMode.Armour ||
+                bool IsRepairable = Unit.ResupplyBehaviour == UnitResupplyMode.Armour ||
                     Unit.ResupplyBehaviour == UnitResupplyMode.Engineers ||
                         Unit.UnitClass == UnitClass.Helicopter;
 
                 if (HealthIcon != null)
                 {
-                    // IsDefender sends a damaged unit to the repair icon instead of the health
+                    // IsRepairable sends a damaged unit to the repair icon instead of the health
                     // icon. Units at full health show neither.
-                    HealthIcon.gameObject.SetActive((Unit.Health < Unit.MaxHealth) && !IsDefender);
+                    HealthIcon.gameObject.SetActive((Unit.Health < Unit.MaxHealth) && !IsRepairable);
                 }
                 if (RepairIcon != null)
                 {
-                    RepairIcon.gameObject.SetActive((Unit.Health < Unit.MaxHealth) && IsDefender);
+                    RepairIcon.gameObject.SetActive((Unit.Health < Unit.MaxHealth) && IsRepairable);
                 }
                 if (SupplyIcon != null)
                 {

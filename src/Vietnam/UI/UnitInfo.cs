@@ -74,17 +74,17 @@ namespace Vietnam.UI
 			USAUnit USAHoveredUnit = HoveredUnit as USAUnit;
 			if (USAHoveredUnit != null)
 			{
-				// IsDefender units get the repair icon when damaged, and all other units get the
+				// IsRepairable units get the repair icon when damaged, and all other units get the
 				// health icon. The two are never shown together.
-				bool IsDefender = USAHoveredUnit.ResupplyBehaviour == UnitResupplyMode.Armour || USAHoveredUnit.ResupplyBehaviour == UnitResupplyMode.Engineers || USAHoveredUnit.UnitClass == UnitClass.Helicopter;
+				bool IsRepairable = USAHoveredUnit.ResupplyBehaviour == UnitResupplyMode.Armour || USAHoveredUnit.ResupplyBehaviour == UnitResupplyMode.Engineers || USAHoveredUnit.UnitClass == UnitClass.Helicopter;
 
 				if (HealthIcon != null)
 				{
-					HealthIcon.gameObject.SetActive((USAHoveredUnit.Health < USAHoveredUnit.MaxHealth) && !IsDefender && !AlwaysHidden);
+					HealthIcon.gameObject.SetActive((USAHoveredUnit.Health < USAHoveredUnit.MaxHealth) && !IsRepairable && !AlwaysHidden);
 				}
 				if (RepairIcon != null)
 				{
-					RepairIcon.gameObject.SetActive((USAHoveredUnit.Health < USAHoveredUnit.MaxHealth) && IsDefender && !AlwaysHidden);
+					RepairIcon.gameObject.SetActive((USAHoveredUnit.Health < USAHoveredUnit.MaxHealth) && IsRepairable && !AlwaysHidden);
 				}
 				if (SupplyIcon != null)
 				{
