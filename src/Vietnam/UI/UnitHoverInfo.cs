@@ -123,11 +123,11 @@ namespace Vietnam.UI
 		/// <summary>
 		/// Show the enemy's hover info.
 		/// </summary>
-		public void ShowInfo(EnemyUnit Position, float AttackChance, CombatModifiers Modifiers)
+		public void ShowInfo(EnemyUnit Enemy, float AttackChance, CombatModifiers Modifiers)
 		{
 			gameObject.SetActive(true);
 
-			Show(Position);
+			Show(Enemy);
 
 			if (SupplyRoot != null)
 			{
