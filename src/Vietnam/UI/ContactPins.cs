@@ -22,8 +22,8 @@ namespace Vietnam.UI
 				
 				// Pin size grows linearly with the number of contacts: 1 contact gives MinScale, 5
 				// or more give MaxScale, and 3 gives 0.525.
-				float ScaleVA = Mathf.Lerp(MinScale, MaxScale, (float)(Mathf.Clamp(NVAContacts, MinEvents, MaxEvents) - MinEvents) / (MaxEvents - MinEvents));
-				ContactNVA.transform.localScale = Vector3.one * ScaleVA;
+				float ScaleNVA = Mathf.Lerp(MinScale, MaxScale, (float)(Mathf.Clamp(NVAContacts, MinEvents, MaxEvents) - MinEvents) / (MaxEvents - MinEvents));
+				ContactNVA.transform.localScale = Vector3.one * ScaleNVA;
 			}
 			
 			if (ContactVC != null)
