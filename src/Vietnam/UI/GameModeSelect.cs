@@ -175,7 +175,7 @@ namespace Vietnam.UI {
                 }
                 if (this.StartingHM != null) {
                     this.StartingHM.SetEnabled(false);
-                    this.StartingHM.SetIndex(((int)(SettingsToShow.StartingHM) - 45) / 5);
+                    this.StartingHM.SetIndex((SettingsToShow.StartingHM - 45) / 5);
                 }
                 if (this.VictoryMode != null) {
                     this.VictoryMode.SetEnabled(false);
