@@ -128,8 +128,7 @@ namespace Vietnam.UI
             if (GameController.InstanceExists == true)
             {
                 // Save the game
-                GameController Instance = GameController.Instance;
-                Instance.AutoSave();
+                GameController.Instance.AutoSave();
             }
 
         }
