@@ -44,7 +44,7 @@ namespace Vietnam
             return ExistingObject;
          }
 
-         ExistingObject = (GameObject)Instantiate(Prefab);
+         ExistingObject = Instantiate(Prefab);
          if(ExistingObject != null && RootObject != null)
             ExistingObject.transform.parent = RootObject.transform;
 

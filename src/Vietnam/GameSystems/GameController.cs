@@ -3319,7 +3319,7 @@ namespace Vietnam.GameSystems
 
                 if (JungleSoundObject != null)
                 {
-                    GameObject Sound = (GameObject)Instantiate(JungleSoundObject);
+                    GameObject Sound = Instantiate(JungleSoundObject);
                     Sound.transform.position = Manager.Map[Center];
                     Sound.transform.parent = this.AudioParent;
                 }
@@ -3593,7 +3593,7 @@ namespace Vietnam.GameSystems
                     // attempt. The counter also counts rejected direction draws.
                     if (BulletSoundCount % 5 == 0 && RiverSoundObject != null)
                     {
-                        GameObject Sound = (GameObject)Instantiate(RiverSoundObject);
+                        GameObject Sound = Instantiate(RiverSoundObject);
                         Sound.transform.position = Manager.Map[Trail];
                         Sound.transform.parent = this.AudioParent;
                     }

@@ -183,14 +183,14 @@ namespace Vietnam.GameSystems
 				
 				RainSound.volume = currVolume;
 				
-				if ((float)prevVolume == 0 && currVolume > 0)
+				if (prevVolume == 0 && currVolume > 0)
 				{
 					RainSound.Play();
 				}
 				yield return null;
 			}
 			
-			if ((float)TargetVolume == 0)
+			if (TargetVolume == 0)
 			{
 				RainSound.Stop();
 			}

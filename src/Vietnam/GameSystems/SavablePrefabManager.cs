@@ -20,7 +20,7 @@ namespace Vietnam.GameSystems
             SavableObject prefab = GetPrefab(ObjectType);
             // The prefab is a SavableObject component, so Instantiate clones its whole GameObject
             // and returns the matching component.
-            SavableObject newWorldObject = GameObject.Instantiate(prefab) as SavableObject;
+            SavableObject newWorldObject = GameObject.Instantiate(prefab);
             newWorldObject.InitializeSavableData(ObjectType);
             return newWorldObject;
         }
@@ -28,7 +28,7 @@ namespace Vietnam.GameSystems
         public SavableObject SpawnFromSaveData(SavableObjectData SaveData)
         {
             SavableObject prefab = GetPrefab(SaveData.ObjectType);
-            SavableObject newWorldObject = GameObject.Instantiate(prefab) as SavableObject;
+            SavableObject newWorldObject = GameObject.Instantiate(prefab);
             newWorldObject.InitializeFromSavableData(SaveData);
             return newWorldObject;
         }
