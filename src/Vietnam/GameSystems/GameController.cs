@@ -1122,7 +1122,7 @@ namespace Vietnam.GameSystems
 				LocalStats = new LocalGameStats();
 				// The 13 slots must match the stat array created in Awake. Stats are looked up by
 				// LocalStatType index.
-				LocalStats.Stat = new LocalStat[13];
+				LocalStats.Stat = new LocalStat[(int)LocalStatType.Count];
 			    for (int i = 0; i < LocalStats.Stat.Length; i++)
 			    {
 			        LocalStats.Stat[i] = new LocalStat();
@@ -3019,7 +3019,7 @@ namespace Vietnam.GameSystems
             ForwardBases = new List<USATargetableBuilding>();
 			WaitingUnits = new List<Unit>();
 			LocalStats = new LocalGameStats();
-            LocalStats.Stat = new LocalStat[13];
+            LocalStats.Stat = new LocalStat[(int)LocalStatType.Count];
 			EndGameState = new VictoryState();
 
 		    for (int i = 0; i < LocalStats.Stat.Length; i++)

@@ -49,7 +49,7 @@ namespace Vietnam.GameSystems
             // Fourteen slots, one per entry in the Steam table below. Both arrays are indexed by
             // the same GlobalStatType value, and OnStatsReceived reads this array at every index
             // of that table.
-            GlobalStats.Stat = new GlobalStat[14];
+            GlobalStats.Stat = new GlobalStat[(int)GlobalStatType.Count];
             for (int StatIndex = 0; StatIndex < GlobalStats.Stat.Length; ++StatIndex)
                GlobalStats.Stat[StatIndex] = new GlobalStat();
             // The surname is kept in PlayerPrefs rather than Steam. SaveGlobalData writes it back
@@ -116,10 +116,10 @@ namespace Vietnam.GameSystems
             //Statistics
             //If loading an old save game the number of stats in the recently loaded local stats might not match the current LocalStatType stat count
             //Resize the stats list as necessary and reinitialize the new stats
-            if(LocalStats.Stat.Length < 13)
+            if(LocalStats.Stat.Length < (int)LocalStatType.Count)
             {
                 int OldStatLength = LocalStats.Stat.Length;
-                Array.Resize(ref LocalStats.Stat, 13);
+                Array.Resize(ref LocalStats.Stat, (int)LocalStatType.Count);
                 for (int StatIndex = OldStatLength; StatIndex < LocalStats.Stat.Length; ++StatIndex)
                     LocalStats.Stat[StatIndex] = new LocalStat();
             }
