@@ -1350,9 +1350,9 @@ namespace Vietnam.GameSystems
 				return;
 			}
 
-            // Despite the name, this is true only when no tutorial is running, so achievements are
+            // True only when no tutorial is running, so achievements are
             // never awarded during the tutorial.
-            bool Tutorial = TutorialState == TutorialState.None;
+            bool AchievementsAllowed = TutorialState == TutorialState.None;
 
 			DeselectObject();
 
@@ -1389,7 +1389,7 @@ namespace Vietnam.GameSystems
 			}
 
             // Check achievements
-            if (Achievements.InstanceExists && Tutorial)
+            if (Achievements.InstanceExists && AchievementsAllowed)
             {   
                 // Check winning hm for 6 turns
                 if (TurnNumber > 6)
@@ -2565,7 +2565,7 @@ namespace Vietnam.GameSystems
 
                 // This is true only outside the tutorial and outside Custom mode, and it gates the
                 // achievement checks below.
-                bool Tutorial = TutorialState == TutorialState.None && GameData.Settings.Mode != GameSettings.GameMode.Custom;
+                bool AchievementsAllowed = TutorialState == TutorialState.None && GameData.Settings.Mode != GameSettings.GameMode.Custom;
 
 				if (PlayerStats.InstanceExists)
 				{
@@ -2605,7 +2605,7 @@ namespace Vietnam.GameSystems
 					}
                     
                     // Check achievements
-                    if (Achievements.InstanceExists && Tutorial)
+                    if (Achievements.InstanceExists && AchievementsAllowed)
                     {
                         Achievements Achieve = Achievements.Instance;
 						int DisobeyCommands = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.LowHMTurns].MaxValue;
