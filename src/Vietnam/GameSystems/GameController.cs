@@ -2345,8 +2345,8 @@ namespace Vietnam.GameSystems
 			{
 				// The village nearest the lost unit drops 5 to 10 points. A lost helicopter costs
 				// a further 2 to 5.
-				int AmountFloat = UnityEngine.Random.Range(-10, -4);
-				V.ModifyHeartsAndMinds(AmountFloat);
+				int Amount = UnityEngine.Random.Range(-10, -4);
+				V.ModifyHeartsAndMinds(Amount);
 				
 				if (USAUnit.ObjectClass == TileObjectClass.Helicopter)
 				{
@@ -2376,14 +2376,14 @@ namespace Vietnam.GameSystems
                         // A killed enemy raises the score by 5 to 10 points times its modifier,
                         // truncated. Some enemies affect every village instead of the nearest. For
                         // example, a roll of 7 with a modifier of 1.5 gives 10.
-                        int AmountFloat = (int)(UnityEngine.Random.Range(5, 11) * HostileUnit.HeartsAndMindsModifier);
-                        v.ModifyHeartsAndMinds(AmountFloat);
+                        int Amount = (int)(UnityEngine.Random.Range(5, 11) * HostileUnit.HeartsAndMindsModifier);
+                        v.ModifyHeartsAndMinds(Amount);
                     }
                 }
                 else
 				{
-					int AmountFloat = (int)(UnityEngine.Random.Range(5, 11) * HostileUnit.HeartsAndMindsModifier);
-					V.ModifyHeartsAndMinds(AmountFloat);
+					int Amount = (int)(UnityEngine.Random.Range(5, 11) * HostileUnit.HeartsAndMindsModifier);
+					V.ModifyHeartsAndMinds(Amount);
 				}
 
                 if (HostileUnit.SubFaction == SubFaction.NVA)
