@@ -2273,8 +2273,8 @@ namespace Vietnam.GameSystems
 						{
 							// Losing a forward base lowers every village by 5 to 10 points,
 							// because the integer Random.Range excludes its upper bound of -4.
-							int TH = UnityEngine.Random.Range(-10, -4);
-							v.ModifyHeartsAndMinds(TH);
+							int Amount = UnityEngine.Random.Range(-10, -4);
+							v.ModifyHeartsAndMinds(Amount);
 						}
                     }
                 }
