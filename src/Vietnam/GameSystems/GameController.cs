@@ -2608,16 +2608,16 @@ namespace Vietnam.GameSystems
                     if (Achievements.InstanceExists && AchievementsAllowed)
                     {
                         Achievements Achieve = Achievements.Instance;
-						int DisobeyCommands = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.LowHMTurns].MaxValue;
-						int UnitCrash = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.HighHMTurns].MaxValue;
+						int MaxLowHMTurns = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.LowHMTurns].MaxValue;
+						int MaxHighHMTurns = PlayerStats.Instance.LocalStats.Stat[(int)LocalStatType.HighHMTurns].MaxValue;
                         // Check medal of honour
-						if (DisobeyCommands >= 1 && EndGameState.Decisive && AIDifficulty == GameSettings.AISetting.Hard)
+						if (MaxLowHMTurns >= 1 && EndGameState.Decisive && AIDifficulty == GameSettings.AISetting.Hard)
                         {
 							Achieve[Achievements.MoH].FireSwitch();
                         }
 						
 						// Check POW medal
-						if (UnitCrash >= 1 && !EndGameState.Victory)
+						if (MaxHighHMTurns >= 1 && !EndGameState.Victory)
 						{
 							
 							Achieve[Achievements.POWM].FireSwitch();
