@@ -3564,7 +3564,7 @@ namespace Vietnam.GameSystems
                 Center + 2) + NorthRiverFlow);
             
             PointyHexPoint CurrentDirection = PointyHexPoint.East;
-            int BulletSoundCount = 0;
+            int RiverSoundCount = 0;
             // Work our way onto the playable part of the map
 
             while (Manager.IsPointOnMap(Trail + CurrentDirection))
@@ -3591,13 +3591,13 @@ namespace Vietnam.GameSystems
                     
                     // A river sound object is placed on the first attempt and then on every fifth
                     // attempt. The counter also counts rejected direction draws.
-                    if (BulletSoundCount % 5 == 0 && RiverSoundObject != null)
+                    if (RiverSoundCount % 5 == 0 && RiverSoundObject != null)
                     {
                         GameObject Sound = Instantiate(RiverSoundObject);
                         Sound.transform.position = Manager.Map[Trail];
                         Sound.transform.parent = this.AudioParent;
                     }
-                    BulletSoundCount++;
+                    RiverSoundCount++;
                     
                     IntVec2 NormalizedLoc = Manager.HexToRectSpace(Trail);
                     // Directions are weighted 12 for east, 8 for south-east and north-east, and 4
