@@ -3390,18 +3390,18 @@ namespace Vietnam.GameSystems
 			}
             
             //// Decide how many villages on each side stay undamaged
-            int Bad0 = 4;
+            int NorthKept = 4;
             // Normally 4 villages north of the river keep their roads and none south. When the
             // north has 2 or 3 villages, there is a coin flip to keep 2 on each side. Villages
             // beyond these counts are marked with generation noise and dropped from the road
             // network.
             if ((Roads[0].Count == 3 || Roads[0].Count == 2) && Random.value < 0.5f)
             {
-                Bad0 = 2;
+                NorthKept = 2;
             }
-            int Bad1 = 4 - Bad0;
+            int SouthKept = 4 - NorthKept;
             
-            while (Roads[0].Count > Bad0)
+            while (Roads[0].Count > NorthKept)
             {
                 int Index = Random.Range(0, Roads[0].Count);
                 PointyHexPoint Pos = Roads[0][Index];
@@ -3418,7 +3418,7 @@ namespace Vietnam.GameSystems
                 Roads[0].RemoveAt(Index);
             }
 
-            while (Roads[1].Count > Bad1)
+            while (Roads[1].Count > SouthKept)
             {
                 int Index = Random.Range(0, Roads[1].Count);
                 PointyHexPoint Pos = Roads[1][Index];
