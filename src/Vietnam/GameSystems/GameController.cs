@@ -3229,7 +3229,7 @@ namespace Vietnam.GameSystems
 			while (RiverPoints.Contains(CenterPoint));
             Centers.Add(CenterPoint);
 			
-			bool Flag;
+			bool FarEnough;
 			int JungleMult;
 			switch (GameData.Settings.Jungle)
 			{
@@ -3247,7 +3247,7 @@ namespace Vietnam.GameSystems
 				Count = 0;
 				do
 				{
-					Flag = true;
+					FarEnough = true;
 					Count++;
 					CenterPoint = NorthRiverPoints[Random.Range(0, NorthRiverPoints.Count)];
 					
@@ -3258,14 +3258,14 @@ namespace Vietnam.GameSystems
 						// requested.
 						if ((CenterPoint- Centers[j]).Magnitude() <= 6)
 						{
-							Flag = false;
+							FarEnough = false;
 							break;
 						}
 					}
 				}
-				while (Count < 100 && !Flag);
+				while (Count < 100 && !FarEnough);
 				
-				if (Count >= 100 && !Flag)
+				if (Count >= 100 && !FarEnough)
 				{
 					Debug.LogError("Couldn't spawn appropriate jungle");
 					continue;
@@ -3279,7 +3279,7 @@ namespace Vietnam.GameSystems
 				Count = 0;
 				do
 				{
-					Flag = true;
+					FarEnough = true;
 					Count++;
 					CenterPoint = SouthRiverPoints[Random.Range(0, SouthRiverPoints.Count)];
 					
@@ -3289,14 +3289,14 @@ namespace Vietnam.GameSystems
 						// every centre placed so far, north ones included.
 						if ((CenterPoint- Centers[j]).Magnitude() <= 8)
 						{
-							Flag = false;
+							FarEnough = false;
 							break;
 						}
 					}
 				}
-				while (Count < 100 && !Flag);
+				while (Count < 100 && !FarEnough);
 				
-				if (Count >= 100 && !Flag)
+				if (Count >= 100 && !FarEnough)
 				{
 					Debug.Log("Couldn't spawn appropriate jungle");
 					continue;
