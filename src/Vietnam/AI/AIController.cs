@@ -317,7 +317,7 @@ namespace Vietnam.AI
     }
 
     /// <summary>
-    /// Looks for a free tile in column 0 that has no building, no units and overlay 1 off. After
+    /// Looks for a free tile in column 0 that has no building, no units and no river. After
     /// 100 failed tries it returns PointyHexPoint.Zero, which is not checked for being free.
     /// </summary>
     private PointyHexPoint GetNVASpawnPoint()
@@ -334,7 +334,7 @@ namespace Vietnam.AI
         // Make sure the border tile is something we can spawn on.
         if (Tile.ContainedBuilding == null
           && Tile.ContainedUnits.Count == 0
-          && !Tile.Overlays[1].OverlayActive)
+          && !Tile.Overlays[(int)OverlayType.River].OverlayActive)
         {
           return Point;
         }
@@ -462,7 +462,7 @@ namespace Vietnam.AI
           {
             MapTile Tile = Grid[Position];
             int DistanceFromCenter = (Tile.Position - CenterOfMineField.ContainingTile.Position).Magnitude();
-            if (Tile.Overlays[0].OverlayActive && DistanceFromCenter <= 5 && Tile.ContainedMine == null && Tile.ContainedBuilding == null && !Tile.Overlays[1].OverlayActive)
+            if (Tile.Overlays[(int)OverlayType.Road].OverlayActive && DistanceFromCenter <= 5 && Tile.ContainedMine == null && Tile.ContainedBuilding == null && !Tile.Overlays[(int)OverlayType.River].OverlayActive)
             {
               // On Easy, occupied tiles can be picked because a unit has to walk there first. On
               // other settings the mine appears at once, so tiles with units on them are left out.
@@ -483,7 +483,7 @@ namespace Vietnam.AI
           if (MapManager.IsPointOnPlayableMap(Position))
           {
             MapTile Tile = Grid[Position];
-            if (Tile.ContainedMine == null && Tile.ContainedBuilding == null && !Tile.Overlays[1].OverlayActive)
+            if (Tile.ContainedMine == null && Tile.ContainedBuilding == null && !Tile.Overlays[(int)OverlayType.River].OverlayActive)
             {
               if (GC.AIDifficulty == GameSettings.AISetting.Easy || Tile.ContainedUnits.Count == 0)
               {
@@ -536,7 +536,7 @@ namespace Vietnam.AI
       {
         MapTile Tile = Grid[Position];
         int Distance = (Tile.Position - Village.ContainingTile.Position).Magnitude();
-        if (Distance <= 3 && Distance >= 2 && Tile.ContainedBuilding == null && Tile.ContainedMine == null && !Tile.Overlays[1].OverlayActive)
+        if (Distance <= 3 && Distance >= 2 && Tile.ContainedBuilding == null && Tile.ContainedMine == null && !Tile.Overlays[(int)OverlayType.River].OverlayActive)
         {
           TargetCandidates.Add(Tile.Position);
         }
@@ -602,7 +602,7 @@ namespace Vietnam.AI
       {
         MapTile Tile = Grid[Position];
         int Distance = (Tile.Position - Village.ContainingTile.Position).Magnitude();
-        if (Distance <= 3 && Distance >= 2 && Tile.ContainedBuilding == null && Tile.ContainedMine == null && !Tile.Overlays[1].OverlayActive)
+        if (Distance <= 3 && Distance >= 2 && Tile.ContainedBuilding == null && Tile.ContainedMine == null && !Tile.Overlays[(int)OverlayType.River].OverlayActive)
         {
           TargetCandidates.Add(Tile.Position);
         }
@@ -640,7 +640,7 @@ namespace Vietnam.AI
         int Distance = (Tile.Position - AmbushVillage.ContainingTile.Position).Magnitude();
         // Distance 0 is also allowed, but the village tile itself drops out because it holds a
         // building.
-        if (Distance <= 2 && Tile.ContainedBuilding == null && Tile.ContainedMine == null && !Tile.Overlays[1].OverlayActive)
+        if (Distance <= 2 && Tile.ContainedBuilding == null && Tile.ContainedMine == null && !Tile.Overlays[(int)OverlayType.River].OverlayActive)
         {
           TargetCandidates.Add(Tile.Position);
         }

@@ -154,8 +154,8 @@ namespace Vietnam.Terrain
 
                 if (IsPointOnPlayableMap(p) == false)
                 {
-                    // Overlay slot 6 is switched on for every cell outside the playable area.
-                    newTile.Overlays[6].OverlayActive = true;
+                    // Fog is switched on for every cell outside the playable area.
+                    newTile.Overlays[(int)OverlayType.Fog].OverlayActive = true;
                 }
             }
 
@@ -529,9 +529,8 @@ namespace Vietnam.Terrain
             {
                 MapTile test = List[i];
                 float testScore = test.FScore;
-                // When F scores tie, the tile whose overlay 0 is active is preferred. That steers
-                // paths onto tiles with that overlay set.
-                if (testScore < nodeScore || (testScore == nodeScore && test.Overlays[0].OverlayActive))
+                // When F scores tie, a road tile is preferred. That steers paths onto roads.
+                if (testScore < nodeScore || (testScore == nodeScore && test.Overlays[(int)OverlayType.Road].OverlayActive))
                 {
                     nodeScore = testScore;
                     node = test;
