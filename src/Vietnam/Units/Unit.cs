@@ -463,7 +463,7 @@ namespace Vietnam.Units
 			// The chance is attacker / (defender + attacker), so it always lies in [0, 1). For
 			// example, attacker 6 against defender 3 gives 6 / 9 ≈ 0.67. An indirect attacker of 6
 			// with the 0.67 penalty gives 4.02 / 7.02 ≈ 0.57.
-			return (float)AttackerStrength / DefenderStrength;
+			return AttackerStrength / DefenderStrength;
 		}
 
 		public virtual float GetDefensiveCombatStrength(ref CombatModifiers ActiveModifiers, bool NoDefensiveBonus)

@@ -307,7 +307,7 @@ namespace Vietnam.Units
         {
             // Mines use the engineer's own detection range. All other detectables keep the base
             // unit's range.
-            if(unit!=null && ((IDetectable)unit).ObjectClass == TileObjectClass.Mine)
+            if(unit!=null && unit.ObjectClass == TileObjectClass.Mine)
                 return MineDetectionRange;
             return base.GetDetectionRange(unit);
         }
