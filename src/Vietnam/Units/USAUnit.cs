@@ -261,13 +261,13 @@ namespace Vietnam.Units
             {
                 return false;
             }
-            Building currenttile = ContainingTile.ContainedBuilding;
+            Building BuildingOnTile = ContainingTile.ContainedBuilding;
             if (ResupplyBehaviour == UnitResupplyMode.Artillery)
             {
                 // Units with ORSAS already pay for themselves when they fire
                 return false;
             }
-            if (currenttile != null && currenttile.NoSupplyCost && currenttile.Active)
+            if (BuildingOnTile != null && BuildingOnTile.NoSupplyCost && BuildingOnTile.Active)
             {
                 // Free architecture
                 return false;
@@ -280,22 +280,22 @@ namespace Vietnam.Units
             base.OnPlayerTurnEnd();
             if (Active)
             {
-                Building currenttile = ContainingTile.ContainedBuilding;
+                Building BuildingOnTile = ContainingTile.ContainedBuilding;
 
                 bool costsupply = WillCostSupplyThisTurn();
 
                 // If we are on a supply tile, get resupplied
-                if ((currenttile != null) && currenttile.Active)
+                if ((BuildingOnTile != null) && BuildingOnTile.Active)
                 {
                     // A FullWithArtillery building fully refills every unit type. A Full building
                     // refills everything except artillery, and a Partial building adds one supply,
                     // but only to units whose mode is Infantry.
-                    if ((currenttile.Resupply == BuildingResupplyMode.FullWithArtillery) ||
-                       ((currenttile.Resupply == BuildingResupplyMode.Full) && (ResupplyBehaviour != UnitResupplyMode.Artillery)))
+                    if ((BuildingOnTile.Resupply == BuildingResupplyMode.FullWithArtillery) ||
+                       ((BuildingOnTile.Resupply == BuildingResupplyMode.Full) && (ResupplyBehaviour != UnitResupplyMode.Artillery)))
                     {
                         Resupply(true, false);
                     }
-                    if ((currenttile.Resupply == BuildingResupplyMode.Partial) && (ResupplyBehaviour == UnitResupplyMode.Infantry))
+                    if ((BuildingOnTile.Resupply == BuildingResupplyMode.Partial) && (ResupplyBehaviour == UnitResupplyMode.Infantry))
                     {
                         Resupply(false, false);
                     }
@@ -324,7 +324,7 @@ namespace Vietnam.Units
                     // Only units with health below 2 are repaired, and only if the repair cost can
                     // be paid. When funds are short, a voice warning plays instead and health
                     // stays unchanged.
-                    if ((currenttile != null) && currenttile.Active && currenttile.HealsUnits && (Health < 2))
+                    if ((BuildingOnTile != null) && BuildingOnTile.Active && BuildingOnTile.HealsUnits && (Health < 2))
                     {
                         if (game.CanAfford(UnitRepairCost))
                         {
