@@ -200,7 +200,7 @@ namespace Vietnam.Units
                         var gridObject = mapManager.Grid;
                         // If this tile has a river, every connecting neighbour must be checked
                         // for a river, so the loop cannot stop at the first match.
-                        var otherTileFortified = Tile.Overlays[(int)OverlayType.River].OverlayActive;
+                        var tileHasRiver = Tile.Overlays[(int)OverlayType.River].OverlayActive;
                         var foundPlayableNeighbour = false;
 
                         foreach (var neighbour in Tile.Position.GetNeighbors())
@@ -219,7 +219,7 @@ namespace Vietnam.Units
 
                                 // If this tile has no river, one road or building neighbour is
                                 // enough and the search can end early.
-                                if (!otherTileFortified)
+                                if (!tileHasRiver)
                                     break;
                                 else if (neighbourTile.Overlays[(int)OverlayType.River].OverlayActive)
                                 {
