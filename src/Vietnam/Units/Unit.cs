@@ -526,12 +526,12 @@ namespace Vietnam.Units
 			var TargetAsUnit = Target as Unit;
 			if (!string.IsNullOrEmpty(Projectile) && EffectsManager.InstanceExists && TargetAsUnit != null)
 			{
-				Transform Target2 = TargetAsUnit.transform;
+				Transform ProjectileAim = TargetAsUnit.transform;
 				if (TargetAsUnit.ProjectileTarget != null)
-					Target2 = TargetAsUnit.ProjectileTarget;
+					ProjectileAim = TargetAsUnit.ProjectileTarget;
 				// The projectile aims slightly above the target point so that it does not hit the
 				// ground.
-				ProjectileEffect = EffectsManager.Instance.EmitProjectileEffect(Projectile, transform.position, Target2.position + Vector3.up * 0.25f);
+				ProjectileEffect = EffectsManager.Instance.EmitProjectileEffect(Projectile, transform.position, ProjectileAim.position + Vector3.up * 0.25f);
 			}
 
 			float hitTime = HitTime;
