@@ -1062,12 +1062,12 @@ namespace Vietnam.Units
 							PlayAnimationForState(AnimationType.Moving);
 							// The return or advance runs from CombatTime to CombatTime +
 							// PositioningTime. With 1.5 and 0.3, a timer of 1.65 gives 0.5.
-							float LerpProgress2 = Mathf.Clamp01((CombatInfo.CombatTimer - CombatInfo.CombatTime) / PositioningTime);
-							Vector3 LerpedPosition2 = Vector3.Lerp(CombatInfo.StartPosition, CombatInfo.TargetPosition, LerpProgress2);
+							float ApproachProgress = Mathf.Clamp01((CombatInfo.CombatTimer - CombatInfo.CombatTime) / PositioningTime);
+							Vector3 ApproachPosition = Vector3.Lerp(CombatInfo.StartPosition, CombatInfo.TargetPosition, ApproachProgress);
 							//Keep our face pointed towards our target
-							transform.LookAt(LerpedPosition2);
+							transform.LookAt(ApproachPosition);
 							//Move
-							transform.position = LerpedPosition2;
+							transform.position = ApproachPosition;
 
 							if (CombatInfo.CombatTimer >= CombatInfo.CombatTime + PositioningTime)
 							{
