@@ -434,11 +434,11 @@ namespace Vietnam.AI
       PointyHexPoint SpawnPoint = GetTunnelToUse(Target.ContainingTile.Position);
 
       // Set mission for that village.
-      EnemyUnit Unit1 = (EnemyUnit)GameController.Instance.SpawnUnit(SavableObjectType.VCUnit,
+      EnemyUnit VCUnit = (EnemyUnit)GameController.Instance.SpawnUnit(SavableObjectType.VCUnit,
         SpawnPoint);
-      Unit1.DoHeartsAndMindsMission(Target);
+      VCUnit.DoHeartsAndMindsMission(Target);
 
-      return Unit1;
+      return VCUnit;
     }
 
     private EnemyUnit DoMinesMission()
