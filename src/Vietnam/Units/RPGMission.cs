@@ -31,9 +31,9 @@ namespace Vietnam.Units
 
         public override UnitState Continue()
         {
-            EnemyUnit RPGremover = (EnemyUnit)Unit;
+            EnemyUnit RPGCarrier = (EnemyUnit)Unit;
             // Flagged before spawning so the carrier is removed once the mission finishes.
-            RPGremover.DestroyAfterMission = true;
+            RPGCarrier.DestroyAfterMission = true;
             AIController.Instance.SpawnRPG(Unit.ContainingTile);	
             Done = true;
             return UnitState.Idle;
