@@ -63,15 +63,15 @@ namespace Vietnam.Units
         /// </summary>
         public void UpdateUnitVisibility(USAUnit MainUnit)
         {
-            // Counts units that can still act, despite the name; the total is not used afterwards.
-            int FriendlyUnitsNotActive = 0;
+            // Counts units that can still act; the total is not used afterwards.
+            int FriendlyUnitsAbleToAct = 0;
             foreach (Unit Unit in ContainingTile.ContainedUnits)
             {
                 USAUnit UsaUnit = Unit as USAUnit;
                 if (UsaUnit != null)
                 {
                     if (UsaUnit.CanActThisTurn())
-                        ++FriendlyUnitsNotActive;
+                        ++FriendlyUnitsAbleToAct;
 
                     // Without stacking every unit stays shown, since only one should occupy the
                     // tile.
@@ -92,7 +92,7 @@ namespace Vietnam.Units
                 if (UsaUnit != null)
                 {
                     if (UsaUnit.CanActThisTurn())
-                        ++FriendlyUnitsNotActive;
+                        ++FriendlyUnitsAbleToAct;
 
                     if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Idle || AllowStacking == false)
                     {
@@ -111,7 +111,7 @@ namespace Vietnam.Units
                 if (UsaUnit != null)
                 {
                     if (UsaUnit.CanActThisTurn())
-                        ++FriendlyUnitsNotActive;
+                        ++FriendlyUnitsAbleToAct;
 
                     if (UsaUnit == MainUnit || UsaUnit.State != UnitState.Idle || AllowStacking == false)
                     {
