@@ -647,8 +647,7 @@ namespace Vietnam.AI
       }
 
       // Pick randomly between those tiles.
-      PointyHexPoint PickedTile = TargetCandidates[Random.Range(0, TargetCandidates.Count)];
-      return PickedTile;
+      return TargetCandidates[Random.Range(0, TargetCandidates.Count)];
     }
 
     private void Update()

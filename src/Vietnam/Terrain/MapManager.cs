@@ -1147,9 +1147,7 @@ namespace Vietnam.Terrain
         {
             int posX = UnityEngine.Random.Range(0, PlayableMapWidth);
             int posY = UnityEngine.Random.Range(0, PlayableMapHeight);
-            PointyHexPoint RandomPoint = RectToHexSpace(posX, posY);
-
-            return RandomPoint;
+            return RectToHexSpace(posX, posY);
         }
         public PointyHexPoint GetRandomPointOnMap()
         {
@@ -1157,9 +1155,7 @@ namespace Vietnam.Terrain
             // halved on each side to match the translation in InitializeMap.
             int posX = UnityEngine.Random.Range(-SizeOffset.X/2, PlayableMapWidth + SizeOffset.X/2);
             int posY = UnityEngine.Random.Range(-SizeOffset.Y / 2, PlayableMapHeight + SizeOffset.Y / 2);
-            PointyHexPoint RandomPoint = RectToHexSpace(posX, posY);
-
-            return RandomPoint;
+            return RectToHexSpace(posX, posY);
         }
 
         public PointyHexPoint GetRandomPointOnMapWithBuffer(int xBuffer, int yBuffer)
@@ -1168,9 +1164,7 @@ namespace Vietnam.Terrain
             // For example, width 20 with buffer 3 gives x in [3,14).
             int posX = UnityEngine.Random.Range(xBuffer, PlayableMapWidth - xBuffer * 2);
             int posY = UnityEngine.Random.Range(yBuffer, PlayableMapHeight - yBuffer * 2);
-            PointyHexPoint RandomPoint = RectToHexSpace(posX, posY);
-
-            return RandomPoint;
+            return RectToHexSpace(posX, posY);
         }
 
         public void ReturnGridTile(GridTileType GridTile, GameObject Tile)
@@ -1685,8 +1679,7 @@ namespace Vietnam.Terrain
 
                 if (IsGoal(currentNode))
                 {
-                    PointList<PointyHexPoint> result = ReconstructPath(currentNode);
-                    return result;
+                    return ReconstructPath(currentNode);
                 }
 
                 openSet.Remove(currentNode);

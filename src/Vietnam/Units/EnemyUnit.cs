@@ -279,9 +279,7 @@ namespace Vietnam.Units
                 }
             }
 
-            bool KeepMoving = !CannotMove && CanStart;
-
-            return KeepMoving;
+            return !CannotMove && CanStart;
         }
 
         protected override float GetMovementSpeed()
